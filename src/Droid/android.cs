@@ -1,0 +1,9 @@
+namespace DalviTec.Droid
+{
+    /// <summary>
+    /// Empty class with no members.
+    /// </summary>
+    class android
+    {
+    }
+}

@@ -1,5 +1,6 @@
 // The phone this app runs on when there is no Android: its folder, its log and its main thread.
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace Headless
@@ -7,6 +8,9 @@ namespace Headless
     public static partial class Phone
     {
         static string folder;
+
+        /// <summary>Every URI or external intent the device was asked to open (tel:, mailto:, web, store, share chooser), in order.</summary>
+        public static readonly List<string> Opened = new List<string>();
 
         /// <summary>All device state lives here: DALVITEC_DEVICE if set, else a folder under the user's home.</summary>
         public static string Folder

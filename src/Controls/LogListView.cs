@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using DalviTec.Helpers;
 using DalviTec.Models;
 using DalviTec.Views;
-using ZENMEREXMobileScheduling.Helpers;
 using Xamarin.Forms;
 
 namespace DalviTec.Controls

@@ -32,7 +32,7 @@ namespace DalviTec.Droid
     /// Rotation does not recreate the activity; OnConfigurationChanged runs instead, so the sizes
     /// computed in OnCreate stay as measured at launch.
     /// </summary>
-    [Activity(Label = "DalviTec", Icon = "@drawable/icon", ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]
+    [Activity(Label = "DalviTec", MainLauncher = true, Icon = "@drawable/icon", ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]
     public class MainActivity : global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity
     {
         protected override void OnCreate(Bundle bundle)

@@ -1,5 +1,4 @@
 using Plugin.CurrentActivity;
-using DalviTec.Screens;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -87,7 +86,7 @@ namespace DalviTec.Helpers
         /// <summary>This returns all of the propoerties of an object with their values in a single string
         /// for debugging purposes only
         /// </summary>
-        public static String GetAllProperties(Object obj)
+        public static String GetAllProperties(this Object obj)
         {
             return String.Join(" ", obj.GetType().GetProperties().Select(prop => prop.Name + "= " + prop.GetValue(obj)?.ToString()));
 

@@ -3,8 +3,6 @@ using System.Net.Mail;
 using Android.OS;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
-using DalviTec.CustomRenderers;
-using DalviTec.Droid.CustomRenderers;
 using DalviTec.Helpers;
 using DalviTec.Models;
 using DalviTec.Services;

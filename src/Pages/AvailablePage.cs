@@ -584,7 +584,7 @@ namespace DalviTec.Pages
                         selectedRecordsCount = selectedRecords.Count();
                         canEdit = true;
                     }
-                    AvailabilityPopupPage popup = new AvailabilityPopupPage(item, firstHourOfBusinessDay, editMode: true, canEdit: canEdit, selectedRecordCount: selectedRecordsCount);
+                    AvailabilityPopupPage popup = new AvailabilityPopupPage(item, firstHourOfBusinessDay, isPickerEnabled: true, isBtnDeleteVisible: canEdit, numberOfRecords: selectedRecordsCount);
                     popup.CloseWhenBackgroundIsClicked = false;
                     popup.BtnConfirmClicked += async (returnModel) =>
                     {
@@ -721,7 +721,7 @@ namespace DalviTec.Pages
         {
             if (selectedItem != null)
             {
-                AvailabilityPopupPage popupAdd = new AvailabilityPopupPage(selectedItem, firstHourOfBusinessDay, editMode: false, canEdit: false, selectedRecordCount: 1);
+                AvailabilityPopupPage popupAdd = new AvailabilityPopupPage(selectedItem, firstHourOfBusinessDay, isPickerEnabled: false, isBtnDeleteVisible: false, numberOfRecords: 1);
                 popupAdd.CloseWhenBackgroundIsClicked = false;
                 // Rows are matched on the tapped row's Available value, not on returnModel's.
                 // selectedItem itself matches whenever it is still in availabilityGroup, so the

@@ -7,7 +7,6 @@ using DalviTec.Controls;
 using DalviTec.Helpers;
 using DalviTec.Models;
 using DalviTec.Services;
-using ZENMEREXMobileScheduling.Helpers;
 using Xamarin.Forms;
 
 namespace DalviTec.Pages

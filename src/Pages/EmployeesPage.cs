@@ -3,7 +3,6 @@ using DalviTec.Controls;
 using DalviTec.Helpers;
 using DalviTec.Models;
 using DalviTec.Services;
-using ZENMEREXMobileScheduling.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

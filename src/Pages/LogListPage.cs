@@ -6,7 +6,6 @@ using DalviTec.Controls;
 using DalviTec.Helpers;
 using DalviTec.Models;
 using DalviTec.Services;
-using QSRMobileScheduling.Helpers;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 

@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 using DalviTec.Controls;
 using DalviTec.Helpers;
 using DalviTec.Models;
-using DalviTec.Pages.Popups;
 using DalviTec.Services;
 
 using Microsoft.AppCenter.Crashes;
@@ -339,7 +338,7 @@ namespace DalviTec.Pages
                 CustomDisplayAlert displayAlert = new CustomDisplayAlert(
                     this,
                     "Notice",
-                    "Please fill in the title");
+                    "Please fill in the title", "OK");
                 displayAlert.Show();
                 return;
             }
@@ -348,7 +347,7 @@ namespace DalviTec.Pages
                 CustomDisplayAlert displayAlert = new CustomDisplayAlert(
                     this,
                     "Notice",
-                    "Please fill in the notes");
+                    "Please fill in the notes", "OK");
                 displayAlert.Show();
                 return;
             }

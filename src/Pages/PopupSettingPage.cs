@@ -4,7 +4,6 @@ using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using DalviTec.Services;
 using DalviTec.Models;
-using System.Diagnostics;
 using DalviTec.Helpers;
 
 namespace DalviTec.Pages

@@ -8,7 +8,6 @@ using DalviTec.Controls;
 using DalviTec.Helpers;
 using DalviTec.Models;
 using DalviTec.Services;
-using QSRMobileScheduling.Helpers;
 using Xamarin.Forms;
 
 namespace DalviTec.Pages

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace DalviTec.Controls
+{
+    /// <summary>
+    /// The app's entry.
+    /// </summary>
+    public class CustomEntry : Entry
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace DalviTec.Controls
+{
+    /// <summary>
+    /// The editor of a log book entry.
+    /// </summary>
+    public class CustomLogbookEditor : Editor
+    {
+    }
+}

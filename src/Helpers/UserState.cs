@@ -1,0 +1,8 @@
+namespace DalviTec.Helpers
+{
+    public enum UserState
+    {
+        IsZenmerexUser,
+        IsDemoUser
+    }
+}

@@ -1,0 +1,191 @@
+// The phone's main (UI) thread: one thread running a single-threaded SynchronizationContext loop, on which all app
+// code and every await continuation runs. Idle = nothing queued or running, no HTTP request or background work in
+// flight, for a short quiet period.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
+
+namespace Headless
+{
+    sealed class MainLoop : SynchronizationContext
+    {
+        static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(150);
+
+        readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        readonly Thread thread;
+        int pending;
+        volatile bool stopped;
+        long lastActivity = Stopwatch.GetTimestamp();
+
+        /// <summary>HTTP requests and background work (services, workers) still running anywhere in the process.</summary>
+        internal static int Busy;
+
+        public MainLoop()
+        {
+            thread = new Thread(Run) { IsBackground = true, Name = "main" };
+            thread.Start();
+            HttpWatch.Start();
+        }
+
+        /// <summary>Ends the loop's thread after what is queued (a new device state gets a new loop).</summary>
+        public void Stop()
+        {
+            stopped = true;
+            queue.CompleteAdding();
+        }
+
+        public bool IsMainThread => Thread.CurrentThread == thread;
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            Enqueue(() => d(state));
+        }
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            if (IsMainThread)
+            {
+                d(state);
+                return;
+            }
+            using (var done = new ManualResetEventSlim())
+            {
+                Exception error = null;
+                Enqueue(() =>
+                {
+                    try { d(state); }
+                    catch (Exception e) { error = e; }
+                    finally { done.Set(); }
+                });
+                done.Wait();
+                if (error != null) throw error;
+            }
+        }
+
+        public override SynchronizationContext CreateCopy() => this;
+
+        public void Enqueue(Action action)
+        {
+            if (Phone.ProcessEnded)
+            {
+                return;
+            }
+            Interlocked.Increment(ref pending);
+            Touch();
+            try
+            {
+                queue.Add(action);
+            }
+            catch (InvalidOperationException)
+            {
+                Interlocked.Decrement(ref pending);
+            }
+        }
+
+        static void Touch(MainLoop loop) => Interlocked.Exchange(ref loop.lastActivity, Stopwatch.GetTimestamp());
+
+        void Touch() => Touch(this);
+
+        internal static void Activity()
+        {
+            var loop = Phone.Loop;
+            if (loop != null) Touch(loop);
+        }
+
+        void Run()
+        {
+            SetSynchronizationContext(this);
+            foreach (var action in queue.GetConsumingEnumerable())
+            {
+                try
+                {
+                    if (!Phone.ProcessEnded && !stopped)
+                    {
+                        action();
+                        Display.Sync();
+                    }
+                }
+                catch (Exception e)
+                {
+                    Phone.Crash(e);
+                }
+                finally
+                {
+                    Touch();
+                    Interlocked.Decrement(ref pending);
+                }
+            }
+        }
+
+        /// <summary>Waits until the loop is idle; false if it was still busy after the timeout.</summary>
+        public bool WaitIdle(TimeSpan timeout)
+        {
+            if (IsMainThread)
+            {
+                throw new InvalidOperationException("The main thread cannot wait for itself to become idle.");
+            }
+            var start = Stopwatch.GetTimestamp();
+            while (true)
+            {
+                var now = Stopwatch.GetTimestamp();
+                bool quiet = Volatile.Read(ref pending) == 0 && Volatile.Read(ref Busy) == 0
+                             && Stopwatch.GetElapsedTime(Interlocked.Read(ref lastActivity), now) >= Quiet;
+                if (quiet || Phone.ProcessEnded && Volatile.Read(ref pending) == 0)
+                {
+                    return true;
+                }
+                if (Stopwatch.GetElapsedTime(start, now) > timeout)
+                {
+                    Phone.Log("main loop still busy after " + timeout.TotalSeconds + " s");
+                    return false;
+                }
+                Thread.Sleep(10);
+            }
+        }
+    }
+
+    /// <summary>Counts HTTP requests in flight (HttpClient's diagnostic events), so that "idle" waits for answers.</summary>
+    sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    {
+        static int started;
+
+        public static void Start()
+        {
+            if (Interlocked.Exchange(ref started, 1) == 0)
+            {
+                DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
+            }
+        }
+
+        public void OnNext(DiagnosticListener listener)
+        {
+            if (listener.Name == "HttpHandlerDiagnosticListener")
+            {
+                listener.Subscribe(this, (name, a, b) => true);
+            }
+        }
+
+        public void OnNext(KeyValuePair<string, object> e)
+        {
+            if (e.Key == "System.Net.Http.HttpRequestOut.Start")
+            {
+                Interlocked.Increment(ref MainLoop.Busy);
+            }
+            else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
+            {
+                Interlocked.Decrement(ref MainLoop.Busy);
+                MainLoop.Activity();
+            }
+        }
+
+        public void OnCompleted()
+        {
+        }
+
+        public void OnError(Exception error)
+        {
+        }
+    }
+}

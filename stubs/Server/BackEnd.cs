@@ -2,10 +2,12 @@
 // API under /mobileapi/ and /qsrmobileapi/, its state seeded from seed.json.
 using System;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
@@ -39,10 +41,13 @@ namespace Server
                 await next();
             });
 
+            // Each route class (Routes/*.cs) maps its routes with a static Map(RouteGroupBuilder, State).
+            var maps = typeof(BackEnd).Assembly.GetTypes()
+                .Select(t => t.GetMethod("Map", new[] { typeof(RouteGroupBuilder), typeof(State) })).Where(m => m != null).ToList();
             foreach (var basePath in new[] { "/mobileapi", "/qsrmobileapi" })
             {
                 var api = app.MapGroup(basePath);
-                SignIn.Map(api, state);
+                maps.ForEach(map => map.Invoke(null, new object[] { api, state }));
             }
             app.Start();
             return app;

@@ -147,7 +147,7 @@ namespace Headless
             var root = Root;
             if (root == null) return;
             var size = Size;
-            root.IsPlatformEnabled = true;
+            Views.Attach(root, false);
             foreach (var flyout in visible.OfType<FlyoutPage>())
             {
                 var controller = (IFlyoutPageController)flyout;
@@ -157,6 +157,7 @@ namespace Headless
             root.Layout(new Rectangle(0, 0, size.Width, size.Height));
             foreach (var popup in Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack)
             {
+                Views.Attach(popup, false);
                 popup.Layout(new Rectangle(0, 0, size.Width, size.Height));
             }
         }

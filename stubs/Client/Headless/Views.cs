@@ -255,26 +255,24 @@ namespace Headless
         {
             var front = Front();
             if (front == null || !Phone.IsStarted) return;
-            if (front is ContentPage content && content.Content != null)
-            {
-                Attach(content.Content);
-            }
+            Attach(front, true);
         }
 
-        static void Attach(Element element)
+        /// <summary>Every view of the page has a renderer (IsPlatformEnabled, focus handling); shown lists send ItemAppearing.</summary>
+        internal static void Attach(Element element, bool shown)
         {
             if (element is VisualElement visual)
             {
                 Hook(visual);
-                if (!visual.IsVisible) return;
+                shown = shown && visual.IsVisible;
             }
-            if (element is ListView list)
+            if (element is ListView list && shown)
             {
                 SendAppearing(list);
             }
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())
             {
-                Attach(child);
+                Attach(child, shown);
             }
         }
 
@@ -314,6 +312,7 @@ namespace Headless
         /// <summary>Like a renderer, answers Focus() requests: input views get the keyboard, pickers open their dialog.</summary>
         static void Hook(VisualElement view)
         {
+            view.IsPlatformEnabled = true;
             if (hooked.TryGetValue(view, out _)) return;
             hooked.Add(view, null);
             ((IVisualElementController)view).FocusChangeRequested += (s, e) =>

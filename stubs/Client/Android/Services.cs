@@ -41,7 +41,7 @@ namespace Android.Support.V4.App
 
         public virtual bool OnStopCurrentWork() => true;
 
-        public IGenericWorkItem DequeueWork()
+        public virtual IGenericWorkItem DequeueWork()
         {
             lock (Work)
             {

@@ -88,12 +88,6 @@ namespace Headless
                     if (flyout.IsPresented) AddVisible(flyout.Flyout, into);
                     AddVisible(flyout.Detail, into);
                     break;
-                case TabbedPage tabbed:
-                    AddVisible(tabbed.CurrentPage, into);
-                    break;
-                case CarouselPage carousel:
-                    AddVisible(carousel.CurrentPage, into);
-                    break;
             }
         }
 

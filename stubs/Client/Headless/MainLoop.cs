@@ -13,7 +13,7 @@ namespace Headless
     {
         static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(150);
 
-        readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        readonly BlockingCollection<(Action Action, bool Always)> queue = new BlockingCollection<(Action, bool)>();
         readonly Thread thread;
         int pending;
         volatile bool stopped;
@@ -53,12 +53,16 @@ namespace Headless
             using (var done = new ManualResetEventSlim())
             {
                 Exception error = null;
-                Enqueue(() =>
+                Action wrapper = () =>
                 {
                     try { d(state); }
                     catch (Exception e) { error = e; }
                     finally { done.Set(); }
-                });
+                };
+                if (!Add(wrapper, true))
+                {
+                    wrapper();
+                }
                 done.Wait();
                 if (error != null) throw error;
             }
@@ -68,19 +72,26 @@ namespace Headless
 
         public void Enqueue(Action action)
         {
-            if (Phone.ProcessEnded)
+            if (!Phone.ProcessEnded)
             {
-                return;
+                Add(action, false);
             }
+        }
+
+        /// <summary>Queues the action; Always runs it even if the process ends or the loop stops before its turn.</summary>
+        bool Add(Action action, bool always)
+        {
             Interlocked.Increment(ref pending);
             Touch();
             try
             {
-                queue.Add(action);
+                queue.Add((action, always));
+                return true;
             }
             catch (InvalidOperationException)
             {
                 Interlocked.Decrement(ref pending);
+                return false;
             }
         }
 
@@ -97,14 +108,14 @@ namespace Headless
         void Run()
         {
             SetSynchronizationContext(this);
-            foreach (var action in queue.GetConsumingEnumerable())
+            foreach (var item in queue.GetConsumingEnumerable())
             {
                 try
                 {
-                    if (!Phone.ProcessEnded && !stopped)
+                    if (item.Always || !Phone.ProcessEnded && !stopped)
                     {
-                        action();
-                        Display.Sync();
+                        item.Action();
+                        if (!stopped) Display.Sync();
                     }
                 }
                 catch (Exception e)
@@ -175,7 +186,7 @@ namespace Headless
             }
             else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
             {
-                Interlocked.Decrement(ref MainLoop.Busy);
+                if (Interlocked.Decrement(ref MainLoop.Busy) < 0) Interlocked.Increment(ref MainLoop.Busy);
                 MainLoop.Activity();
             }
         }

@@ -54,7 +54,7 @@ namespace Headless
         /// <summary>The app's assembly (set by Launch).</summary>
         public static Assembly App { get; private set; }
 
-        /// <summary>From the app's AndroidManifest.xml when Launch finds it; may be set before Launch.</summary>
+        /// <summary>From the app's AndroidManifest.xml when Launch finds it; may be set before Launch (Use clears them).</summary>
         public static string PackageName { get; set; }
         public static string VersionName { get; set; }
         public static int VersionCode { get; set; }
@@ -112,17 +112,28 @@ namespace Headless
             started = false;
             Android.OS.StrictMode.Policy = null;
             ProcessEnded = false;
+            PackageName = VersionName = AppLabel = null;
+            VersionCode = 0;
             Metrics.WidthPixels = 1080;
             Metrics.HeightPixels = 1920;
             Headless.Display.Reset();
         }
 
-        /// <summary>Starts the app: the activity marked [Activity(MainLauncher = true)] gets OnCreate, OnStart, OnResume on the main thread.</summary>
+        /// <summary>
+        /// Starts the app as its launcher icon does: the activity marked [Activity(MainLauncher = true)] gets OnCreate,
+        /// OnStart, OnResume on the main thread (with the given intent, e.g. extras). Returns when the app is idle.
+        /// </summary>
         public static void Launch(Assembly app, Intent intent = null)
         {
             App = app;
             ReadManifest(app);
             Revive();
+            if (intent == null && CurrentActivity != null)
+            {
+                // The app's task exists: the launcher icon just brings it to the front.
+                RunUntilIdle();
+                return;
+            }
             var launcher = app.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             if (launcher == null)
             {
@@ -134,7 +145,7 @@ namespace Headless
             Run(() => StartOwnActivity(launcher, intent));
         }
 
-        /// <summary>Runs the action on the main thread and returns when the loop is idle.</summary>
+        /// <summary>Runs the action on the main thread and returns when the loop is idle (nothing runs once the process has ended).</summary>
         public static void Run(Action action)
         {
             if (Loop != null && Loop.IsMainThread)
@@ -142,7 +153,7 @@ namespace Headless
                 action();
                 return;
             }
-            Revive();
+            Loop = Loop ?? new MainLoop();
             Loop.Enqueue(action);
             RunUntilIdle();
         }
@@ -153,10 +164,10 @@ namespace Headless
             return Loop == null || Loop.WaitIdle(IdleTimeout);
         }
 
-        /// <summary>Queues an action on the main thread.</summary>
+        /// <summary>Queues an action on the main thread (dropped once the process has ended).</summary>
         public static void Post(Action action)
         {
-            Revive();
+            Loop = Loop ?? new MainLoop();
             Loop.Enqueue(action);
         }
 
@@ -202,6 +213,7 @@ namespace Headless
 
         internal static void Crash(Exception e)
         {
+            if (ProcessEnded) return;
             lock (Crashes) Crashes.Add(e);
             Log("FATAL EXCEPTION: " + e);
             Console.Error.WriteLine("app crashed: " + e);
@@ -257,9 +269,10 @@ namespace Headless
             return File.Exists(PermissionsFile) && File.ReadAllLines(PermissionsFile).Contains(permission);
         }
 
-        /// <summary>Grants runtime permissions as if the user had allowed them (like installing with all permissions granted).</summary>
+        /// <summary>Grants runtime permissions as if the user had allowed them; with none given, all of them (like installing with adb install -g).</summary>
         public static void Grant(params string[] permissions)
         {
+            if (permissions.Length == 0) permissions = DangerousPermissions.ToArray();
             var granted = File.Exists(PermissionsFile) ? File.ReadAllLines(PermissionsFile).ToList() : new List<string>();
             granted.AddRange(permissions.Where(p => !granted.Contains(p)));
             File.WriteAllLines(PermissionsFile, granted);
@@ -322,6 +335,7 @@ namespace Headless
         {
             if (intent.Component != null && typeof(Activity).IsAssignableFrom(intent.Component))
             {
+                Revive();
                 Post(() => StartOwnActivity(intent.Component, intent));
                 return;
             }
@@ -424,6 +438,10 @@ namespace Headless
                 Metrics.WidthPixels = Metrics.HeightPixels;
                 Metrics.HeightPixels = w;
                 Log("rotate: " + (wantLandscape ? "landscape" : "portrait"));
+                if (Xamarin.Forms.Forms.IsInitialized)
+                {
+                    Xamarin.Forms.Device.Info.CurrentOrientation = wantLandscape ? Xamarin.Forms.Internals.DeviceOrientation.Landscape : Xamarin.Forms.Internals.DeviceOrientation.Portrait;
+                }
                 activity?.OnConfigurationChanged(activity.Resources.Configuration);
                 Headless.Display.Relayout();
             });

@@ -274,6 +274,7 @@ namespace Headless
         {
             Touch(() =>
             {
+                Front();
                 var flyout = Display.VisiblePages.OfType<FlyoutPage>().LastOrDefault() ?? throw new ScreenException("no menu on this screen");
                 return () => flyout.IsPresented = true;
             });
@@ -291,7 +292,12 @@ namespace Headless
 
         // ---------------- finding ----------------
 
-        static Page Front() => Views.Front() ?? throw new ScreenException("no page on screen");
+        static Page Front()
+        {
+            var dialog = Phone.TopDialog;
+            if (dialog != null) throw new ScreenException("a dialog is in front: " + (dialog.Title ?? dialog.Message));
+            return Views.Front() ?? throw new ScreenException("no page on screen");
+        }
 
         /// <summary>Finds on the main thread what to do (or fails with a ScreenException), then does it there and waits until idle.</summary>
         static void Touch(Func<Action> find)

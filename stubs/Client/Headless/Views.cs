@@ -40,8 +40,6 @@ namespace Headless
             {
                 case NavigationPage navigation: return navigation.CurrentPage == null ? page : Leaf(navigation.CurrentPage);
                 case FlyoutPage flyout: return Leaf(flyout.IsPresented ? flyout.Flyout : flyout.Detail);
-                case TabbedPage tabbed: return tabbed.CurrentPage == null ? page : Leaf(tabbed.CurrentPage);
-                case CarouselPage carousel: return carousel.CurrentPage == null ? page : Leaf(carousel.CurrentPage);
                 default: return page;
             }
         }
@@ -49,6 +47,7 @@ namespace Headless
         /// <summary>The top popup, else the leaf of the page in front.</summary>
         internal static Page Front()
         {
+            if (!Phone.IsStarted) return null;
             var popups = Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack;
             if (popups.Count > 0) return popups[popups.Count - 1];
             var root = Display.Root;
@@ -146,12 +145,6 @@ namespace Headless
                 case ListView list:
                     WalkList(list, depth, nodes);
                     return;
-                case Slider slider:
-                    Add(nodes, slider, "slider", null, "Slider: " + slider.Value, depth, row);
-                    return;
-                case Stepper stepper:
-                    Add(nodes, stepper, "stepper", null, "Stepper: " + stepper.Value, depth, row);
-                    return;
             }
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())
             {
@@ -237,12 +230,6 @@ namespace Headless
                     if (viewCell.View == null) return "";
                     Walk(viewCell.View, depth, inner, row);
                     return string.Join(" | ", inner.Where(n => n.Line != null).Select(n => n.Kind == "label" ? n.Text : n.Line));
-                case TextCell text:
-                    return string.IsNullOrEmpty(text.Detail) ? text.Text : text.Text + " | " + text.Detail;
-                case SwitchCell toggle:
-                    return toggle.Text + " | Switch: " + (toggle.On ? "on" : "off");
-                case EntryCell entry:
-                    return entry.Label + " | \"" + entry.Text + "\"";
                 default:
                     return cell.BindingContext?.ToString();
             }

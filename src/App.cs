@@ -200,9 +200,15 @@ namespace DalviTec
         /// <summary>
         /// Marks the Chat menu item new while a group chat of the user has unread messages.
         /// </summary>
-        public static Task UpdateMenuIcon()
+        public static async Task UpdateMenuIcon()
         {
-            return Task.CompletedTask;
+            var result = await ServiceController.GetGroupChatList<ALGroupChatExistingModel>(Current?.MainPage);
+            var menuPage = (Current?.MainPage as RootPage)?.Master as MenuPage;
+            if (result.IsOK && result.Result?.response != null && menuPage != null)
+            {
+                menuPage.HasUnreadChat = result.Result.response.Any(g => g.unreadCount > 0);
+                menuPage.LoadMenuItem();
+            }
         }
     }
 }

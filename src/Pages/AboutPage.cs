@@ -153,6 +153,9 @@ namespace DalviTec.Pages
                 }
             };
 
+            // The rate row was built and wired above but never placed, so it could not be tapped.
+            content.Children.Add(new StackLayout { Orientation = StackOrientation.Horizontal, Children = { imgRate, lblRateApp } });
+
             Frame frameContent = new Frame
             {
                 Content = content,
@@ -441,7 +444,8 @@ namespace DalviTec.Pages
                 FeedbackModel feedback = new FeedbackModel
                 {
                     ClientID = Constant.ClientId,
-                    UnitID = (short)App.CurrentUnit.MemberID,
+                    // Without a unit (none loaded yet) the feedback goes with unit 0 instead of failing.
+                    UnitID = (short)(App.CurrentUnit?.MemberID ?? 0),
                     Email = entryEmail.Text,
                     Message = editorMessage.Text,
                 };

@@ -18,6 +18,10 @@ namespace DalviTec.Pages
         public Picker PickerUnit;
         public List<UnitModel> ListUnits = new List<UnitModel>();
         public List<UserMessageModel> ListUserMessages = new List<UserMessageModel>();
+        /// <summary>
+        /// Set by App.UpdateMenuIcon: a group chat of the user has unread messages.
+        /// </summary>
+        public bool HasUnreadChat;
 
         public MenuPage()
         {
@@ -29,6 +33,11 @@ namespace DalviTec.Pages
                 Title = "Unit",
                 TextColor = Color.White
             };
+            // The employees cached for the old unit are dropped when another unit is picked.
+            PickerUnit.SelectedIndexChanged += (sender, e) => App.listEmployee = null;
+            // A new menu has no units yet: the first page then loads them (App.UpdateUnitList) into
+            // this picker, even when a unit is left from an earlier main page.
+            App.CurrentUnit = null;
 
             ListViewMenu = new ListView
             {
@@ -101,7 +110,7 @@ namespace DalviTec.Pages
                     IsNew = ListUserMessages.Any(m => !App.listMessageRead.Contains(m.UserMessageID))
                 },
                 new RosterOptionItem { Title = "Roster" },
-                new ChatOptionItem { Title = "Chat" },
+                new ChatOptionItem { Title = "Chat", IsNew = HasUnreadChat },
                 new ReportOptionItem { Title = "Reports" },
                 new LogListOptionItem { Title = "LogBook" },
                 new EmployeesOptionItem { Title = "Employees" },

@@ -179,6 +179,8 @@ namespace DalviTec.Pages
                 {
                     option.Selected = true;
                     previousItem = option;
+                    // A new screen replaces any redirected page, so the next unit change rebuilds it.
+                    isRedirected = false;
                     Detail = new NavigationPage(PageForOption(option))
                     {
                         BarTextColor = Color.White

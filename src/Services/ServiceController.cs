@@ -107,6 +107,14 @@ namespace DalviTec.Services
             return Get<T>(caller, null);
         }
 
+        /// <summary>
+        /// The group chats of the signed-in user, each with the user's unread count.
+        /// </summary>
+        public static Task<ServiceResult<T>> GetGroupChatList<T>(Page caller)
+        {
+            return Get<T>(caller, null);
+        }
+
         public static Task<ServiceResult<T>> GetLaborForecast<T>(Page caller, short unitID, string from, string to)
         {
             return Get<T>(caller, new { unitID, from, to });

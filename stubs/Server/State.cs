@@ -41,6 +41,7 @@ namespace Server
         public List<Session> Sessions = new List<Session>();
         public List<JObject> ErrorLog = new List<JObject>();
         public List<JObject> PushTokens = new List<JObject>();
+        public List<JObject> Feedback = new List<JObject>();
 
         static readonly JsonSerializerSettings settings = new JsonSerializerSettings { Converters = { new DayOffsetConverter() } };
 
@@ -148,7 +149,8 @@ namespace Server
 
     public class Forecast { public short UnitID; public DateTime BusinessDate; public double ForeCastSales; }
 
-    public class ChatGroup { public int id; public string name; public short UnitID; public List<int> Members; }
+    /// <summary>A group chat of a unit; Unread: the count of unread messages per chat user (username).</summary>
+    public class ChatGroup { public int id; public string name; public short UnitID; public List<int> Members; public Dictionary<string, int> Unread = new Dictionary<string, int>(); }
 
     /// <summary>Reads seed dates given as day offsets from today ("-1", "+2 14:30"); any other date as usual.</summary>
     class DayOffsetConverter : JsonConverter

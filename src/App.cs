@@ -135,7 +135,10 @@ namespace DalviTec
 
         public void ShowMainPage()
         {
-            countLoginTimes++;
+            // Counted apart, since RosterPage moves countLoginTimes on once it has asked for feedback.
+            var signIns = CrossSettings.Current.GetValueOrDefault<int>("signIns_key", 0) + 1;
+            CrossSettings.Current.AddOrUpdateValue<int>("signIns_key", signIns);
+            countLoginTimes = signIns;
             MainPage = new RootPage();
         }
 

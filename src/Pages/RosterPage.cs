@@ -246,9 +246,8 @@ namespace DalviTec.Pages
             btnPrevious.Clicked += (s, e) =>
             {
                 // Day arithmetic starts from currentDate rather than the picker, so both move
-                // together through SetDate.
+                // together through SetDate. The new date raises DateSelected, whose handler reloads.
                 SetDate(currentDate.AddDays(-1));
-                OnAppearing();
             };
 
             var btnNext = new Button
@@ -261,7 +260,6 @@ namespace DalviTec.Pages
             btnNext.Clicked += (s, e) =>
             {
                 SetDate(currentDate.AddDays(+1));
-                OnAppearing();
             };
 
             layoutMain.Children.Add(new StackLayout
@@ -670,12 +668,11 @@ namespace DalviTec.Pages
                         {
                             var f = forecastModelList[0];
 
-                            // The ratio is rounded to two decimals before multiplying by 100, so
-                            // the percentage is a whole number. For example, 1234 / 5000 = 0.2468
-                            // rounds to 0.25 and is shown as 25%.
+                            // The ratio is multiplied by 100 before rounding, so the percentage
+                            // is a whole number. For example, 1234 / 5000 = 0.2468 is shown as 25%.
                             lblLaborData.Text = "Scheduled labor: $"
                                         + Math.Round(f.ScheduledTotalDollars, 2).ToString() + "  "
-                                        + (Math.Round((f.ScheduledTotalDollars / f.ForeCastSales), 2) * 100).ToString() + "%  "
+                                        + Math.Round(f.ScheduledTotalDollars / f.ForeCastSales * 100).ToString() + "%  "
                                         + Math.Round(f.ScheduledTotalHours, 2).ToString() + " hrs";
                             lblSalesForecast.Text = "Sales forecast: $" + Math.Round(f.ForeCastSales, 2).ToString();
                         }

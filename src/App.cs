@@ -71,13 +71,9 @@ namespace DalviTec
         }
 
         /// <summary>
-        /// Sign-ins on this device; kept across starts.
+        /// The number of this sign-in; RosterPage moves it on once it has asked for feedback.
         /// </summary>
-        public static int countLoginTimes
-        {
-            get { return CrossSettings.Current.GetValueOrDefault<int>("countLoginTimes_key", 0); }
-            set { CrossSettings.Current.AddOrUpdateValue<int>("countLoginTimes_key", value); }
-        }
+        public static int countLoginTimes;
 
         static App()
         {
@@ -135,7 +131,7 @@ namespace DalviTec
 
         public void ShowMainPage()
         {
-            // Counted apart, since RosterPage moves countLoginTimes on once it has asked for feedback.
+            // Sign-ins on this device are kept across starts.
             var signIns = CrossSettings.Current.GetValueOrDefault<int>("signIns_key", 0) + 1;
             CrossSettings.Current.AddOrUpdateValue<int>("signIns_key", signIns);
             countLoginTimes = signIns;

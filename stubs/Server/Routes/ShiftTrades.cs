@@ -29,7 +29,11 @@ namespace Server
             manager.MapPost("postapproveshifttrade", async (HttpRequest request) => Decide(state, await State.Body<JObject>(request), "Approved"));
             manager.MapPost("postrejectshifttrade", async (HttpRequest request) => Decide(state, await State.Body<JObject>(request), "Rejected"));
 
-            // TEMPORARY copies of the Roster area's routes, until Routes/Roster.cs lands: remove on rebase.
+            // TEMPORARY copies of the Roster area's routes, mapped only while Routes/Roster.cs has not landed: remove then.
+            if (typeof(State).Assembly.GetType("Server.Roster") != null)
+            {
+                return;
+            }
             manager.MapGet("getcalendarsetting", (HttpContext context) =>
                 State.Json(state.Companies.First(c => c.CompanyID == state.SessionOf(context).CompanyID).CalendarSetting));
             manager.MapGet("getcalendarevents", (short unitID, string from, string to) =>

@@ -28,28 +28,6 @@ namespace Server
             });
             manager.MapPost("postapproveshifttrade", async (HttpRequest request) => Decide(state, await State.Body<JObject>(request), "Approved"));
             manager.MapPost("postrejectshifttrade", async (HttpRequest request) => Decide(state, await State.Body<JObject>(request), "Rejected"));
-
-            // TEMPORARY copies of the Roster area's routes, mapped only while Routes/Roster.cs has not landed: remove then.
-            if (typeof(State).Assembly.GetType("Server.Roster") != null)
-            {
-                return;
-            }
-            manager.MapGet("getcalendarsetting", (HttpContext context) =>
-                State.Json(state.Companies.First(c => c.CompanyID == state.SessionOf(context).CompanyID).CalendarSetting));
-            manager.MapGet("getcalendarevents", (short unitID, string from, string to) =>
-            {
-                DateTime Day(string d) => DateTime.ParseExact(d, "MM-dd-yyyy", System.Globalization.CultureInfo.InvariantCulture);
-                return State.Json(state.CalendarEvents.Where(e => e.UnitID == unitID && e.StartDateTime < Day(to).AddDays(1) && e.EndDateTime >= Day(from)).ToList());
-            });
-            manager.MapGet("getemployeeworkingondate", (int unitID, string date) =>
-            {
-                var day = DateTime.ParseExact(date, "MM-dd-yyyy", System.Globalization.CultureInfo.InvariantCulture);
-                return State.Json(state.Shifts.Where(s => s.UnitID == unitID && s.StartTime.Date == day).Select(s => new
-                {
-                    EmployeeName = state.Employees.Where(e => e.EmployeeID == s.EmployeeID).Select(e => e.FirstName + " " + e.LastName).FirstOrDefault() ?? "Unassigned",
-                    s.StartTime, s.EndTime, s.JobID, state.Jobs.First(j => j.JobID == s.JobID).JobName, s.IsWorking, s.ShiftCost
-                }).ToList());
-            });
         }
 
         /// <summary>Marks the pending trade the model names; an approved one gives its shift to the requesting employee.

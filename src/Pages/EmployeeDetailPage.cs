@@ -476,6 +476,7 @@ namespace DalviTec.Pages
                     Children =
                     {
                         imgAvailable,
+                        imgTerminate,
                     }
                 }, 1, 0);
 

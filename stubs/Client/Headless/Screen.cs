@@ -97,9 +97,13 @@ namespace Headless
 
         // ---------------- touches ----------------
 
-        /// <summary>Taps what shows this text: a dialog button or item, a toolbar item, a button, a view with a tap gesture, or a list row.</summary>
+        /// <summary>Taps what shows this text: a dialog button or item, a toolbar item, a button, a view with a tap gesture, or a list row.
+        /// "TEXT #2" taps the second of the views that show the same text.</summary>
         public static void Tap(string text)
         {
+            var nth = System.Text.RegularExpressions.Regex.Match(text, @"^(.*) #(\d+)$");
+            var order = nth.Success ? int.Parse(nth.Groups[2].Value) : 1;
+            text = nth.Success ? nth.Groups[1].Value : text;
             Touch(() =>
             {
                 var dialog = Phone.TopDialog;
@@ -127,6 +131,11 @@ namespace Headless
                     if (node.Kind == "row" && node.Text != null) candidates.Add((node.Text, TapRow(node), true));
                 }
                 var found = Match(candidates, c => c.Text, text);
+                for (int i = 1; i < order && found.Act != null; i++)
+                {
+                    candidates.Remove(found);
+                    found = Match(candidates, c => c.Text, text);
+                }
                 if (found.Act == null) throw new ScreenException("nothing to tap shows \"" + text + "\"");
                 if (!found.Enabled) throw new ScreenException("\"" + found.Text + "\" is disabled");
                 return found.Act;

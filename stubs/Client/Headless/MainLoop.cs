@@ -2,6 +2,7 @@
 // code and every await continuation runs. Idle = nothing queued or running, no HTTP request or background work in
 // flight, for a short quiet period.
 using System;
+using System.Globalization;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -24,6 +25,8 @@ namespace Headless
 
         public MainLoop()
         {
+            // The phone's locale: a US phone.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-US");
             thread = new Thread(Run) { IsBackground = true, Name = "main" };
             thread.Start();
             HttpWatch.Start();

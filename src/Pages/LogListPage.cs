@@ -520,9 +520,10 @@ namespace DalviTec.Pages
         async void loadMoreLog(DateTime fromDate, DateTime toDate, DateTime ScrollToDate) {
             var result = await ServiceController.GetLogBook<List<LogBookModel>>(this, (Int16)App.CurrentUnit.MemberID, fromDate.ToString("MM-dd-yyyy"), toDate.ToString("MM-dd-yyyy"));
             if (result.IsOK) {
-                // This local list shadows the field. Days loaded here never reach the field
-                // listLog, which holds only the last loadListLog window.
+                // This local list shadows the field; its days are added to the field listLog too, so
+                // that the view switch, which rebuilds from the field, keeps them.
                 List<LogBookModel> listLog = result.Result != null ? result.Result : new List<LogBookModel>();
+                this.listLog.AddRange(listLog);
 
                 foreach (var item in listLog)
                     item.Template = listTemplate;

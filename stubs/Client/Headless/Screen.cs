@@ -299,6 +299,17 @@ namespace Headless
             });
         }
 
+        /// <summary>Pulls down the lists on screen that can be pulled to refresh (their Refreshing and RefreshCommand).</summary>
+        public static void Refresh()
+        {
+            Touch(() =>
+            {
+                var lists = Views.Collect(Front()).Where(n => n.List != null && n.List.IsPullToRefreshEnabled).Select(n => n.List).Distinct().ToList();
+                if (lists.Count == 0) throw new ScreenException("nothing to pull to refresh on screen");
+                return () => lists.ForEach(list => ((IListViewController)list).SendRefreshing());
+            });
+        }
+
         // ---------------- finding ----------------
 
         static Page Front()

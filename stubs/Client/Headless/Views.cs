@@ -189,9 +189,13 @@ namespace Headless
                 for (int g = 0; g < items.Count; g++)
                 {
                     var group = items.GetGroup(g);
-                    var title = CellText(group.HeaderContent, depth + 1, new List<Node>(), null);
+                    var header = new List<Node>();
+                    var title = CellText(group.HeaderContent, depth + 1, header, null);
                     if (string.IsNullOrEmpty(title)) title = controller.GetDisplayTextFromGroup(group.BindingContext);
                     nodes.Add(new Node { Element = list, Kind = "group", Text = title, Line = "# " + title, Depth = depth + 1 });
+                    // The header's own views (e.g. a tappable image) can be touched; its line says what they show.
+                    header.ForEach(n => n.Line = null);
+                    nodes.AddRange(header);
                     for (int i = 0; i < group.Count; i++)
                     {
                         AddRow(list, g, i, group[i], depth, nodes);
@@ -269,7 +273,8 @@ namespace Headless
             var seen = appeared.GetOrCreateValue(list);
             var height = list.Height > 0 ? list.Height : Display.Size.Height;
             double used = 0;
-            foreach (var cell in Rows(list))
+            // A scroll to the end reaches the rows there now, not those its ItemAppearing handlers add.
+            foreach (var cell in all ? Rows(list).ToList() : Rows(list))
             {
                 if (!all && used >= height) break;
                 used += list.RowHeight > 0 ? list.RowHeight : cell != null && cell.Height > 0 ? cell.Height : 48;

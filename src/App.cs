@@ -129,12 +129,18 @@ namespace DalviTec
             return string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<T>(json);
         }
 
+        /// <summary>
+        /// A new session starts without the last one's unit and employees (pages of the old one may
+        /// still be loading with them).
+        /// </summary>
         public void ShowMainPage()
         {
             // Sign-ins on this device are kept across starts.
             var signIns = CrossSettings.Current.GetValueOrDefault<int>("signIns_key", 0) + 1;
             CrossSettings.Current.AddOrUpdateValue<int>("signIns_key", signIns);
             countLoginTimes = signIns;
+            CurrentUnit = null;
+            listEmployee = null;
             MainPage = new RootPage();
         }
 
@@ -149,13 +155,11 @@ namespace DalviTec
         }
 
         /// <summary>
-        /// Drops the stored token and the unit; the username stays for the next sign-in.
+        /// Drops the stored token; the username stays for the next sign-in.
         /// </summary>
         public void Logout(bool showUpdatePopup)
         {
             UserToken = null;
-            CurrentUnit = null;
-            listEmployee = null;
             CrossSecureStorage.Current.SetValue("token", "");
             Xamarin.Essentials.SecureStorage.Remove("token");
             MainPage = new LoginPage(showUpdatePopup);

@@ -339,7 +339,17 @@ namespace Android.App
 
         public Intent Intent { get; set; }
         public Android.Views.Window Window { get; } = new Android.Views.Window();
-        public ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
+        ScreenOrientation requestedOrientation = ScreenOrientation.Unspecified;
+
+        public ScreenOrientation RequestedOrientation
+        {
+            get { return requestedOrientation; }
+            set
+            {
+                requestedOrientation = value;
+                Phone.Orient(this, value);
+            }
+        }
         public bool IsFinishing => finishing;
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }

@@ -143,7 +143,8 @@ namespace Headless
                 var now = Stopwatch.GetTimestamp();
                 bool quiet = Volatile.Read(ref pending) == 0 && Volatile.Read(ref Busy) == 0
                              && Stopwatch.GetElapsedTime(Interlocked.Read(ref lastActivity), now) >= Quiet;
-                if (quiet || Phone.ProcessEnded && Volatile.Read(ref pending) == 0)
+                // Also after the process ended: requests it had sent still reach the server.
+                if (quiet)
                 {
                     return true;
                 }

@@ -211,12 +211,14 @@ namespace Headless
             Headless.Display.Reset();
         }
 
+        /// <summary>As on Xamarin.Android, the app's AppDomain.UnhandledException handlers run before the process ends.</summary>
         internal static void Crash(Exception e)
         {
             if (ProcessEnded) return;
             lock (Crashes) Crashes.Add(e);
             Log("FATAL EXCEPTION: " + e);
             Console.Error.WriteLine("app crashed: " + e);
+            System.Runtime.ExceptionServices.ExceptionHandling.RaiseAppDomainUnhandledExceptionEvent(e);
             EndProcess("crashed");
         }
 
@@ -434,17 +436,36 @@ namespace Headless
                     Log("rotate: the activity keeps its fixed orientation " + locked);
                     return;
                 }
-                var w = Metrics.WidthPixels;
-                Metrics.WidthPixels = Metrics.HeightPixels;
-                Metrics.HeightPixels = w;
-                Log("rotate: " + (wantLandscape ? "landscape" : "portrait"));
-                if (Xamarin.Forms.Forms.IsInitialized)
-                {
-                    Xamarin.Forms.Device.Info.CurrentOrientation = wantLandscape ? Xamarin.Forms.Internals.DeviceOrientation.Landscape : Xamarin.Forms.Internals.DeviceOrientation.Portrait;
-                }
-                activity?.OnConfigurationChanged(activity.Resources.Configuration);
-                Headless.Display.Relayout();
+                Turn(activity);
             });
+        }
+
+        static void Turn(Activity activity)
+        {
+            var w = Metrics.WidthPixels;
+            Metrics.WidthPixels = Metrics.HeightPixels;
+            Metrics.HeightPixels = w;
+            var landscape = w < Metrics.WidthPixels;
+            Log("rotate: " + (landscape ? "landscape" : "portrait"));
+            if (Xamarin.Forms.Forms.IsInitialized)
+            {
+                Xamarin.Forms.Device.Info.CurrentOrientation = landscape ? Xamarin.Forms.Internals.DeviceOrientation.Landscape : Xamarin.Forms.Internals.DeviceOrientation.Portrait;
+            }
+            activity?.OnConfigurationChanged(activity.Resources.Configuration);
+            Headless.Display.Relayout();
+        }
+
+        /// <summary>An activity in front fixes an orientation the display is not in: the display turns to it.</summary>
+        internal static void Orient(Activity activity, Android.Content.PM.ScreenOrientation wanted)
+        {
+            var landscape = Metrics.WidthPixels > Metrics.HeightPixels;
+            if (wanted == Android.Content.PM.ScreenOrientation.Portrait && landscape || wanted == Android.Content.PM.ScreenOrientation.Landscape && !landscape)
+            {
+                Post(() =>
+                {
+                    if (CurrentActivity == activity) Turn(activity);
+                });
+            }
         }
 
         /// <summary>The Back key.</summary>

@@ -10,6 +10,14 @@ namespace DalviTec.Tests
 {
     public class SignInTests : AppTest
     {
+        /// <summary>Back leaves the app (its activity finishes); the launcher icon then starts it anew.</summary>
+        static void Restart()
+        {
+            Screen.Back();
+            Assert.Null(Phone.CurrentActivity);
+            Launch();
+        }
+
         [Fact]
         public void SignInOpensTheMainPageAndTheNextStartKeepsTheSession()
         {
@@ -17,7 +25,7 @@ namespace DalviTec.Tests
             Assert.Equal("Roster - Downtown", Screen.Title);
             Assert.Contains(State.Sessions, s => s.AccessToken == App.UserToken.AccessToken && s.CompanyID == 1);
 
-            Launch();
+            Restart();
             Assert.Equal("Roster - Downtown", Screen.Title);
         }
 
@@ -95,7 +103,7 @@ namespace DalviTec.Tests
             Assert.Contains("Username: \"manager\"", Screen.Render());
             Assert.Equal("", CrossSecureStorage.Current.GetValue("token"));
 
-            Launch();
+            Restart();
             Assert.Equal("Login", Screen.Title);
         }
 
@@ -131,7 +139,7 @@ namespace DalviTec.Tests
             State.MinimumAppVersion = "3.0";
             try
             {
-                Launch();
+                Restart();
                 Assert.Equal("Update Available", Screen.Dialog.Title);
                 Screen.Answer("Update");
             }

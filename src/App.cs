@@ -50,10 +50,11 @@ namespace DalviTec
         public static int previousScheduleNotificationID;
         public static List<ManagerEmployeeModel> listEmployee;
         public static bool AllowChat;
-        public static string AppLozicAppID;
+        // The chat application and the user's name come with the session's token.
+        public static string AppLozicAppID => UserToken?.AppLozicAppID;
         public static string AppLozicDeviceKey;
         public static string AppLozicUserAuthorization;
-        public static string userFullName;
+        public static string userFullName => UserToken?.UserFullName;
 
         public static string DeviceID
         {

@@ -32,6 +32,12 @@ namespace DalviTec.Models
         [JsonProperty("as:servername")]
         public string ServerName { get; set; }
 
+        [JsonProperty("as:userfullname")]
+        public string UserFullName { get; set; }
+
+        [JsonProperty("as:applozicappid")]
+        public string AppLozicAppID { get; set; }
+
         /// <summary>
         /// Compares against UtcNow with no margin, so ExpiresTime must hold a UTC value for this to
         /// be correct.

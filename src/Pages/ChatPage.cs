@@ -161,7 +161,7 @@ namespace DalviTec.Pages
                 {
                     byte[] token = Convert.FromBase64String(App.AppLozicUserAuthorization);
                     string[] user = System.Text.Encoding.UTF8.GetString(token).Split(':');
-                    if (user.Length > 0)
+                    if (user.Length > 1)
                     {
                         App.AppLozicDeviceKey = user[1];
                         CrossSecureStorage.Current.SetValue("ALUserDeviceKey_" + Settings.Username, App.AppLozicDeviceKey);

@@ -18,7 +18,7 @@ namespace Server
 {
     public class State
     {
-        public string ClientId, DatabaseServerName, MinimumAppVersion;
+        public string ClientId, DatabaseServerName, MinimumAppVersion, ChatAppID;
         public int TokenMinutes;
         public List<Company> Companies;
         public List<User> Users;
@@ -42,6 +42,8 @@ namespace Server
         public List<JObject> ErrorLog = new List<JObject>();
         public List<JObject> PushTokens = new List<JObject>();
         public List<JObject> Feedback = new List<JObject>();
+        public List<ChatUser> ChatUsers = new List<ChatUser>();
+        public List<JObject> ChatNotificationSettings = new List<JObject>();
 
         static readonly JsonSerializerSettings settings = new JsonSerializerSettings { Converters = { new DayOffsetConverter() } };
 
@@ -151,6 +153,9 @@ namespace Server
 
     /// <summary>A group chat of a unit; Unread: the count of unread messages per chat user (username).</summary>
     public class ChatGroup { public int id; public string name; public short UnitID; public List<int> Members; public Dictionary<string, int> Unread = new Dictionary<string, int>(); }
+
+    /// <summary>A chat user (userId: the username) with the device key of its last registration; Requests: its request token per unit.</summary>
+    public class ChatUser { public string userId, deviceKey, displayName; public Dictionary<int, string> Requests = new Dictionary<int, string>(); }
 
     /// <summary>Reads seed dates given as day offsets from today ("-1", "+2 14:30"); any other date as usual.</summary>
     class DayOffsetConverter : JsonConverter

@@ -49,7 +49,7 @@ namespace Headless
                 {
                     text.AppendLine(Header(front));
                     var toolbar = Toolbar(front);
-                    if (toolbar.Count > 0) text.AppendLine("toolbar: " + string.Join(" ", toolbar.Select(t => "[ " + t.Text + " ]")));
+                    if (toolbar.Count > 0) text.AppendLine("toolbar: " + string.Join(" ", toolbar.Select(t => "[ " + ToolbarText(t) + " ]")));
                     text.AppendLine(new string('-', 40));
                 }
                 foreach (var node in Views.Collect(front).Where(n => n.Line != null))
@@ -95,6 +95,9 @@ namespace Headless
             return items;
         }
 
+        /// <summary>A toolbar item shows its text, or else its icon by file name.</summary>
+        static string ToolbarText(ToolbarItem item) => string.IsNullOrEmpty(item.Text) ? Views.FileName(item.IconImageSource) : item.Text;
+
         // ---------------- touches ----------------
 
         /// <summary>Taps what shows this text: a dialog button or item, a toolbar item, a button, a view with a tap gesture, or a list row.
@@ -120,7 +123,7 @@ namespace Headless
                     foreach (var item in Toolbar(front))
                     {
                         var toolbarItem = item;
-                        candidates.Add((item.Text, () => ((IMenuItemController)toolbarItem).Activate(), ((IMenuItemController)toolbarItem).IsEnabled));
+                        candidates.Add((ToolbarText(item), () => ((IMenuItemController)toolbarItem).Activate(), ((IMenuItemController)toolbarItem).IsEnabled));
                     }
                 }
                 foreach (var node in Views.Collect(front))

@@ -157,7 +157,7 @@ namespace Headless
             return (string.IsNullOrEmpty(placeholder) ? "" : placeholder + ": ") + "\"" + (text ?? "") + "\"";
         }
 
-        static string FileName(ImageSource source)
+        internal static string FileName(ImageSource source)
         {
             return source is FileImageSource file ? file.File : source is UriImageSource uri ? uri.Uri?.ToString() : source == null ? "" : "(image)";
         }
@@ -307,6 +307,16 @@ namespace Headless
             view.IsPlatformEnabled = true;
             if (hooked.TryGetValue(view, out _)) return;
             hooked.Add(view, null);
+            if (view is WebView web)
+            {
+                // The device runs no JavaScript (and loads no web pages): a script fails, and Android's WebView
+                // answers a script that fails with "null". Eval, which wants no answer, does nothing.
+                ((IWebViewController)web).EvaluateJavaScriptRequested += script =>
+                {
+                    Phone.Log("WebView: no script engine to run " + script);
+                    return System.Threading.Tasks.Task.FromResult("null");
+                };
+            }
             ((IVisualElementController)view).FocusChangeRequested += (s, e) =>
             {
                 if (e.Focus) e.Result = Focus(view);

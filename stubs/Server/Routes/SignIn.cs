@@ -113,6 +113,7 @@ namespace Server
                 session.RefreshToken = Guid.NewGuid().ToString("N");
                 state.Sessions.Add(session);
             }
+            var person = state.Users.First(u => u.Username == session.Username);
             return State.Json(new Dictionary<string, object>
             {
                 ["access_token"] = session.AccessToken,
@@ -122,7 +123,10 @@ namespace Server
                 ["as:client_id"] = state.ClientId,
                 [".issued"] = session.Issued,
                 [".expires"] = session.Expires,
-                ["as:servername"] = session.ServerName
+                ["as:servername"] = session.ServerName,
+                // The session's user, for the chat: the display name and the company's chat application.
+                ["as:userfullname"] = person.FirstName + " " + person.LastName,
+                ["as:applozicappid"] = state.ChatAppID
             });
         }
 

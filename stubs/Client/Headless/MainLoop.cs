@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using System.Threading;
 
 namespace Headless
@@ -161,46 +162,44 @@ namespace Headless
         }
     }
 
-    /// <summary>Counts HTTP requests in flight (HttpClient's diagnostic events), so that "idle" waits for answers.</summary>
-    sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    /// <summary>
+    /// Counts HTTP requests in flight through HttpClient's own events: a request stops once its answer has been read,
+    /// just before the awaiting code is resumed, so that "idle" waits for answers.
+    /// </summary>
+    sealed class HttpWatch : EventListener
     {
-        static int started;
+        static HttpWatch watch;
 
         public static void Start()
         {
-            if (Interlocked.Exchange(ref started, 1) == 0)
+            if (Interlocked.CompareExchange(ref watch, new HttpWatch(), null) == null)
             {
-                DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
+                foreach (var source in EventSource.GetSources())
+                {
+                    watch.OnEventSourceCreated(source);
+                }
             }
         }
 
-        public void OnNext(DiagnosticListener listener)
+        protected override void OnEventSourceCreated(EventSource source)
         {
-            if (listener.Name == "HttpHandlerDiagnosticListener")
+            if (source.Name == "System.Net.Http" && watch != null)
             {
-                listener.Subscribe(this, (name, a, b) => true);
+                EnableEvents(source, EventLevel.Informational);
             }
         }
 
-        public void OnNext(KeyValuePair<string, object> e)
+        protected override void OnEventWritten(EventWrittenEventArgs e)
         {
-            if (e.Key == "System.Net.Http.HttpRequestOut.Start")
+            if (e.EventName == "RequestStart")
             {
                 Interlocked.Increment(ref MainLoop.Busy);
             }
-            else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
+            else if (e.EventName == "RequestStop")
             {
                 if (Interlocked.Decrement(ref MainLoop.Busy) < 0) Interlocked.Increment(ref MainLoop.Busy);
                 MainLoop.Activity();
             }
-        }
-
-        public void OnCompleted()
-        {
-        }
-
-        public void OnError(Exception error)
-        {
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Launcher
 {
     static class Program
     {
-        const string Help = "commands: tap TEXT | type FIELD TEXT | pick PICKER ITEM | toggle TEXT | date FIELD yyyy-MM-dd | answer BUTTON | back | menu | scroll | refresh | screen | launch | notifications | open N | push JSON | newtoken | boot | rotate | quit\n"
+        const string Help = "commands: tap TEXT | type FIELD TEXT | pick PICKER ITEM | toggle TEXT | date FIELD yyyy-MM-dd | time FIELD HH:mm | answer BUTTON | back | menu | scroll | refresh | screen | launch | notifications | open N | push JSON | newtoken | boot | rotate | quit\n"
                             + "(a FIELD, PICKER or TEXT with spaces goes in double quotes; \\n at the end of typed text presses Enter)";
 
         static int Main()
@@ -44,6 +44,9 @@ namespace Launcher
                             break;
                         case "date":
                             Screen.Date(words[1], DateTime.ParseExact(words[2], "yyyy-MM-dd", CultureInfo.InvariantCulture));
+                            break;
+                        case "time":
+                            Screen.Time(words[1], TimeSpan.Parse(words[2], CultureInfo.InvariantCulture));
                             break;
                         case "answer":
                             Screen.Answer(Rest(line, 1));

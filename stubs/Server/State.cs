@@ -80,7 +80,7 @@ namespace Server
     public class Unit
     {
         public int MemberID; public string MemberName, MemberType, ParentsList;
-        public bool ChatSetting, EmployeeAvailabilitySetting;
+        public bool ChatSetting;
         public DateTime EarliestAllowedRequestOffDate; public short MaximumRequestOffDays;
         public List<BlockedDate> BlockedDates;
         public Privilege Disable;
@@ -128,7 +128,8 @@ namespace Server
     /// <summary>An EmployeeAvailabilityModel row (DOW "SUN".."SAT"; all day is 04:00-03:59).</summary>
     public class Availability { public int EmployeeID; public string DOW, Available, Comments; public TimeSpan StartTime, EndTime; }
 
-    public class AvailabilityRequest { public int EmployeeID; public DateTime RequestedAt; public string ManagerComment; public List<Availability> AvailabilityListModel; }
+    /// <summary>A change of availability an employee asked for; Approved null while it waits for the manager.</summary>
+    public class AvailabilityRequest { public int EmployeeID; public DateTime RequestedAt; public string ManagerComment; public bool? Approved; public List<Availability> AvailabilityListModel; }
 
     public class RequestToWork { public int EmployeeID; public short UnitID; public DateTime RequestedDate, SentDate; public string MsgBody; }
 

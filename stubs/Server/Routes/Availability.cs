@@ -90,9 +90,12 @@ namespace Server
 
             manager.MapGet("getavailabilityfilllist", (int unitID, HttpContext context) =>
             {
-                var first = TimeSpan.FromHours(Company(state, context).FirstHourOfBusinessDay);
-                return State.Json(new[] { "Available between...", "Available all day", "Unavailable between...", "Unavailable all day" }.Select((d, i) =>
-                    new { SortOrder = i.ToString(), Description = d, StartTime = first.ToString(), EndTime = (i % 2 == 1 ? first.Add(TimeSpan.FromMinutes(-1)) : first).ToString() }));
+                // An all-day option ends a minute before the business day starts again.
+                var first = Company(state, context).FirstHourOfBusinessDay * 60;
+                return State.Json(new[] { "Available between...", "Available all day", "Unavailable between...", "Unavailable all day" }.Select((d, i) => new
+                {
+                    SortOrder = i.ToString(), Description = d, StartTime = TimeSpan.FromMinutes(first).ToString(), EndTime = TimeSpan.FromMinutes(i % 2 == 1 ? (first + 1439) % 1440 : first).ToString()
+                }));
             });
 
             manager.MapGet("getemployeeavailabilitysetting", (int unitID, HttpContext context) =>

@@ -116,18 +116,6 @@ namespace Server
                 }
                 return State.Json(true);
             });
-
-            manager.MapGet("getemployeelist", (int unitID) =>
-            {
-                lock (state)
-                {
-                    return State.Json(state.Employees.Where(e => e.UnitID == unitID && !e.Terminated).Select(e => new
-                    {
-                        e.CompanyID, e.UnitID, e.EmployeeID, state.Jobs.FirstOrDefault(j => j.JobID == e.JobID)?.JobName, e.FirstName, e.LastName,
-                        EmployeeFullName = e.FirstName + " " + e.LastName, e.MgrApps_Notes, e.CellPhone
-                    }).ToList());
-                }
-            });
         }
 
         static Company Company(State state, HttpContext context) => state.Companies.First(c => c.CompanyID == state.SessionOf(context).CompanyID);

@@ -4,6 +4,8 @@ using Android.Content;
 
 namespace DalviTec.Droid
 {
+    [BroadcastReceiver(Enabled = true, Exported = true)]
+    [IntentFilter(new[] { "android.intent.action.BOOT_COMPLETED" })]
     internal class BootCompleteReceiver : BroadcastReceiver
     {
         public override void OnReceive(Context context, Intent intent)

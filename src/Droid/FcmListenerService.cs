@@ -116,8 +116,9 @@ namespace DalviTec.Droid
             intent.AddFlags(ActivityFlags.ClearTop);
             intent.PutExtra("redirectPage", redirectPage);
             intent.PutExtra("redirectParams", redirectParams);
-            // OneShot: the pending intent can be sent only once.
-            var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
+            // OneShot: the pending intent can be sent only once. The request code is the category's
+            // notification ID and the extras are updated, so a tap opens that category's latest page.
+            var pendingIntent = PendingIntent.GetActivity(this, notificationID, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
 
             Color color = CustomColor.lime_300;
             var notificationManager = (NotificationManager)GetSystemService("notification");

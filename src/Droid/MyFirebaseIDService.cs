@@ -15,7 +15,7 @@ namespace DalviTec.Droid
             var intent = new Intent(this, typeof(RegistrationIntentService));
             intent.AddFlags(ActivityFlags.IncludeStoppedPackages);
 
-            StartService(intent);
+            RegistrationIntentService.EnqueueWork(this, intent);
         }
     }
 }

@@ -17,7 +17,7 @@ namespace DalviTec.Droid
         {
             try
             {
-                return this.DequeueWork();
+                return base.DequeueWork();
             }
             catch (System.Security.SecurityException)
             {

@@ -58,6 +58,7 @@ namespace Server
                 }
                 return State.Json("Registered");
             });
+            api.MapGet("api/manager/pushtokens", () => { lock (state) return State.Json(state.PushTokens); });
             manager.MapGet("getunitlist", (HttpContext context) =>
                 State.Json(state.Companies.First(c => c.CompanyID == state.SessionOf(context).CompanyID).Units.Select(u => new { u.MemberID, u.MemberName, u.MemberType, u.ParentsList })));
             manager.MapGet("getusermessage", (HttpContext context) =>

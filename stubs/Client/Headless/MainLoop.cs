@@ -13,7 +13,7 @@ namespace Headless
 {
     sealed class MainLoop : SynchronizationContext
     {
-        static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(150);
+        static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(250);
 
         readonly BlockingCollection<(Action Action, bool Always)> queue = new BlockingCollection<(Action, bool)>();
         readonly Thread thread;

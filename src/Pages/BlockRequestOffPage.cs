@@ -274,8 +274,6 @@ namespace DalviTec.Pages
                 tagsGestureEarliestDate.Tapped += TapGestureEarliestDate_Tapped;
                 lblEarliestDate.GestureRecognizers.Add(tagsGestureEarliestDate);
                 layoutMain.Children.Add(gridEarliestDate);
-                // The grid is added to layoutMain twice with the same instance.
-                layoutMain.Children.Add(gridEarliestDate);
                 layoutMain.Children.Add(new StackLayout
                 {
                     Spacing = 0,

@@ -285,21 +285,23 @@ namespace DalviTec.Pages
                 {
                     item.SortBy = "Job Name";
                 }
+                // With the Pending filter on, only pending requests are regrouped, as in SortedList.
+                var listInput = btnPending.BackgroundColor == CustomColor.blue_400.ToFormsColor() ? listRequestOff.Where(em => em.Status == "Not yet approved").ToList() : listRequestOff;
                 IEnumerable<IGrouping<string, ManagerRequestOffModel>> sortedList = null;
                 if (pickerSortJob.SelectedIndex == 0)
                 {
-                    sortedList = listRequestOff.GroupBy(emp => emp.JobName);
+                    sortedList = listInput.GroupBy(emp => emp.JobName);
                 }
                 else
                 {
                     // Index 0 is "All". Any other index keeps only the single job named by that
                     // item.
-                    sortedList = listRequestOff.Where(emp => emp.JobName == pickerSortJob.Items[pickerSortJob.SelectedIndex]).GroupBy(emp => emp.JobName);
+                    sortedList = listInput.Where(emp => emp.JobName == pickerSortJob.Items[pickerSortJob.SelectedIndex]).GroupBy(emp => emp.JobName);
                 }
                 groupedRequestOff.Clear();
                 foreach (IGrouping<string, ManagerRequestOffModel> item in sortedList)
                 {
-                    groupedRequestOff.Add(new Grouping<string, ManagerRequestOffModel>(item.Key, item.OrderBy(i => i.requestedTime).ToList()));
+                    groupedRequestOff.Add(new Grouping<string, ManagerRequestOffModel>(item.Key, item.OrderBy(i => i.requestedTime.SafeDateTime(DateTime.MinValue)).ToList()));
                 }
 
             }
@@ -356,7 +358,7 @@ namespace DalviTec.Pages
                 {
                     // Within an employee, requests are ordered by StartTime, with requestedTime
                     // breaking ties.
-                    groupedRequestOff.Add(new Grouping<string, ManagerRequestOffModel>(item.Key, item.OrderBy(i => i.StartTime).ThenBy(i => i.requestedTime).ToList()));
+                    groupedRequestOff.Add(new Grouping<string, ManagerRequestOffModel>(item.Key, item.OrderBy(i => i.StartTime).ThenBy(i => i.requestedTime.SafeDateTime(DateTime.MinValue)).ToList()));
                 }
                 lblNoRequestOff.IsVisible = false;
             }
@@ -374,7 +376,7 @@ namespace DalviTec.Pages
                 groupedRequestOff.Clear();
                 foreach (IGrouping<string, ManagerRequestOffModel> item in sortedList)
                 {
-                    groupedRequestOff.Add(new Grouping<string, ManagerRequestOffModel>(item.Key, item.OrderBy(i => i.requestedTime).ToList()));
+                    groupedRequestOff.Add(new Grouping<string, ManagerRequestOffModel>(item.Key, item.OrderBy(i => i.requestedTime.SafeDateTime(DateTime.MinValue)).ToList()));
                 }
                 lblNoRequestOff.IsVisible = false;
             }
@@ -399,7 +401,7 @@ namespace DalviTec.Pages
                 foreach (IGrouping<string, ManagerRequestOffModel> item in sortedList)
                 {
                     pickerSortJob.Items.Add(item.Key);
-                    groupedRequestOff.Add(new Grouping<string, ManagerRequestOffModel>(item.Key, item.OrderBy(i => i.requestedTime).ToList()));
+                    groupedRequestOff.Add(new Grouping<string, ManagerRequestOffModel>(item.Key, item.OrderBy(i => i.requestedTime.SafeDateTime(DateTime.MinValue)).ToList()));
                 }
                 lblNoRequestOff.IsVisible = false;
             }

@@ -273,6 +273,11 @@ namespace DalviTec.Services
             return Post<T>(caller, model);
         }
 
+        public static Task<ServiceResult<T>> PostManageRequestOff<T>(Page caller, List<ManagerRequestOffModel> model)
+        {
+            return Post<T>(caller, model);
+        }
+
         public static Task<ServiceResult<T>> PostMaximumAdvanceRequestOffDays<T>(Page caller, BlockRequestOffModel model)
         {
             return Post<T>(caller, model);

@@ -126,9 +126,7 @@ namespace Headless
                     return;
                 case XamForms.Controls.Calendar calendar:
                     Add(nodes, calendar, "calendar", calendar.TitleLabelText,
-                        "Calendar: " + (calendar.TitleLeftArrow.IsVisible ? "[❰] " : "") + calendar.TitleLabelText + " [❱]"
-                        + string.Concat(calendar.SpecialDates.Where(d => d.Date.Year == calendar.StartDate.Year && d.Date.Month == calendar.StartDate.Month).OrderBy(d => d.Date)
-                            .Select(d => " " + d.Date.Day + (d.Selectable ? "" : "(x)"))), depth, row);
+                        "Calendar: " + (calendar.TitleLeftArrow.IsVisible ? "[❰] " : "") + calendar.TitleLabelText + " [❱]" + Days(calendar), depth, row);
                     nodes.Add(new Node { Element = calendar.TitleLeftArrow, Kind = "button", Text = calendar.TitleLeftArrow.Text, Depth = depth + 1, Row = row });
                     nodes.Add(new Node { Element = calendar.TitleRightArrow, Kind = "button", Text = calendar.TitleRightArrow.Text, Depth = depth + 1, Row = row });
                     return;
@@ -150,6 +148,21 @@ namespace Headless
             {
                 Walk(child, depth + 1, nodes, row);
             }
+        }
+
+        /// <summary>The days of the month shown, a week (from Sunday) a line; a special date's day is marked "*" for its colour, "(file)" for its image, "(x)" when not selectable.</summary>
+        static string Days(XamForms.Controls.Calendar calendar)
+        {
+            var text = "";
+            for (var day = calendar.StartDate; day.Month == calendar.StartDate.Month; day = day.AddDays(1))
+            {
+                var special = calendar.SpecialDates.Where(d => d.Date.Date == day).ToList();
+                text += (day.Day == 1 || day.DayOfWeek == DayOfWeek.Sunday ? "\n  " : " ") + day.Day
+                        + (special.Any(d => d.BackgroundColor != null) ? "*" : "")
+                        + string.Concat(special.Where(d => d.BackgroundImage != null).Select(d => "(" + d.BackgroundImage.File + ")"))
+                        + (special.Any(d => !d.Selectable) ? "(x)" : "");
+            }
+            return text;
         }
 
         static string Field(string placeholder, string text)

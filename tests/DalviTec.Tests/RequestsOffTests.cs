@@ -64,14 +64,14 @@ namespace DalviTec.Tests
             Screen.Pick("1", "Date");
             var screen = Screen.Render();
             Assert.Contains("# " + DateTime.Today.AddDays(9).ToString("D"), screen);
-            Assert.True(screen.IndexOf("Ann Baker | Requested") < screen.IndexOf("Dan Evans | Requested"));
+            Assert.True(screen.IndexOf("Ann Baker | Requested") < screen.IndexOf("Cara Diaz | Requested"));
 
             // The job filter keeps to the pending requests while Pending is on.
             Screen.Pick("1", "Job Name");
             Screen.Pick("2", "Server");
             Assert.True(Screen.Shows("Ben Clark"));
             Assert.False(Screen.Shows("Eva Fox"));
-            Assert.False(Screen.Shows("Dan Evans"));
+            Assert.False(Screen.Shows("Cara Diaz"));
             Screen.Tap("All Requests");
             Screen.Pick("2", "Server");
             Assert.True(Screen.Shows("Eva Fox | Requested"));

@@ -338,6 +338,7 @@ namespace DalviTec.Pages
 			// With nothing loaded yet, All reloads even when currentIndex is already 0.
 			if (ocEmployee.Count == 0)
 			{
+				currentIndex = 0;
 				SetUI(btnAll);
 				await LoadEmployeeList();
 			}

@@ -115,6 +115,11 @@ namespace DalviTec.Services
             return Get<T>(caller, null);
         }
 
+        public static Task<ServiceResult<T>> GetJobList<T>(Page caller)
+        {
+            return Get<T>(caller, null);
+        }
+
         public static Task<ServiceResult<T>> GetLaborForecast<T>(Page caller, short unitID, string from, string to)
         {
             return Get<T>(caller, new { unitID, from, to });
@@ -244,6 +249,11 @@ namespace DalviTec.Services
         }
 
         public static Task<ServiceResult<T>> PostBlockRequestOff<T>(Page caller, BlockRequestOffModel model)
+        {
+            return Post<T>(caller, model);
+        }
+
+        public static Task<ServiceResult<T>> PostBroadcastMessage<T>(Page caller, BroadcastMessageModel model)
         {
             return Post<T>(caller, model);
         }

@@ -42,7 +42,7 @@ namespace DalviTec.Tests
 
             Assert.Equal("Requests Off - Downtown", Screen.Title);
             Assert.True(Screen.Shows("# Ben Clark"));
-            Assert.True(Screen.Shows(Day(6) + " 12:00AM - 11:59PM | Requested at: "));
+            Assert.True(Screen.Shows(Day(6) + " All Day | Requested at: "));
             Assert.False(Screen.Shows("Denied"));
             Assert.False(Screen.Shows("Vacation"));
 

@@ -26,8 +26,11 @@ namespace Headless
 
         public MainLoop()
         {
-            // The phone's locale: a US phone.
-            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-US");
+            // The phone's locale: a US phone, whose times read "6:00 AM" with a plain space.
+            var locale = new CultureInfo("en-US");
+            locale.DateTimeFormat.ShortTimePattern = locale.DateTimeFormat.ShortTimePattern.Replace('\u202F', ' ');
+            locale.DateTimeFormat.LongTimePattern = locale.DateTimeFormat.LongTimePattern.Replace('\u202F', ' ');
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = locale;
             thread = new Thread(Run) { IsBackground = true, Name = "main" };
             thread.Start();
             HttpWatch.Start();

@@ -32,31 +32,14 @@ namespace Server
                 }
             });
 
-            // ScheduleModel rows; StartTime, EndTime and JobID come before IsWorking and Comments, whose setters read them.
+            // ScheduleModel rows, as the roster sends them.
             manager.MapGet("getemployeeschedule", (short unitID, int employeeID, string from, string to) =>
             {
                 DateTime first = Day(from), last = Day(to);
                 lock (state)
                 {
                     return State.Json(state.Shifts.Where(s => s.UnitID == unitID && s.EmployeeID == employeeID && s.StartTime.Date >= first && s.StartTime.Date <= last)
-                        .OrderBy(s => s.StartTime).Select(s =>
-                        {
-                            var row = new JObject
-                            {
-                                ["ScheduleID"] = s.ScheduleID, ["UnitID"] = s.UnitID, ["EmployeeID"] = s.EmployeeID, ["StartTime"] = s.StartTime, ["EndTime"] = s.EndTime,
-                                ["BusinessDate"] = s.StartTime.Date, ["JobID"] = s.JobID, ["JobName"] = JobName(state, s.JobID), ["IsWorking"] = s.IsWorking,
-                                ["Comments"] = s.Comments, ["HideBreakTimes"] = s.HideBreakTimes, ["NumberOfBreaks"] = s.Breaks.Count
-                            };
-                            for (int i = 0; i < s.Breaks.Count && i < 5; i++)
-                            {
-                                var b = s.Breaks[i];
-                                row["Break" + (i + 1) + "StartMinute"] = b.StartMinute;
-                                row["Break" + (i + 1) + "EndMinute"] = b.StartMinute.AddMinutes(b.Length);
-                                row["Break" + (i + 1) + "Length"] = b.Length;
-                                row["Break" + (i + 1) + "IsPaid"] = b.IsPaid;
-                            }
-                            return row;
-                        }).ToList());
+                        .OrderBy(s => s.StartTime).Select(s => Roster.Row(state, s)).ToList());
                 }
             });
 

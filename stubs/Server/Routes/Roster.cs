@@ -80,6 +80,13 @@ namespace Server
                 ["IsWorking"] = s.IsWorking, ["Comments"] = s.Comments, ["ShiftCost"] = s.ShiftCost, ["HideBreakTimes"] = s.HideBreakTimes,
                 ["NumberOfBreaks"] = s.Breaks.Count
             };
+            AddBreaks(row, s);
+            return row;
+        }
+
+        /// <summary>The shift's breaks as the models' Break1..Break5 fields.</summary>
+        public static void AddBreaks(IDictionary<string, object> row, Shift s)
+        {
             for (int i = 0; i < s.Breaks.Count && i < 5; i++)
             {
                 var b = s.Breaks[i];
@@ -88,7 +95,6 @@ namespace Server
                 row["Break" + (i + 1) + "Length"] = b.Length;
                 row["Break" + (i + 1) + "IsPaid"] = b.IsPaid;
             }
-            return row;
         }
     }
 }

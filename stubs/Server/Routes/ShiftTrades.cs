@@ -80,14 +80,7 @@ namespace Server
             };
             Hours(state, shift, shift.EmployeeID, "EmployeeTradingHour", model);
             Hours(state, shift, taker.EmployeeID, "EmployeeRequestingHour", model);
-            for (int i = 0; i < shift.Breaks.Count; i++)
-            {
-                var b = shift.Breaks[i];
-                model["Break" + (i + 1) + "StartMinute"] = b.StartMinute;
-                model["Break" + (i + 1) + "EndMinute"] = b.StartMinute.AddMinutes(b.Length);
-                model["Break" + (i + 1) + "Length"] = b.Length;
-                model["Break" + (i + 1) + "IsPaid"] = b.IsPaid;
-            }
+            Roster.AddBreaks(model, shift);
             return model;
         }
 

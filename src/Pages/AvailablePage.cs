@@ -2375,7 +2375,9 @@ namespace DalviTec.Pages
             if (selectedEmployee != null)
             {
 
+                lvEmployee.ItemSelected -= LvEmployee_ItemSelected;
                 lvEmployee.SelectedItem = selectedEmployee;
+                lvEmployee.ItemSelected += LvEmployee_ItemSelected;
                 lvEmployee.ScrollTo(listEmployee[listEmployee.IndexOf(selectedEmployee)], ScrollToPosition.Start, true);
 
             }

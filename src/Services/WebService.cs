@@ -67,7 +67,11 @@ namespace DalviTec.Services
                 var response = await client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
                 if ((int)response.StatusCode == 426)
                 {
-                    App.Ilm?.Logout(true);
+                    // The first 426 signs out; calls of the same session answered after it only return.
+                    if (!authorized || App.UserToken != null)
+                    {
+                        App.Ilm?.Logout(true);
+                    }
                 }
                 else if (!response.IsSuccessStatusCode && !isSendingErrorLog)
                 {

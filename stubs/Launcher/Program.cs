@@ -9,7 +9,7 @@ namespace Launcher
 {
     static class Program
     {
-        const string Help = "commands: tap TEXT | type FIELD TEXT | pick PICKER ITEM | toggle TEXT | date FIELD yyyy-MM-dd | time FIELD HH:mm | answer BUTTON | back | menu | scroll | refresh | screen | launch | notifications | open N | push JSON | newtoken | boot | rotate | quit\n"
+        const string Help = "commands: tap TEXT | type FIELD TEXT | pick PICKER ITEM | toggle TEXT | date FIELD yyyy-MM-dd | time FIELD HH:mm | answer BUTTON | back | up | menu | scroll | refresh | screen | launch | notifications | open N | push JSON | newtoken | boot | rotate | quit\n"
                             + "(a FIELD, PICKER or TEXT with spaces goes in double quotes; \\n at the end of typed text presses Enter)";
 
         static int Main()
@@ -53,6 +53,9 @@ namespace Launcher
                             break;
                         case "back":
                             Screen.Back();
+                            break;
+                        case "up":
+                            Screen.Up();
                             break;
                         case "menu":
                             Screen.Menu();

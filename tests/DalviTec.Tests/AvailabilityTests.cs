@@ -203,6 +203,12 @@ namespace DalviTec.Tests
             Screen.Answer("Yes");
             Assert.True(Screen.Shows("[ Ben Clark ]"));
             Assert.Contains("SATN04:00-03:59", Week(1));
+
+            // After a step the name button's first tap opens the search list; a name there switches to that employee.
+            Screen.Tap("Ben Clark");
+            Assert.True(Screen.Shows("Search Employee:"));
+            Screen.Tap("Dan Evans");
+            Assert.True(Screen.Shows("[ Dan Evans ]\n[ > ]\nWeekday"));
         }
 
         [Fact]

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Headless;
 using Xunit;
@@ -162,6 +164,10 @@ namespace DalviTec.Tests
             Assert.Equal(("Maria Lopez", DateTime.Today.AddDays(-2), "Notes"), (saved.FullName, saved.Date, saved.EntryType));
 
             Screen.Tap("Slow day");
+            // The entry was written just now, by the device's clock.
+            var by = Regex.Match(Screen.Render(), "By: Maria Lopez on (.+) at (.+)\n").Groups;
+            var written = DateTime.ParseExact(by[1].Value + " " + by[2].Value, "ddd, MMMM dd, yyyy hh:mm tt", CultureInfo.GetCultureInfo("en-US"));
+            Assert.InRange(DateTime.Now - written, TimeSpan.Zero, TimeSpan.FromMinutes(2));
             Screen.Tap("Edit");
             Screen.Type("2", "Rain all day; patio closed.");
             Screen.Tap("Save");

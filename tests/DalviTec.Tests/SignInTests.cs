@@ -140,7 +140,7 @@ namespace DalviTec.Tests
             try
             {
                 Restart();
-                Assert.Equal("Update Available", Screen.Dialog.Title);
+                Assert.Equal("Update Available", Assert.Single(Phone.Dialogs).Title);
                 Screen.Answer("Update");
             }
             finally

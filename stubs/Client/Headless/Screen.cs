@@ -167,7 +167,12 @@ namespace Headless
                     if (enter)
                     {
                         if (view is Entry e) e.SendCompleted();
-                        else if (view is SearchBar s) ((ISearchBarController)s).OnSearchButtonPressed();
+                        else if (view is SearchBar s)
+                        {
+                            // As on Android, the search key then takes the focus off the search box.
+                            ((ISearchBarController)s).OnSearchButtonPressed();
+                            Views.Unfocus(s);
+                        }
                     }
                 };
             });
@@ -279,6 +284,20 @@ namespace Headless
         public static void Back()
         {
             Phone.Back();
+        }
+
+        /// <summary>The toolbar's Up arrow ([<] on the title line): pops the page in front off its navigation page, without asking OnBackButtonPressed.</summary>
+        public static void Up()
+        {
+            Touch(() =>
+            {
+                var front = Front();
+                for (Element e = front is Rg.Plugins.Popup.Pages.PopupPage ? null : front; e != null; e = e.Parent)
+                {
+                    if (e is NavigationPage navigation && navigation.StackDepth > 1) return () => navigation.PopAsync();
+                }
+                throw new ScreenException("no Up arrow on this screen");
+            });
         }
 
         /// <summary>Opens the menu (the flyout of a MasterDetailPage).</summary>

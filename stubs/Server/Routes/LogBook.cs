@@ -1,5 +1,5 @@
 // Stand-in for the back-end's log book: a unit's entries by day, the search of their text, and new entries.
-// Dates are naive midnights and CreatedOn the server's wall time (US Central), as the app reads them.
+// Dates are naive midnights and CreatedOn the server's wall time (UTC-5), as the app reads them.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -47,7 +47,7 @@ namespace Server
                 var user = state.Users.First(u => u.Username == state.SessionOf(context).Username);
                 entry.Date = entry.Date.Date;
                 entry.FullName = user.FirstName + " " + user.LastName;
-                entry.CreatedOn = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.UtcNow, "America/Chicago");
+                entry.CreatedOn = DateTime.SpecifyKind(DateTime.UtcNow.AddHours(-5), DateTimeKind.Unspecified);
                 lock (state)
                 {
                     state.LogBook.Add(entry);

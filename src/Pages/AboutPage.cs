@@ -149,12 +149,16 @@ namespace DalviTec.Pages
                             imgEmail,
                             lblContactEmail
                         }
+                    },
+                    new StackLayout{
+                        Orientation = StackOrientation.Horizontal,
+                        Children = {
+                            imgRate,
+                            lblRateApp
+                        }
                     }
                 }
             };
-
-            // The rate row was built and wired above but never placed, so it could not be tapped.
-            content.Children.Add(new StackLayout { Orientation = StackOrientation.Horizontal, Children = { imgRate, lblRateApp } });
 
             Frame frameContent = new Frame
             {
@@ -444,8 +448,7 @@ namespace DalviTec.Pages
                 FeedbackModel feedback = new FeedbackModel
                 {
                     ClientID = Constant.ClientId,
-                    // Without a unit (none loaded yet) the feedback goes with unit 0 instead of failing.
-                    UnitID = (short)(App.CurrentUnit?.MemberID ?? 0),
+                    UnitID = (short)App.CurrentUnit.MemberID,
                     Email = entryEmail.Text,
                     Message = editorMessage.Text,
                 };

@@ -7,7 +7,6 @@ using Firebase.Messaging;
 using Newtonsoft.Json;
 using Plugin.DeviceInfo;
 using Plugin.SecureStorage;
-using Plugin.Settings;
 using DalviTec.Droid;
 using DalviTec.Helpers;
 using DalviTec.Models;
@@ -51,10 +50,16 @@ namespace DalviTec
         public static List<ManagerEmployeeModel> listEmployee;
         public static bool AllowChat;
         // The chat application and the user's name come with the session's token.
-        public static string AppLozicAppID => UserToken?.AppLozicAppID;
+        public static string AppLozicAppID
+        {
+            get { return UserToken?.AppLozicAppID; }
+        }
         public static string AppLozicDeviceKey;
         public static string AppLozicUserAuthorization;
-        public static string userFullName => UserToken?.UserFullName;
+        public static string userFullName
+        {
+            get { return UserToken?.UserFullName; }
+        }
 
         public static string DeviceID
         {
@@ -130,18 +135,11 @@ namespace DalviTec
             return string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<T>(json);
         }
 
-        /// <summary>
-        /// A new session starts without the last one's unit and employees (pages of the old one may
-        /// still be loading with them).
-        /// </summary>
         public void ShowMainPage()
         {
             // Sign-ins on this device are kept across starts.
-            var signIns = CrossSettings.Current.GetValueOrDefault<int>("signIns_key", 0) + 1;
-            CrossSettings.Current.AddOrUpdateValue<int>("signIns_key", signIns);
-            countLoginTimes = signIns;
-            CurrentUnit = null;
-            listEmployee = null;
+            Settings.CountLoginTimes = Settings.CountLoginTimes + 1;
+            countLoginTimes = Settings.CountLoginTimes;
             MainPage = new RootPage();
         }
 

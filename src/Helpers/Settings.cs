@@ -46,6 +46,9 @@ namespace DalviTec.Helpers
         private const string SettingChatPushNotificationSwitchKey = "settingChatPushNotificationSwitch_key";
         private static readonly bool SettingChatPushNotificationSwitchDefault = true;
 
+        private const string CountLoginTimesKey = "countLoginTimes_key";
+        private static readonly int CountLoginTimesDefault = 0;
+
         #endregion
 
 
@@ -143,6 +146,18 @@ namespace DalviTec.Helpers
             set
             {
                 AppSettings.AddOrUpdateValue<bool>(SettingChatPushNotificationSwitchKey, value);
+            }
+        }
+
+        public static int CountLoginTimes
+        {
+            get
+            {
+                return AppSettings.GetValueOrDefault<int>(CountLoginTimesKey, CountLoginTimesDefault);
+            }
+            set
+            {
+                AppSettings.AddOrUpdateValue<int>(CountLoginTimesKey, value);
             }
         }
 

@@ -7,12 +7,6 @@ namespace DalviTec.Tests
 {
     public class BroadcastTests : AppTest
     {
-        public BroadcastTests()
-        {
-            // The app's statics outlive the tests before this one.
-            App.CurrentUnit = null;
-        }
-
         static void OpenList()
         {
             SignIn();

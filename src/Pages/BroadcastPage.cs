@@ -76,11 +76,17 @@ namespace DalviTec.Pages
             // unit or job (null while a cell is unbound).
             lvUnit.CheckboxChecked += checkbox =>
             {
-                if (checkbox.BindingContext is UnitModel unit) unit.isSelected = checkbox.Checked;
+                if (checkbox.BindingContext is UnitModel unit)
+                {
+                    unit.isSelected = checkbox.Checked;
+                }
             };
             lvJob.CheckboxChecked += checkbox =>
             {
-                if (checkbox.BindingContext is JobModel job) job.isSelected = checkbox.Checked;
+                if (checkbox.BindingContext is JobModel job)
+                {
+                    job.isSelected = checkbox.Checked;
+                }
             };
             pickerType.SelectedIndexChanged += (s, e) => layoutDates.IsVisible = pickerType.SelectedIndex == 1;
             btnSend.Clicked += BtnSend_Clicked;
@@ -155,7 +161,8 @@ namespace DalviTec.Pages
         {
             if (String.IsNullOrWhiteSpace(entrySubject.Text) || String.IsNullOrWhiteSpace(editorMessage.Text))
             {
-                new CustomDisplayAlert(this, "Notice", "Please fill in the subject and the message", "OK").Show();
+                CustomDisplayAlert displayAlert = new CustomDisplayAlert(this, "Notice", "Please fill in the subject and the message", "OK");
+                displayAlert.Show();
                 return;
             }
             var model = new BroadcastMessageModel
@@ -173,7 +180,8 @@ namespace DalviTec.Pages
             };
             if (model.listUnitID.Count == 0 || model.listJobID.Count == 0)
             {
-                new CustomDisplayAlert(this, "Notice", "Please choose at least one unit and one job", "OK").Show();
+                CustomDisplayAlert displayAlert = new CustomDisplayAlert(this, "Notice", "Please choose at least one unit and one job", "OK");
+                displayAlert.Show();
                 return;
             }
             if (pickerType.SelectedIndex == 1)
@@ -192,11 +200,13 @@ namespace DalviTec.Pages
                 // The server answers false when no employee matches the units, jobs and dates.
                 if (result.IsOK && result.Result)
                 {
-                    new CustomDisplayAlert(this, "Message Sent", "The broadcast message has been sent.", "OK", async () => await Navigation.PopAsync()).Show();
+                    CustomDisplayAlert displayAlert = new CustomDisplayAlert(this, "Message Sent", "The broadcast message has been sent.", "OK", async () => await Navigation.PopAsync());
+                    displayAlert.Show();
                 }
                 else if (result.IsOK)
                 {
-                    new CustomDisplayAlert(this, "Notice", "No employee matches the units, jobs and dates chosen", "OK").Show();
+                    CustomDisplayAlert displayAlert = new CustomDisplayAlert(this, "Notice", "No employee matches the units, jobs and dates chosen", "OK");
+                    displayAlert.Show();
                 }
             }
             catch (Exception exc)

@@ -15,7 +15,6 @@ namespace Android.Content
         public virtual PM.PackageManager PackageManager => PM.PackageManager.Instance;
         public virtual string PackageName => Phone.PackageName;
         public virtual Android.Content.Res.Resources Resources => Android.Content.Res.Resources.System;
-        public virtual Context ApplicationContext => Android.App.Application.Context;
 
         public virtual object GetSystemService(string name)
         {
@@ -44,16 +43,6 @@ namespace Android.Content
 
     public class ContextWrapper : Context
     {
-    }
-
-    public class ComponentName
-    {
-        public ComponentName(Context context, Type type)
-        {
-            ClassName = type;
-        }
-
-        public Type ClassName { get; }
     }
 
     [Flags]
@@ -146,10 +135,6 @@ namespace Android.Content
 
         public string GetStringExtra(string name) => Extras.TryGetValue(name, out var v) ? v as string : null;
 
-        public int GetIntExtra(string name, int defaultValue) => Extras.TryGetValue(name, out var v) && v is int i ? i : defaultValue;
-
-        public bool GetBooleanExtra(string name, bool defaultValue) => Extras.TryGetValue(name, out var v) && v is bool b ? b : defaultValue;
-
         public static Intent CreateChooser(Intent target, string title)
         {
             var chooser = new Intent(ActionChooser);
@@ -192,7 +177,6 @@ namespace Android.Content
         public string Name { get; set; }
         public string Label { get; set; }
         public string Permission { get; set; }
-        public bool DirectBootAware { get; set; }
     }
 
     public class ActivityNotFoundException : Exception
@@ -224,7 +208,6 @@ namespace Android.OS
     {
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
-        public void PutString(string key, string value) => values[key] = value;
         public string GetString(string key) => values.TryGetValue(key, out var v) ? v as string : null;
         public void PutCharSequence(string key, string value) => values[key] = value;
         public string GetCharSequence(string key) => values.TryGetValue(key, out var v) ? v as string : null;
@@ -244,7 +227,6 @@ namespace Android.OS
     public static class Build
     {
         public static string Model => "Pixel 3";
-        public static string Manufacturer => "Google";
 
         public static class VERSION
         {
@@ -270,7 +252,6 @@ namespace Android.OS
     public static class Environment
     {
         public static string DirectoryDownloads => "Download";
-        public static string DirectoryDocuments => "Documents";
 
         /// <summary>The device's shared storage folders live inside the device folder (storage/emulated/0/...).</summary>
         public static Java.IO.File GetExternalStoragePublicDirectory(string type)
@@ -360,7 +341,6 @@ namespace Android.App
         protected virtual void OnStop() { }
         protected virtual void OnDestroy() { }
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
-        protected virtual void OnNewIntent(Intent intent) { }
 
         public virtual void OnConfigurationChanged(Configuration newConfig) { }
 
@@ -385,11 +365,6 @@ namespace Android.App
         public void RequestPermissions(string[] permissions, int requestCode)
         {
             Phone.RequestPermissions(this, permissions, requestCode);
-        }
-
-        public virtual void RunOnUiThread(Action action)
-        {
-            Phone.Post(action);
         }
 
         // The device calls the lifecycle through these.
@@ -422,10 +397,8 @@ namespace Android.App
     {
         public string Label { get; set; }
         public string Icon { get; set; }
-        public string Theme { get; set; }
         public string Name { get; set; }
         public bool MainLauncher { get; set; }
-        public bool NoHistory { get; set; }
         public bool Exported { get; set; }
         public LaunchMode LaunchMode { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
@@ -459,9 +432,7 @@ namespace Android.App
         }
 
         public string[] Actions { get; }
-        public string[] Categories { get; set; }
         public int Priority { get; set; }
-        public string DataScheme { get; set; }
     }
 
     public enum Importance
@@ -502,8 +473,8 @@ namespace Android.App
             string title;
             string message;
             bool cancelable = true;
-            string positive, negative, neutral;
-            EventHandler<DialogClickEventArgs> onPositive, onNegative, onNeutral;
+            string positive, negative;
+            EventHandler<DialogClickEventArgs> onPositive, onNegative;
 
             public Builder(Context context)
             {
@@ -515,11 +486,10 @@ namespace Android.App
             public Builder SetCancelable(bool value) { cancelable = value; return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { positive = text; onPositive = handler; return this; }
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { negative = text; onNegative = handler; return this; }
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { neutral = text; onNeutral = handler; return this; }
 
             public AlertDialog Create() => new AlertDialog();
 
-            /// <summary>Shows the dialog on the screen; Android lays the buttons out neutral, negative, positive.</summary>
+            /// <summary>Shows the dialog on the screen; Android lays the buttons out negative, positive.</summary>
             public AlertDialog Show()
             {
                 var dialog = new AlertDialog();
@@ -531,7 +501,6 @@ namespace Android.App
                     buttons.Add(text);
                     handlers[text] = () => handler?.Invoke(dialog, new DialogClickEventArgs(which));
                 }
-                Add(neutral, onNeutral, -3);
                 Add(negative, onNegative, -2);
                 Add(positive, onPositive, -1);
                 dialog.Shown = new Headless.Dialog

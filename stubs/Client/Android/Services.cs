@@ -32,14 +32,7 @@ namespace Android.Support.V4.App
             Phone.EnqueueWork(cls.Type, jobId, work);
         }
 
-        public static void EnqueueWork(Context context, ComponentName component, int jobId, Intent work)
-        {
-            Phone.EnqueueWork(component.ClassName, jobId, work);
-        }
-
         protected abstract void OnHandleWork(Intent intent);
-
-        public virtual bool OnStopCurrentWork() => true;
 
         public virtual IGenericWorkItem DequeueWork()
         {
@@ -82,11 +75,6 @@ namespace Firebase.Messaging
         {
             Phone.SubscribeToTopic(topic);
         }
-
-        public void UnsubscribeFromTopic(string topic)
-        {
-            Phone.UnsubscribeFromTopic(topic);
-        }
     }
 
     public class RemoteMessage
@@ -98,16 +86,11 @@ namespace Firebase.Messaging
 
         public IDictionary<string, string> Data { get; }
         public string From { get; internal set; }
-        public string MessageId { get; internal set; }
     }
 
     public class FirebaseMessagingService : Service
     {
         public virtual void OnMessageReceived(RemoteMessage message)
-        {
-        }
-
-        public virtual void OnNewToken(string token)
         {
         }
     }

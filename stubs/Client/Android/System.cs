@@ -12,11 +12,7 @@ namespace Android
         {
             public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
             public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
-            public const string Internet = "android.permission.INTERNET";
-            public const string AccessNetworkState = "android.permission.ACCESS_NETWORK_STATE";
             public const string ReceiveBootCompleted = "android.permission.RECEIVE_BOOT_COMPLETED";
-            public const string WakeLock = "android.permission.WAKE_LOCK";
-            public const string Vibrate = "android.permission.VIBRATE";
         }
     }
 }
@@ -174,9 +170,6 @@ namespace Android.Util
     {
         public static int Debug(string tag, string msg) => Write("D", tag, msg);
         public static int Info(string tag, string msg) => Write("I", tag, msg);
-        public static int Warn(string tag, string msg) => Write("W", tag, msg);
-        public static int Error(string tag, string msg) => Write("E", tag, msg);
-        public static int Verbose(string tag, string msg) => Write("V", tag, msg);
 
         static int Write(string level, string tag, string msg)
         {
@@ -197,31 +190,13 @@ namespace Android.Views
         DrawsSystemBarBackgrounds = -2147483648,
     }
 
-    [Flags]
-    public enum SoftInput
-    {
-        AdjustResize = 16,
-        AdjustPan = 32,
-    }
-
     public class Window
     {
         public WindowManagerFlags Flags { get; private set; }
-        public SoftInput SoftInputMode { get; private set; }
 
         public void AddFlags(WindowManagerFlags flags)
         {
             Flags |= flags;
-        }
-
-        public void ClearFlags(WindowManagerFlags flags)
-        {
-            Flags &= ~flags;
-        }
-
-        public void SetSoftInputMode(SoftInput mode)
-        {
-            SoftInputMode = mode;
         }
     }
 }
@@ -334,10 +309,9 @@ namespace Android.Annotation
 
 namespace Android.Support.V4.Content
 {
+    /// <summary>Named by a using of the app only.</summary>
     public static class ContextCompat
     {
-        public static int CheckSelfPermission(Android.Content.Context context, string permission) =>
-            (int)context.PackageManager.CheckPermission(permission, context.PackageName);
     }
 }
 

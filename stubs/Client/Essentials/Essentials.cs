@@ -40,7 +40,5 @@ namespace Xamarin.Essentials
     public static class DeviceInfo
     {
         public static Version Version => new Version(global::Android.OS.Build.VERSION.Release.Contains(".") ? global::Android.OS.Build.VERSION.Release : global::Android.OS.Build.VERSION.Release + ".0");
-        public static string Model => global::Android.OS.Build.Model;
-        public static string Manufacturer => global::Android.OS.Build.Manufacturer;
     }
 }

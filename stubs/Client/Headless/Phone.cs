@@ -652,11 +652,9 @@ namespace Headless
         public static void NewToken()
         {
             Revive();
-            string token;
             lock (logLock)
             {
                 File.WriteAllText(TokenFile, NewTokenText());
-                token = File.ReadAllText(TokenFile);
             }
             Log("fcm: new token");
             foreach (var type in Components<ServiceAttribute>("com.google.firebase.INSTANCE_ID_EVENT"))
@@ -667,10 +665,6 @@ namespace Headless
                     service.OnCreate();
                     service.OnTokenRefresh();
                 });
-            }
-            foreach (var type in Components<ServiceAttribute>("com.google.firebase.MESSAGING_EVENT"))
-            {
-                Background(type, () => Create<Firebase.Messaging.FirebaseMessagingService>(type).OnNewToken(token));
             }
             RunUntilIdle();
         }
@@ -685,7 +679,7 @@ namespace Headless
                 var value = property.Value;
                 data[property.Name] = value.Type == Newtonsoft.Json.Linq.JTokenType.String ? (string)value : value.ToString(Newtonsoft.Json.Formatting.None);
             }
-            var message = new Firebase.Messaging.RemoteMessage(data) { From = "/topics/global", MessageId = "0:" + DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() };
+            var message = new Firebase.Messaging.RemoteMessage(data) { From = "/topics/global" };
             Log("fcm: message " + json);
             foreach (var type in Components<ServiceAttribute>("com.google.firebase.MESSAGING_EVENT"))
             {
@@ -706,12 +700,6 @@ namespace Headless
                 if (!Topics.Contains(topic)) Topics.Add(topic);
             }
             Log("fcm: subscribed to topic " + topic);
-        }
-
-        internal static void UnsubscribeFromTopic(string topic)
-        {
-            lock (Topics) Topics.Remove(topic);
-            Log("fcm: unsubscribed from topic " + topic);
         }
 
         /// <summary>The notifications in the shade, newest first.</summary>

@@ -9,12 +9,6 @@ namespace Xamarin.Essentials
     {
         const string File = "essentials-securestorage.json";
 
-        /// <summary>The stored value, or null when the key is absent.</summary>
-        public static Task<string> GetAsync(string key)
-        {
-            return Task.FromResult((string)KeyValueFile.Get(File, key));
-        }
-
         public static Task SetAsync(string key, string value)
         {
             KeyValueFile.Set(File, key, value);

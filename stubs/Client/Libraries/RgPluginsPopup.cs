@@ -39,12 +39,6 @@ namespace Rg.Plugins.Popup.Pages
     {
         public bool CloseWhenBackgroundIsClicked { get; set; } = true;
 
-        /// <summary>A tap outside the content: closes the popup when CloseWhenBackgroundIsClicked.</summary>
-        public Task SendBackgroundClick()
-        {
-            return CloseWhenBackgroundIsClicked ? PopupNavigation.Instance.RemovePageAsync(this) : Task.CompletedTask;
-        }
-
         /// <summary>False: the back key closes the popup (see Popup.SendBackPressed); true keeps it open.</summary>
         protected override bool OnBackButtonPressed()
         {
@@ -106,12 +100,9 @@ namespace Rg.Plugins.Popup.Services
 
 namespace Rg.Plugins.Popup.Extensions
 {
+    /// <summary>Named by a using of the app only.</summary>
     public static class NavigationExtension
     {
-        public static Task PushPopupAsync(this INavigation sender, PopupPage page, bool animate = true)
-        {
-            return PopupNavigation.Instance.PushAsync(page, animate);
-        }
     }
 }
 

@@ -8,7 +8,6 @@ namespace Plugin.CurrentActivity
     public interface ICurrentActivity
     {
         global::Android.App.Activity Activity { get; set; }
-        global::Android.Content.Context AppContext { get; }
         void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle);
     }
 
@@ -27,8 +26,6 @@ namespace Plugin.CurrentActivity
             get => Phone.CurrentActivity ?? set;
             set => set = value;
         }
-
-        public global::Android.Content.Context AppContext => global::Android.App.Application.Context;
 
         public void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle)
         {
@@ -50,7 +47,6 @@ namespace Plugin.DeviceInfo
     {
         public string Id => Phone.AndroidId;
         public string Model => global::Android.OS.Build.Model;
-        public string Manufacturer => global::Android.OS.Build.Manufacturer;
         public string Version => global::Android.OS.Build.VERSION.Release;
         public Platform Platform => Platform.Android;
     }
@@ -71,7 +67,6 @@ namespace Plugin.DeviceInfo.Abstractions
     {
         string Id { get; }
         string Model { get; }
-        string Manufacturer { get; }
         string Version { get; }
         Platform Platform { get; }
     }

@@ -35,11 +35,9 @@ namespace DalviTec.Tests
             Assert.True(Screen.Shows(chat));
             Assert.Equal("Maria Lopez", user.displayName);
             Assert.Equal(Convert.ToBase64String(Encoding.UTF8.GetBytes("manager:" + user.deviceKey)), CrossSecureStorage.Current.GetValue("ALUserAuth_manager"));
-            // The chat badge now runs: a group chat of the unit has unread messages.
-            Screen.Menu();
-            Assert.Contains("- Chat | new", Screen.Render());
 
             var deviceKey = user.deviceKey;
+            Screen.Menu();
             Screen.Tap("Roster");
             OpenChat();
             Assert.True(Screen.Shows(chat));

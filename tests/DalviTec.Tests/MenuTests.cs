@@ -74,13 +74,12 @@ namespace DalviTec.Tests
         public void ChatIsMarkedNewWhileAGroupChatHasUnreadMessages()
         {
             SignIn();
-            // The Chat page sets this from the unit's chat setting.
-            App.AllowChat = true;
             var group = State.ChatGroups.First(g => g.id == 1);
             try
             {
+                // The badge runs once Chat has been opened in a unit with chat.
                 Screen.Menu();
-                Screen.Tap("Reports");
+                Screen.Tap("Chat");
                 Screen.Menu();
                 Assert.Equal("Chat | new", MenuRows()[2]);
 

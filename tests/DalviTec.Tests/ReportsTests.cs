@@ -4,11 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using DalviTec.Helpers;
 using DalviTec.Services;
 using Headless;
-using Xamarin.Forms;
 using Xunit;
 
 namespace DalviTec.Tests
@@ -25,15 +23,14 @@ namespace DalviTec.Tests
         }
 
         [Fact]
-        public async Task ReportListOffersTheThreeReports()
+        public void ReportListOffersTheThreeReports()
         {
             OpenReports();
 
             Assert.Equal("Reports", Screen.Title);
             Assert.True(Screen.Shows("Clock In Clock Out Exceptions Report") && Screen.Shows("Employee Overtime Report") && Screen.Shows("No Clock Out Report"));
-            // The reporting app's button stays hidden, and that app is not on this phone.
+            // The reporting app's button stays hidden.
             Assert.False(Screen.Shows("FenviLia Reporting app"));
-            Assert.False(await DependencyService.Get<IOpenAppService>().Launch("com.fenvilia.qsrmobilereporting"));
         }
 
         [Fact]

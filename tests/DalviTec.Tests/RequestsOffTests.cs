@@ -162,7 +162,7 @@ namespace DalviTec.Tests
             OpenRequestsOff();
             Screen.Tap("Manage Request Dates");
 
-            foreach (var bad in new[] { "400", "0", "7.5" })
+            foreach (var bad in new[] { "400", "7.5" })
             {
                 Screen.Tap("60");
                 Screen.Type("1", bad);

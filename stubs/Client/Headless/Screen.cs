@@ -73,11 +73,9 @@ namespace Headless
         static string Header(Page leaf)
         {
             var marks = "";
-            Element e = leaf;
-            bool back = Display.ModalStack.Count > 0, menu = false;
-            for (; e != null; e = e.Parent)
+            bool back = Display.ModalStack.Count > 0 || UpArrow(leaf) != null, menu = false;
+            for (Element e = leaf; e != null; e = e.Parent)
             {
-                if (e is NavigationPage navigation && navigation.StackDepth > 1) back = true;
                 if (e is FlyoutPage) menu = true;
             }
             if (back) marks += "[<] ";
@@ -292,12 +290,19 @@ namespace Headless
             Touch(() =>
             {
                 var front = Front();
-                for (Element e = front is Rg.Plugins.Popup.Pages.PopupPage ? null : front; e != null; e = e.Parent)
-                {
-                    if (e is NavigationPage navigation && navigation.StackDepth > 1) return () => navigation.PopAsync();
-                }
-                throw new ScreenException("no Up arrow on this screen");
+                var navigation = (front is Rg.Plugins.Popup.Pages.PopupPage ? null : UpArrow(front)) ?? throw new ScreenException("no Up arrow on this screen");
+                return () => navigation.PopAsync();
             });
+        }
+
+        /// <summary>The navigation page whose Up arrow the page shows: the nearest one with a page to go back to, or null.</summary>
+        static NavigationPage UpArrow(Page leaf)
+        {
+            for (Element e = leaf; e != null; e = e.Parent)
+            {
+                if (e is NavigationPage navigation && navigation.StackDepth > 1) return navigation;
+            }
+            return null;
         }
 
         /// <summary>Opens the menu (the flyout of a MasterDetailPage).</summary>

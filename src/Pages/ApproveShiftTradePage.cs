@@ -24,7 +24,7 @@ namespace DalviTec.Pages
         private ShiftTradeModel model;
         private IPopupNavigation navCal;
         /// <summary>
-        /// Holds only the most recently opened popup, which is the one BtnOK_Clicked removes.
+        /// Holds only the most recently opened popup; BtnOK_Clicked removes the popup whose OK was tapped.
         /// </summary>
         private PopupCalendarDetailPage popupCalendar;
         private CalendarListView calendarListView;
@@ -532,7 +532,7 @@ namespace DalviTec.Pages
                                         {
                                             TextColor = inputModel.EmployeeTradingHourRemaining > 30 ? Color.Red : Color.Default,
                                             HorizontalOptions = LayoutOptions.CenterAndExpand,
-                                            Text = $"{ inputModel.EmployeeTradingHourRemaining - Math.Round(requestingPaidHours / 60d, 2) }"
+                                            Text = $"{ inputModel.EmployeeTradingHourRemaining }"
                                         }, 0, 0
                                     },
                                     {
@@ -571,7 +571,7 @@ namespace DalviTec.Pages
                                         {
                                             TextColor = inputModel.EmployeeTradingHourTotal > 30 ? Color.Red : Color.Default,
                                             HorizontalOptions = LayoutOptions.CenterAndExpand,
-                                            Text = $"{ inputModel.EmployeeTradingHourTotal - Math.Round(requestingPaidHours / 60d, 2) }"
+                                            Text = $"{ inputModel.EmployeeTradingHourTotal }"
                                         }, 0, 0                                },
                                     {
                                         shiftLengthTotalHourAfter, 1, 0
@@ -851,7 +851,7 @@ namespace DalviTec.Pages
             CalendarModel item = e.Item as CalendarModel;
 
             // Each tap builds a new popup and hooks its OK button. popupCalendar then points at
-            // this latest one, which BtnOK_Clicked removes.
+            // this latest one; BtnOK_Clicked removes the popup whose OK was tapped.
             popupCalendar = new PopupCalendarDetailPage(item);
             popupCalendar.btnOK.Clicked += BtnOK_Clicked;
 
@@ -867,9 +867,9 @@ namespace DalviTec.Pages
 
         private async void BtnOK_Clicked(object sender, EventArgs e)
         {
-            // Removes the popup held in popupCalendar, which is the one opened by the most recent
-            // tap.
-            await navCal.RemovePageAsync(popupCalendar);
+            // Removes the popup whose OK was tapped, which need not be the one opened by the most
+            // recent tap.
+            await navCal.RemovePageAsync(navCal.PopupStack.OfType<PopupCalendarDetailPage>().First(p => p.btnOK == sender));
         }
 
         /// <summary>

@@ -62,7 +62,9 @@ namespace DalviTec.Tests
             Assert.Contains("Comment: Ben has a dentist appointment", screen);
             Assert.Contains("Posted on: " + DateTime.Today.AddDays(-1).AddHours(18).ToString("ddd M/d h:mmtt"), screen);
             Assert.Contains("8.5 hrs\n(8 paid hours)", screen.Replace("\r", ""));
-            Assert.Contains("Ben Clark\ngiving up shift:", screen.Replace("\r", ""));
+            // The giving-up employee's current hours are shown as they are, not less the unpaid break.
+            var hours = DateTime.Now < DateTime.Today.AddHours(11) ? "8.5" : "0";
+            Assert.Contains("Ben Clark\ngiving up shift:\nClocked hours:\n0\nRemaining hours:\n" + hours + "\n▼ 0\nTotal hours:\n" + hours + "\n", screen.Replace("\r", ""));
             Assert.Contains("Eva Fox\nrequesting shift:", screen.Replace("\r", ""));
             Assert.DoesNotContain("Notice:", screen);
 

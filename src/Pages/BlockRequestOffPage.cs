@@ -466,9 +466,9 @@ namespace DalviTec.Pages
         /// </summary>
         private async void BtnSetMaxDate_Clicked(object sender, EventArgs e)
         {
-            // Text is not checked for null here, so an entry that was never filled would throw on
-            // Contains. OnAppearing and Cancel normally set it from maxRequestOffDays.
-            if (!entryMaxDate.Text.Contains("."))
+            // Text is null when the maximum days never loaded; it is then taken as empty, which
+            // brings up the notice. OnAppearing and Cancel normally set it from maxRequestOffDays.
+            if (!(entryMaxDate.Text ?? "").Contains("."))
             {
                 if (entryMaxDate.Text.SafeDecimal() < 1 || entryMaxDate.Text.SafeDecimal() > 365)
                 {
@@ -603,10 +603,8 @@ namespace DalviTec.Pages
                         // A null result is treated as an empty list, so later lookups never see
                         // null after a successful load.
                         listBlockModels = blockedDates.Result != null ? blockedDates.Result : new List<BlockRequestOffModel>();
-                        // The calendar is repainted only when at least one blocked date exists.
-                        // With an empty list, the previous special dates and shading stay as they
-                        // were.
-                        if (listBlockModels.Count > 0)
+                        // The calendar is cleared and repainted on every successful load, also with
+                        // an empty list, so an unblocked date loses its lock and the shading is drawn.
                         {
                             calendar.SpecialDates.Clear();
                             foreach (var date in listBlockModels)

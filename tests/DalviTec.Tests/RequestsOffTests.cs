@@ -207,5 +207,29 @@ namespace DalviTec.Tests
             Screen.Answer("OK");
             Assert.DoesNotContain(Downtown.BlockedDates, b => b.Date == DateTime.Today.AddDays(12));
         }
+
+        [Fact]
+        public void AUnitWithoutBlockedDatesIsShadedAndLosesTheLockOfItsOnlyBlockedDate()
+        {
+            OpenRequestsOff("FenviLia Express");
+            Screen.Tap("Manage Request Dates");
+            Assert.True(Screen.Shows(" " + DateTime.Today.Day + "*"));
+
+            var day = DateTime.Today.AddDays(2);
+            if (day.Month != DateTime.Today.Month)
+            {
+                Screen.Tap("❱");
+            }
+            Screen.Date("1", day);
+            Screen.Tap("Block");
+            Screen.Answer("Yes");
+            Screen.Answer("OK");
+            Assert.True(Screen.Shows(" " + day.Day + "(yellowlocked.png)"));
+            Screen.Date("1", day);
+            Screen.Tap("Unblock");
+            Screen.Answer("Yes");
+            Screen.Answer("OK");
+            Assert.False(Screen.Shows(" " + day.Day + "(yellowlocked.png)"));
+        }
     }
 }

@@ -194,18 +194,15 @@ namespace DalviTec.Pages
                         // loading the same objects twice would shift them twice.
                         foreach (var s in listShift)
                         {
-                            var utcNow = DateTime.UtcNow;
                             var easternZone = TimeZoneInfo.FindSystemTimeZoneById(TimeZoneInfo.Local.Id);
-                            var easternTime = TimeZoneInfo.ConvertTimeFromUtc(utcNow, easternZone);
 
-                            // The zone found by the local zone's id is the local zone, so utcNow
-                            // minus easternTime is the local UTC offset in whole hours, e.g. +5 at
-                            // UTC-5; half-hour zones lose the 30 minutes. The shifted value is
-                            // then converted from UTC to local time.
-                            DateTime systemDateTime = TimeZone.CurrentTimeZone.ToLocalTime(s.DatePosted.AddHours((utcNow - easternTime).Hours));
+                            // The zone found by the local zone's id is the local zone. Each date is
+                            // taken to UTC by the zone's offset on that date itself (half-hour zones
+                            // included), then converted from UTC to local time with the same offset.
+                            DateTime systemDateTime = TimeZone.CurrentTimeZone.ToLocalTime(s.DatePosted - easternZone.GetUtcOffset(s.DatePosted));
                             s.DatePosted = systemDateTime;
 
-                            DateTime systemDateTime1 = TimeZone.CurrentTimeZone.ToLocalTime(s.DateRequested.AddHours((utcNow - easternTime).Hours));
+                            DateTime systemDateTime1 = TimeZone.CurrentTimeZone.ToLocalTime(s.DateRequested - easternZone.GetUtcOffset(s.DateRequested));
                             s.DateRequested = systemDateTime1;
 
                             // Only distinct calendar dates of StartTime are kept; each becomes one

@@ -58,9 +58,10 @@ namespace DalviTec.Droid
 
                 bool newMessage = false;
 
-                // True when an earlier stored message has the same title and text, so despite its
-                // name this flag marks a repeat, which is then dropped.
-                if (App.listPushNotification.Count > 0 && App.listPushNotification.FirstOrDefault(m => m.Data["title"] == title && m.Data["message"] == body) != null)
+                // True when an earlier stored message has the same title and text (a missing key
+                // counting as empty), so despite its name this flag marks a repeat, which is then
+                // dropped.
+                if (App.listPushNotification.Count > 0 && App.listPushNotification.FirstOrDefault(m => (m.Data.ContainsKey("title") ? m.Data["title"] : "") == title && (m.Data.ContainsKey("message") ? m.Data["message"] : "") == body) != null)
                 {
                     newMessage = true;
                 }

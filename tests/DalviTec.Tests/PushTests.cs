@@ -56,6 +56,17 @@ namespace DalviTec.Tests
         }
 
         [Fact]
+        public void AMessageWithoutTextDoesNotStopTheNextOnes()
+        {
+            SignIn();
+            Phone.Push("{'title':'Trade','redirectPage':'DalviTec.Pages.ShiftTradePage'}");
+            Phone.Push(Trade);
+
+            Assert.Empty(Phone.Crashes);
+            Assert.Equal("2 new messages: Trade:  / Trade: Ben wants to trade", Shade());
+        }
+
+        [Fact]
         public void OpeningANotificationOpensItsPage()
         {
             SignIn();

@@ -11,9 +11,8 @@ namespace DalviTec.Models
         public SwitcherPageViewModel(List<EmployeeActivityViewModel> inputList)
         {
             this.Pages = inputList;
-            // Throws InvalidOperationException for an empty list. The Pages setter has already
-            // chosen the same first page.
-            this.CurrentPage = this.Pages.First();
+            // The Pages setter has already chosen the same first page, or null for an empty list.
+            this.CurrentPage = this.Pages.FirstOrDefault();
         }
 
         private IEnumerable<EmployeeActivityViewModel> _pages;

@@ -59,7 +59,16 @@ namespace DalviTec.Droid
                         Subscribe(newPushNotificationToken);
                     });
 
-                    Interlocked.Exchange(ref usingResource, 0);
+                    // The work ends, and its failure reaches the catch below, before the flag is
+                    // released.
+                    try
+                    {
+                        t.Wait();
+                    }
+                    finally
+                    {
+                        Interlocked.Exchange(ref usingResource, 0);
+                    }
                 }
             }
             catch (System.Exception e)

@@ -64,7 +64,7 @@ namespace DalviTec.Helpers
 
         }
 
-        /// <summary>This function takes a string in D.T. format and return sit as being in the America/Chicago Time Zone</summary>
+        /// <summary>This function takes a string in D.T. format, read as a time in the America/Chicago Time Zone, and returns it in the device's Time Zone</summary>
         public static String ConvertTimeZone(String inputTime)
         {
             String returnValue = "";
@@ -74,7 +74,7 @@ namespace DalviTec.Helpers
             {
                 System.TimeZoneInfo LocalTimeZone = System.TimeZoneInfo.Local;
                 System.TimeZoneInfo dest = System.TimeZoneInfo.FindSystemTimeZoneById("America/Chicago");
-                returnValue = t.AddHours((Math.Abs((double)dest.BaseUtcOffset.TotalHours) - Math.Abs((double)LocalTimeZone.BaseUtcOffset.TotalHours))).ToString("MM/dd/yyyy hh:mm tt");
+                returnValue = System.TimeZoneInfo.ConvertTime(t, dest, LocalTimeZone).ToString("MM/dd/yyyy hh:mm tt");
             }
             else
             {
@@ -135,7 +135,7 @@ namespace DalviTec.Helpers
         public static System.Drawing.Color GetRandomLightColor()
         {
             System.Random random = new System.Random();
-            int randomColor = random.Next(1, 37);
+            int randomColor = random.Next(1, 38);
             System.Drawing.Color returnColor = System.Drawing.Color.Gray;
             switch (randomColor)
             {

@@ -61,6 +61,14 @@ namespace DalviTec.Tests
             Screen.Tap("Cancel");
             Assert.Matches(@"- Ben Clark \| Requested at: \d\d/\d\d/\d{4} \d\d:\d\d [AP]M", Screen.Render());
             Assert.False(Screen.Shows("No Pending Request"));
+
+            // The server's time is Chicago's (here in summer time), shown in the phone's zone.
+            var requested = new DateTime(2026, 7, 1, 10, 0, 0);
+            Pending(2).RequestedAt = requested;
+            Screen.Tap("Manage Availability");
+            Screen.Tap("Cancel");
+            var shown = TimeZoneInfo.ConvertTime(requested, TimeZoneInfo.FindSystemTimeZoneById("America/Chicago"), TimeZoneInfo.Local);
+            Assert.True(Screen.Shows("Ben Clark | Requested at: " + shown.ToString("MM/dd/yyyy hh:mm tt", System.Globalization.CultureInfo.InvariantCulture)));
         }
 
         [Fact]

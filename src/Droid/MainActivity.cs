@@ -92,6 +92,9 @@ namespace DalviTec.Droid
 
             CreateNotificationChannel();
 
+            // The handlers are static and removed first, so a new activity adds them only once.
+            AppDomain.CurrentDomain.UnhandledException -= CurrentDomain_UnhandledException;
+            TaskScheduler.UnobservedTaskException -= TaskScheduler_UnobservedTaskException;
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
             TaskScheduler.UnobservedTaskException += TaskScheduler_UnobservedTaskException;
 
@@ -166,12 +169,12 @@ namespace DalviTec.Droid
             }
         }
 
-        private void TaskScheduler_UnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs e)
+        private static void TaskScheduler_UnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs e)
         {
             LogUnhandledExceptionAsync(new Exception("TaskSchedulerOnUnobservedTaskException", e.Exception));
         }
 
-        private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
+        private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
             LogUnhandledExceptionAsync(new Exception("CurrentDomainOnUnhandledException", e.ExceptionObject as Exception));
         }
@@ -192,8 +195,9 @@ namespace DalviTec.Droid
                 errorModel.DeviceModel = App.DeviceModel;
                 errorModel.DevicePlatform = App.DevicePlatform;
                 errorModel.ServerName = WebService.Instance.ServiceInfo.DatabaseServerName;
-                // The exception text travels in the status-code field.
-                errorModel.WebServiceResponseStatusCode = "Exception in the Managing app on MainActivity.cs: " + exception.Message.ToString();
+                // The exception text, the handler's and then the real one's, travels in the
+                // status-code field.
+                errorModel.WebServiceResponseStatusCode = "Exception in the Managing app on MainActivity.cs: " + exception.Message.ToString() + ": " + exception.InnerException?.Message;
 
                 string url = "api/manager/errorlog";
                 var Content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(errorModel));

@@ -16,5 +16,17 @@ namespace DalviTec.Tests
             Assert.Contains("Sign In", screen);
             Assert.Contains("Terms of Service", screen);
         }
+
+        [Fact]
+        public void AnUnhandledExceptionIsLoggedWithItsOwnMessage()
+        {
+            Launch();
+            PointAtServer();
+
+            System.Runtime.ExceptionServices.ExceptionHandling.RaiseAppDomainUnhandledExceptionEvent(new System.InvalidOperationException("The roster could not be read"));
+            Phone.RunUntilIdle();
+
+            lock (State) Assert.Contains(State.ErrorLog, e => (string)e["WebServiceResponseStatusCode"] == "Exception in the Managing app on MainActivity.cs: CurrentDomainOnUnhandledException: The roster could not be read");
+        }
     }
 }

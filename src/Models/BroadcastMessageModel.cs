@@ -33,22 +33,9 @@ namespace DalviTec.Models
         {
             get
             {
-                // .Hours drops any minutes in the offset.
-                int utcOffsetRaw = TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).Hours;
-                int apiOffset = 0;
-
-                // The fixed offset is chosen by the device's daylight-saving state at read time.
-                // For a device at UTC+1 outside daylight saving, 1 - (-6) = 7 hours are added.
-                if (TimeZoneInfo.Local.IsDaylightSavingTime(DateTime.Now))
-                {
-                    apiOffset = -5;
-                }
-                else
-                {
-                    apiOffset = -6;
-                }
-
-                return sentDate.AddHours(utcOffsetRaw - apiOffset);
+                // The server's time (America/Chicago) converted to the device's zone, each at the
+                // message's own date.
+                return TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(sentDate, DateTimeKind.Unspecified), TimeZoneInfo.FindSystemTimeZoneById("America/Chicago"), TimeZoneInfo.Local);
             }
             // The setter stores the raw value; the shift is applied on every read and never
             // stored.

@@ -370,25 +370,9 @@ namespace DalviTec.Pages
 
 		async Task LoadEmployeeList()
 		{
-			// Casting to int drops fractional hours, so an offset of +5:30 is taken as 5.
-			int appTimezoneOffset = (int)TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalHours;
-			int mobileTimezoneOffset = 0;
-
-			// Daylight saving is checked against the device's local clock at call time, not at the
-			// message's send time.
-			if (TimeZoneInfo.Local.IsDaylightSavingTime(DateTime.Now))
-			{
-				mobileTimezoneOffset = -5; //if daylight saving time is observed in the location of the device, the timezone offset is -5
-			}
-			else
-			{
-				mobileTimezoneOffset = -6;
-			}
-
-            // The send time is shifted by the fixed offset minus the device's whole-hour UTC
-            // offset before it is formatted for the service; e.g. device at UTC+2 with daylight
-            // saving gives AddHours(-5 - 2) = AddHours(-7).
-            ServiceResult<List<MessageModel>> result = await ServiceController.GetEmployeeListMessageRead<List<MessageModel>>(this, (short)App.CurrentUnit.MemberID, model.MessageID, model.SentDate.AddHours(mobileTimezoneOffset - appTimezoneOffset).ToString("MM-dd-yyyy hh:mm tt"));
+            // The send time is converted back from the device's zone to the server's (America/Chicago),
+            // each at the message's own date, before it is formatted for the service.
+            ServiceResult<List<MessageModel>> result = await ServiceController.GetEmployeeListMessageRead<List<MessageModel>>(this, (short)App.CurrentUnit.MemberID, model.MessageID, TimeZoneInfo.ConvertTime(model.SentDate, TimeZoneInfo.Local, TimeZoneInfo.FindSystemTimeZoneById("America/Chicago")).ToString("MM-dd-yyyy hh:mm tt"));
 
             if ((result.IsOK) && (result.Result != null))
 			{
@@ -433,8 +417,8 @@ namespace DalviTec.Pages
 		{
 			currentIndex = pickerRead.SelectedIndex;
 
-			// Here the send time is formatted without any offset adjustment.
-			ServiceResult<List<MessageModel>> result = await ServiceController.GetEmployeeListMessageRead<List<MessageModel>>(this, (short)App.CurrentUnit.MemberID, model.MessageID, model.SentDate.ToString("MM-dd-yyyy hh:mm tt"));
+			// The send time is converted back to the server's zone, as in LoadEmployeeList.
+			ServiceResult<List<MessageModel>> result = await ServiceController.GetEmployeeListMessageRead<List<MessageModel>>(this, (short)App.CurrentUnit.MemberID, model.MessageID, TimeZoneInfo.ConvertTime(model.SentDate, TimeZoneInfo.Local, TimeZoneInfo.FindSystemTimeZoneById("America/Chicago")).ToString("MM-dd-yyyy hh:mm tt"));
 
 			if ((result.IsOK) && (result.Result != null))
 			{

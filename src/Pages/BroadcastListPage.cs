@@ -21,6 +21,11 @@ namespace DalviTec.Pages
         int CurrentPageNumber;
         int CurrentSearchPageNumber = 1;
         /// <summary>
+        /// The text and employee of the last search; its later pages are asked with these.
+        /// </summary>
+        string searchText;
+        ManagerEmployeeModel searchEmployee;
+        /// <summary>
         /// Page size in messages, not in day groups. A reply with fewer than this many ends paging.
         /// </summary>
         int pageSize = 10;
@@ -461,8 +466,8 @@ namespace DalviTec.Pages
                     }
                 }
 
-                // This is not reached when an exception is thrown, so the indicator stays visible
-                // after an error.
+                // This is not reached when an exception is thrown; the catch hides the indicator
+                // then.
                 loadingIndicator.IsVisible = false;
             }
             catch (Exception e)
@@ -477,6 +482,9 @@ namespace DalviTec.Pages
                     { "Device model", App.DeviceModel }
                 };
                 Crashes.TrackError(e, properties);
+                loadingIndicator.IsVisible = false;
+                CustomDisplayAlert displayAlert = new CustomDisplayAlert(this, "Notice", "The broadcast messages could not be loaded", "OK");
+                displayAlert.Show();
             }
 
         }
@@ -497,7 +505,7 @@ namespace DalviTec.Pages
                 indexGroup = groupMessage.Count - 1;
                 Grouping<string, BroadcastMessageModel> group = groupMessage[indexGroup];
                 // The Count check guards against an empty last group. The flag stops further
-                // requests once a short page has been seen.
+                // requests while a page is loading and once a short or empty page has been seen.
                 if (group.Count > 0 && item == group[group.Count - 1] && shouldLoadMoreMessage)
                 {
                     loadMoreMessage();
@@ -511,7 +519,7 @@ namespace DalviTec.Pages
                 {
                     // CurrentSearchPageNumber already points at the next page, because the load
                     // that filled the list advanced it after receiving a full page.
-                    loadMoreSearch(entryContaining.Text, CurrentSearchPageNumber);
+                    loadMoreSearch(searchText, CurrentSearchPageNumber);
                 }
             }
         }
@@ -519,7 +527,9 @@ namespace DalviTec.Pages
         async void loadMoreMessage()
         {
             // The page number is advanced before the request, so page 1 comes from OnAppearing and
-            // each scroll to the end asks for the next one.
+            // each scroll to the end asks for the next one. No other page is asked for until the
+            // reply sets the flag again.
+            shouldLoadMoreMessage = false;
             CurrentPageNumber++;
             ServiceResult<List<BroadcastMessageDayModel>> result = await ServiceController.GetBroadcastMessage<List<BroadcastMessageDayModel>>(
                                                                                             this,
@@ -546,8 +556,8 @@ namespace DalviTec.Pages
 
                     // Fewer messages than pageSize means the server has no more. For example, with
                     // pageSize 10, a page of 4 + 3 messages over two days gives a count of 7, so
-                    // scrolling stops asking for more. Exactly 10 keeps paging on, even if the
-                    // next page turns out empty.
+                    // scrolling stops asking for more. Exactly 10 keeps paging on; an empty next
+                    // page leaves the flag off.
                     if (count < pageSize)
                     {
                         // Nếu chưa load đủ số thông báo trang cần phải load
@@ -583,6 +593,9 @@ namespace DalviTec.Pages
             }
             else
             {
+                // A failed page is asked for again at the next scroll to the end.
+                CurrentPageNumber--;
+                shouldLoadMoreMessage = true;
                 IsBusy = false;
             }
         }
@@ -597,6 +610,8 @@ namespace DalviTec.Pages
             string firstname = "", lastname = "";
 
             var employee = pickerEmployee.SelectedItem as ManagerEmployeeModel;
+            searchText = text;
+            searchEmployee = employee;
             if (employee != null)
             {
                 employeeID = employee.EmployeeID;
@@ -670,15 +685,16 @@ namespace DalviTec.Pages
 
         /// <summary>
         /// This appends further pages of the current search. It takes the query text and employee
-        /// from the controls as they are now, so edits made after the first search change later
-        /// pages.
+        /// of that search, so edits made in the form after it do not change later pages.
         /// </summary>
         async void loadMoreSearch(string text, int pageNumber)
         {
             int employeeID = 0;
             string firstname = "", lastname = "";
+            // No other page is asked for until the reply sets the flag again.
+            shouldLoadMoreSearch = false;
 
-            var employee = pickerEmployee.SelectedItem as ManagerEmployeeModel;
+            var employee = searchEmployee;
             if (employee != null)
             {
                 employeeID = employee.EmployeeID;
@@ -729,6 +745,7 @@ namespace DalviTec.Pages
             }
             else
             {
+                shouldLoadMoreSearch = true;
                 IsBusy = false;
             }
         }
@@ -780,15 +797,15 @@ namespace DalviTec.Pages
         /// Clearing the selection removes the row highlight, so the same message can be tapped
         /// again on return.
         /// </summary>
-        void messageListView_ItemTapped(object sender, ItemTappedEventArgs e)
+        async void messageListView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             messageListView.SelectedItem = null;
             BroadcastMessageModel message = e.Item as BroadcastMessageModel;
-            // The list is disabled around the push to cut down repeated taps opening several
+            // The list is disabled until the push is done, so repeated taps do not open several
             // detail pages.
             messageListView.IsEnabled = false;
             BroadcastMessageDetailPage page = new BroadcastMessageDetailPage(message);
-            Navigation.PushAsync(page);
+            await Navigation.PushAsync(page);
             messageListView.IsEnabled = true;
         }
     }

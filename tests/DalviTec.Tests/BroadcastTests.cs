@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Headless;
+using Xamarin.Forms;
 using Xunit;
 
 namespace DalviTec.Tests
@@ -80,6 +82,72 @@ namespace DalviTec.Tests
             Screen.Tap("Broadcast Message");
             Assert.Contains("No broadcast messages", Screen.Render());
             Assert.Empty(Rows());
+        }
+
+        /// <summary>The list's last row comes into view again (scrolled up and down) before the page it asked for arrives.</summary>
+        static void LastRowAppearsTwice() => Phone.Run(() =>
+        {
+            var page = (ContentPage)((NavigationPage)((MasterDetailPage)Application.Current.MainPage).Detail).CurrentPage;
+            var list = ((RelativeLayout)page.Content).Children.OfType<StackLayout>().Single().Children.OfType<ListView>().Single();
+            var rows = (ITemplatedItemsList<Cell>)list.TemplatedItems;
+            var group = rows.GetGroup(rows.Count - 1);
+            list.SendCellAppearing(group[group.Count - 1]);
+            list.SendCellAppearing(group[group.Count - 1]);
+        });
+
+        [Fact]
+        public void TheLastRowSeenAgainWhileItsPageLoadsAsksForThatPageOnce()
+        {
+            var older = Enumerable.Range(1, 25).Select(i => new Server.Broadcast
+            {
+                MessageID = 900 + i, UnitID = 101, FirstName = "Sam", LastName = "Carter", MessageSubject = "Old note " + i, MessageBody = "Old",
+                SentDate = DateTime.Today.AddDays(-5 - i), Recipients = new System.Collections.Generic.List<Server.Recipient>()
+            }).ToList();
+            lock (State) State.BroadcastMessages.AddRange(older);
+            try
+            {
+                OpenList();
+                LastRowAppearsTwice();
+                Assert.Equal(20, Rows().Length);
+                Assert.Contains("Old note 18 |", Rows()[19]);
+
+                Screen.Tap("Search");
+                Screen.Type("anything", "old note");
+                Screen.Tap("Search #2");
+                Assert.Equal(10, Rows().Length);
+                LastRowAppearsTwice();
+                Assert.Equal(20, Rows().Length);
+                Assert.Equal(20, Rows().Distinct().Count());
+            }
+            finally
+            {
+                lock (State) State.BroadcastMessages.RemoveAll(m => older.Contains(m));
+            }
+        }
+
+        [Fact]
+        public void ASendTimeShowsInTheDevicesZoneAtTheMessagesOwnDate()
+        {
+            // 09:00 in Chicago in July is daylight time (UTC-5): 14:00 UTC.
+            var sent = new DateTime(DateTime.Today.Year - 1, 7, 15, 9, 0, 0);
+            var summer = new Server.Broadcast
+            {
+                MessageID = 950, UnitID = 101, FirstName = "Sam", LastName = "Carter", MessageSubject = "Summer hours", MessageBody = "Open till 11.",
+                SentDate = sent, Recipients = new System.Collections.Generic.List<Server.Recipient>()
+            };
+            var local = new DateTimeOffset(sent.AddHours(5), TimeSpan.Zero).ToLocalTime().DateTime;
+            lock (State) State.BroadcastMessages.Add(summer);
+            try
+            {
+                OpenList();
+                Assert.Contains("Summer hours | " + local.ToString("h:mm tt", CultureInfo.InvariantCulture) + " |", Rows()[2]);
+                Screen.Tap("Summer hours");
+                Assert.Equal("Sent on " + local.ToString("ddd, MMMM dd, yyyy h:mm tt", CultureInfo.InvariantCulture), Screen.Title);
+            }
+            finally
+            {
+                lock (State) State.BroadcastMessages.Remove(summer);
+            }
         }
 
         [Fact]

@@ -172,8 +172,8 @@ namespace DalviTec.Pages
                 BroadcastType = pickerType.Items[pickerType.SelectedIndex],
                 RequireConfirmation = switchConfirmation.IsToggled,
                 DeviceTime = DateTime.Now,
-                // SentDate is shifted by the device's offset when read, and so when sent; left at
-                // its default, that shift falls before DateTime.MinValue west of Central time.
+                // SentDate is converted from Central time to the device's when read, and so when
+                // sent; left at its default, that conversion falls before DateTime.MinValue west of it.
                 SentDate = DateTime.Now,
                 listUnitID = lvUnit.listUnit.Where(u => u.isSelected).Select(u => (short)u.MemberID).ToList(),
                 listJobID = lvJob.listJob.Where(j => j.isSelected).Select(j => j.JobCode).ToList()

@@ -129,11 +129,11 @@ namespace DalviTec.Pages
 			else
 			{
                 picker.IsEnabled = isPickerEnabled;
-                // A follow-on entry defaults to one and two hours after the existing end. If the
-                // result lands in hour 0 it is set to exactly midnight, so 23:00 gives a start of
-                // 0:00, not 0:00 plus any minutes.
-                tpStartTime.Time = (model.EndTime + new TimeSpan(1, 0, 0)).Hours != 0 ? model.EndTime + new TimeSpan(1, 0, 0) : new TimeSpan(0, 0, 0);
-                tpEndTime.Time = (model.EndTime + new TimeSpan(2, 0, 0)).Hours != 0 ? model.EndTime + new TimeSpan(2, 0, 0) : new TimeSpan(0, 0, 0);
+                // A follow-on entry defaults to one and two hours after the existing end, wrapped
+                // past midnight, so an end of 23:00 gives 0:00 and 1:00. If the result lands in
+                // hour 0 it is set to exactly midnight, not 0:00 plus any minutes.
+                tpStartTime.Time = (model.EndTime + new TimeSpan(1, 0, 0)).Hours != 0 ? new TimeSpan((model.EndTime + new TimeSpan(1, 0, 0)).Hours, model.EndTime.Minutes, 0) : new TimeSpan(0, 0, 0);
+                tpEndTime.Time = (model.EndTime + new TimeSpan(2, 0, 0)).Hours != 0 ? new TimeSpan((model.EndTime + new TimeSpan(2, 0, 0)).Hours, model.EndTime.Minutes, 0) : new TimeSpan(0, 0, 0);
 
 			}
 
@@ -277,7 +277,9 @@ namespace DalviTec.Pages
             }
             else if ((end - start).TotalHours == 0)
             {
-                end = end.Subtract(new TimeSpan(0, 1, 0));
+                // A zero-length range is the whole day: the end moves back one minute, wrapping
+                // 0:00 to 23:59.
+                end = (end == TimeSpan.Zero ? new TimeSpan(24, 0, 0) : end).Subtract(new TimeSpan(0, 1, 0));
             }
             if (!isValid)
             {

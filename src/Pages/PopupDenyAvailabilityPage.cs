@@ -102,14 +102,14 @@ namespace DalviTec.Pages
 
         /// <summary>
         /// This runs again after the text is restored, but by then the length is within the limit,
-        /// so it does not loop.
+        /// or the text is null as it was before the first edit, so it does not loop.
         /// </summary>
         private void EditorReason_TextChanged(object sender, TextChangedEventArgs e)
         {
             // Caps the reason at 1000 characters by restoring the previous text whenever an edit
             // would go past the limit, so pasting a longer block is refused as a whole and never
             // truncated.
-            if (((Editor)sender).Text.Length > 1000)
+            if (((Editor)sender).Text?.Length > 1000)
             {
                 ((Editor)sender).Text = e.OldTextValue;
             }

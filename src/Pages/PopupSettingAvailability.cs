@@ -125,7 +125,7 @@ namespace DalviTec.Pages
                     EmployeeAvailabilitySettingModel employeeAvailabilitySettingModel = new EmployeeAvailabilitySettingModel
                     {
                         UnitID = App.CurrentUnit.MemberID,
-                        Setting = switchSettings.IsToggled ? "N" : "Y"
+                        Setting = switchSettings.IsToggled ? "Y" : "N"
                     };
                     // This request is only sent after the manager confirms with "Yes".
                     var result = await ServiceController.PostEmployeeAvailabilitySetting<bool>(this, employeeAvailabilitySettingModel);

@@ -64,7 +64,7 @@ namespace Server
                 var id = rows.Select(a => a.EmployeeID).FirstOrDefault(i => i > 0);
                 lock (state)
                 {
-                    var employee = state.Employees.FirstOrDefault(e => e.CompanyID == company && (id > 0 ? e.EmployeeID == id : e.FirstName + " " + e.LastName == change.EmployeeName));
+                    var employee = state.Employees.FirstOrDefault(e => e.CompanyID == company && e.EmployeeID == id);
                     var request = employee == null || change.ManagerComment == managerChange ? null
                         : state.PendingAvailability.FirstOrDefault(r => r.EmployeeID == employee.EmployeeID && r.Approved == null);
                     if (request == null && change.ManagerComment != managerChange || employee == null || rows.Any(a => !days.Contains(a.DOW)))
@@ -101,7 +101,7 @@ namespace Server
             manager.MapGet("getemployeeavailabilitysetting", (int unitID, HttpContext context) =>
                 Company(state, context).Units.FirstOrDefault(u => u.MemberID == unitID) is Unit unit ? State.Json(!unit.Disable.DisableEditAvailability) : Results.NotFound());
 
-            // Setting "Y": employees may not edit their availability.
+            // Setting "Y": employees may edit their availability, as the app's switch reads it.
             manager.MapPost("postemployeeavailabilitysetting", async (HttpContext context) =>
             {
                 var setting = await State.Body<JObject>(context.Request);

@@ -303,18 +303,18 @@ namespace DalviTec.Pages
             gridBtnApprove.Children.Add(btnReject, 1, 0);
 
             btnSave.Clicked += BtnSave_Clicked;
-            // Cancel uses isTimeChanged as it stands and does not run CheckChanges first. The
-            // NavigationStack check avoids popping an empty stack.
+            // Cancel runs CheckChanges first, so edits made through the list view count. Yes leaves
+            // only when the save succeeds. The NavigationStack check avoids popping an empty stack.
             btnCancel.Clicked += (s, e) =>
             {
+                CheckChanges();
                 if (isTimeChanged == true)
                 {
                     CustomDisplayAlert noSave = new CustomDisplayAlert(this, "Save Changes?", "Changes have been made. Do you want to save the changes?", "No", async () => {
                         if (this.Navigation.NavigationStack.Count > 0)
                             await this.Navigation.PopAsync();
                     }, "Yes", async () => {
-                        await SaveChanges();
-                        if (this.Navigation.NavigationStack.Count > 0)
+                        if (await SaveChanges() == true && this.Navigation.NavigationStack.Count > 0)
                             await this.Navigation.PopAsync();
                     });
                     noSave.Show();
@@ -1121,11 +1121,13 @@ namespace DalviTec.Pages
 
         /// <summary>
         /// Sets isTimeChanged by comparing availabilityGroup with the stored rows for the employee
-        /// of its first row. availabilityGroup must already be filled by UpdateAvailabilityGroup,
-        /// because it is read at index 0.
+        /// of its first row. While availabilityGroup is still empty (not loaded yet, or the load
+        /// failed) there is nothing to compare and isTimeChanged is left as it is.
         /// </summary>
         private void CheckChanges()
         {
+            if (availabilityGroup.Count == 0)
+                return;
             // Stored rows are matched on both EmployeeID and FullName of the first on-screen row.
             var checkListEntire = listEmployeeAvailability.Where(i => i.EmployeeID == availabilityGroup[0].EmployeeID && i.FullName == availabilityGroup[0].FullName).ToList();
 
@@ -1253,8 +1255,8 @@ namespace DalviTec.Pages
 
         /// <summary>
         /// Shows the employee at currentIndex, and does nothing for an index of -1. Rows are looked
-        /// up by full name. An employee with no stored row gets EmployeeID -1, which matches no
-        /// stored row unless one carries that ID, so the group becomes seven placeholders.
+        /// up by full name. An employee with no stored row gets seven placeholders carrying the
+        /// EmployeeID from the employee list.
         /// </summary>
         private void SetEmployee()
         {
@@ -1268,7 +1270,7 @@ namespace DalviTec.Pages
                 if (listEmployeeAvailabilityByID != null && listEmployeeAvailabilityByID.Count() > 0)
                     UpdateAvailabilityGroup(listEmployeeAvailability, listEmployeeAvailabilityByID[0].EmployeeID, listEmployeeAvailabilityByID[0].FullName, true);
                 else
-                    UpdateAvailabilityGroup(listEmployeeAvailability, -1, pickerEmployee.SelectedItem.ToString(), true);
+                    UpdateAvailabilityGroup(listEmployeeAvailability, listEmployee[currentIndex].EmployeeID, pickerEmployee.SelectedItem.ToString(), true);
             }
         }
 
@@ -2311,8 +2313,8 @@ namespace DalviTec.Pages
                     SelectEmployee(currentEmployee);
                 }, "Yes", async () =>
                 {
-                    await SaveChanges();
-                    SelectEmployee(currentEmployee);
+                    if (await SaveChanges() == true)
+                        SelectEmployee(currentEmployee);
                 });
                 noSave.Show();
                 return;
@@ -2427,6 +2429,7 @@ namespace DalviTec.Pages
 
         void BtnBack_Clicked(Object s, EventArgs e)
         {
+            CheckChanges();
             if (isTimeChanged)
             {
                 CustomDisplayAlert noSave = new CustomDisplayAlert(this, "Save Changes?", "Changes have been made. Do you want to save the changes?", "No", async () =>
@@ -2435,8 +2438,7 @@ namespace DalviTec.Pages
                         await this.Navigation.PopAsync();
                 }, "Yes", async () =>
                 {
-                    await SaveChanges();
-                    if (this.Navigation.NavigationStack.Count > 0)
+                    if (await SaveChanges() == true && this.Navigation.NavigationStack.Count > 0)
                         await this.Navigation.PopAsync();
                 });
                 noSave.Show();
@@ -2447,13 +2449,15 @@ namespace DalviTec.Pages
 
 
         /// <summary>
-        /// Returning true consumes the back press; the page is popped only inside the alert
-        /// handlers.
+        /// With unsaved changes, returning true consumes the back press and the page is popped
+        /// only inside the alert handlers. Without, returning false lets the navigation page pop
+        /// it.
         /// </summary>
         protected override bool OnBackButtonPressed()
         {
             base.OnBackButtonPressed();
 
+            CheckChanges();
             if (isTimeChanged == true)
             {
                 CustomDisplayAlert noSave = new CustomDisplayAlert(this, "Save Changes?", "Changes have been made. Do you want to save the changes?", "No", async () =>
@@ -2462,14 +2466,13 @@ namespace DalviTec.Pages
                         await this.Navigation.PopAsync();
                 }, "Yes", async () =>
                 {
-                    await SaveChanges();
-                    if (this.Navigation.NavigationStack.Count > 0)
+                    if (await SaveChanges() == true && this.Navigation.NavigationStack.Count > 0)
                         await this.Navigation.PopAsync();
                 });
                 noSave.Show();
             }
 
-            return true;
+            return isTimeChanged;
         }
     }
 }

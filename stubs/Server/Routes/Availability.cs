@@ -55,7 +55,7 @@ namespace Server
             });
 
             // An answer to a request (approved: its week becomes the current one), or the manager's own week for an
-            // employee. Rows of an employee who had none carry no usable EmployeeID: then the name tells who.
+            // employee. The rows' EmployeeID tells whose week it is.
             manager.MapPost("manageemployeeavailability", async (HttpContext context) =>
             {
                 var change = await State.Body<Change>(context.Request);
@@ -112,7 +112,7 @@ namespace Server
                 }
                 lock (state)
                 {
-                    unit.Disable.DisableEditAvailability = (string)setting["Setting"] == "Y";
+                    unit.Disable.DisableEditAvailability = (string)setting["Setting"] == "N";
                 }
                 return State.Json(true);
             });

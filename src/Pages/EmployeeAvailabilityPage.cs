@@ -148,7 +148,7 @@ namespace DalviTec.Pages
                 };
                 layoutRelativeContent.Children.Add(loadingIndicator,
                      Constraint.RelativeToParent((parent) => { return App.DeviceWidth / 2 - getAIWidth(parent) / 2; }),
-                     Constraint.RelativeToParent((parent) => { return App.DeviceHeight / 3 - getAIWidth(parent) / 2; }));
+                     Constraint.RelativeToParent((parent) => { return App.DeviceHeight / 3 - loadingIndicator.Measure(parent.Width, parent.Height).Request.Height / 2; }));
 
                 Func<RelativeLayout, double> getLabelWidth = (parent) =>
                 {
@@ -163,8 +163,8 @@ namespace DalviTec.Pages
                     {
                         // Centres the empty-list notice over the first child of layoutMain (the
                         // inner stack holding the tab grid and list), offset by layoutMain's own
-                        // position.
-                        return view.X + layoutMain.Children[0].Width / 2 - getLabelWidth(parent) / 2;
+                        // position and the inner stack's.
+                        return view.X + layoutMain.Children[0].X + layoutMain.Children[0].Width / 2 - getLabelWidth(parent) / 2;
                     }),
                     Constraint.RelativeToView(layoutMain, (parent, view) =>
                     {

@@ -93,6 +93,8 @@ namespace DalviTec.Tests
             OpenAvailability();
             Screen.Tap("Eva Fox");
             Screen.Tap("Reject");
+            Screen.Type("1", new string('x', 1001));
+            Assert.DoesNotContain("xxx", Screen.Render());
             Screen.Type("1", "Not enough closers");
             Screen.Type("1", new string('x', 1001));
             Assert.Contains("\"Not enough closers\"", Screen.Render());
@@ -131,7 +133,7 @@ namespace DalviTec.Tests
             Screen.Tap("Manage Availability");
             Assert.True(Screen.Shows("[ Ann Baker ]"));
 
-            // Eva Fox, the last name, has no stored rows: her week is placeholders without her id.
+            // Eva Fox, the last name, has no stored rows: her week is placeholders with her id.
             Screen.Tap("<");
             Assert.True(Screen.Shows("[ Eva Fox ]"));
             Screen.Tap("MON");
@@ -173,6 +175,58 @@ namespace DalviTec.Tests
             Screen.Tap("Delete");
             Screen.Answer("Yes");
             Assert.Contains("4:00 PM - 5:00 PM", Assert.Single(Screen.Render().Split('\n'), l => l.StartsWith("- MON")));
+
+            // A follow-on to a range ending at 11 PM starts past midnight; 0:00 to 0:00 is the whole day.
+            Screen.Tap("FRI");
+            Screen.Time("2", new TimeSpan(23, 0, 0));
+            Screen.Tap("OK");
+            Screen.Tap("+ #5");
+            Assert.Contains("<12:00 AM>\n-\n<1:00 AM>", Screen.Render().Replace("\r", ""));
+            Screen.Tap("Cancel");
+            Screen.Tap("TUE");
+            Screen.Time("1", TimeSpan.Zero);
+            Screen.Time("2", TimeSpan.Zero);
+            Screen.Tap("OK");
+            Screen.Tap("TUE");
+            Assert.Contains("Select an option: <Available all day>", Screen.Render());
+        }
+
+        [Fact]
+        public void LeavingWithUnsavedEditsAsksToSave()
+        {
+            OpenAvailability();
+            Screen.Tap("Manage Availability");
+            Screen.Back();
+            Assert.True(Screen.Shows("[ Pending Requests ]"));
+
+            // A row added in the list counts as a change for Back and Cancel.
+            Screen.Tap("Manage Availability");
+            Screen.Tap("+");
+            Screen.Tap("OK");
+            Screen.Back();
+            Screen.Answer("No");
+            Assert.True(Screen.Shows("[ Pending Requests ]"));
+
+            // A save the back-end refuses (Ann Baker moved to another company meanwhile) keeps the page and the edit.
+            var ann = State.Employees.First(e => e.EmployeeID == 1);
+            Screen.Tap("Manage Availability");
+            Screen.Tap("+");
+            Screen.Tap("OK");
+            try
+            {
+                lock (State) ann.CompanyID += 100;
+                Screen.Tap("Cancel");
+                Screen.Answer("Yes");
+                Assert.Contains("4:00 PM - 5:00 PM", Screen.Render());
+                Screen.Tap("Ann Baker");
+                Screen.Tap("Ben Clark");
+                Screen.Answer("Yes");
+                Assert.True(Screen.Shows("[ Ann Baker ]"));
+            }
+            finally
+            {
+                lock (State) ann.CompanyID -= 100;
+            }
         }
 
         [Fact]

@@ -55,7 +55,7 @@ namespace Server
             });
 
             // An answer to a request (approved: its week becomes the current one), or the manager's own week for an
-            // employee. Rows of an employee who had none carry no usable EmployeeID: then the name tells who.
+            // employee. The rows' EmployeeID tells whose week it is.
             manager.MapPost("manageemployeeavailability", async (HttpContext context) =>
             {
                 var change = await State.Body<Change>(context.Request);
@@ -64,7 +64,7 @@ namespace Server
                 var id = rows.Select(a => a.EmployeeID).FirstOrDefault(i => i > 0);
                 lock (state)
                 {
-                    var employee = state.Employees.FirstOrDefault(e => e.CompanyID == company && (id > 0 ? e.EmployeeID == id : e.FirstName + " " + e.LastName == change.EmployeeName));
+                    var employee = state.Employees.FirstOrDefault(e => e.CompanyID == company && e.EmployeeID == id);
                     var request = employee == null || change.ManagerComment == managerChange ? null
                         : state.PendingAvailability.FirstOrDefault(r => r.EmployeeID == employee.EmployeeID && r.Approved == null);
                     if (request == null && change.ManagerComment != managerChange || employee == null || rows.Any(a => !days.Contains(a.DOW)))
@@ -101,7 +101,7 @@ namespace Server
             manager.MapGet("getemployeeavailabilitysetting", (int unitID, HttpContext context) =>
                 Company(state, context).Units.FirstOrDefault(u => u.MemberID == unitID) is Unit unit ? State.Json(!unit.Disable.DisableEditAvailability) : Results.NotFound());
 
-            // Setting "Y": employees may not edit their availability.
+            // Setting "Y": employees may edit their availability, as the app's switch reads it.
             manager.MapPost("postemployeeavailabilitysetting", async (HttpContext context) =>
             {
                 var setting = await State.Body<JObject>(context.Request);
@@ -112,7 +112,7 @@ namespace Server
                 }
                 lock (state)
                 {
-                    unit.Disable.DisableEditAvailability = (string)setting["Setting"] == "Y";
+                    unit.Disable.DisableEditAvailability = (string)setting["Setting"] == "N";
                 }
                 return State.Json(true);
             });

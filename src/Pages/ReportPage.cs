@@ -27,6 +27,7 @@ namespace DalviTec.Pages
         string reportDate;
         string reportID;
         string htmlSource;
+        CancellationTokenSource cts;
         ToolbarItem tbiEmail;
 
         public ReportPage(string reportName, string reportID, string reportDate)
@@ -59,23 +60,30 @@ namespace DalviTec.Pages
         }
 
         /// <summary>
-        /// The HTML is written to public Downloads as "&lt;name&gt; &lt;date&gt;.html" so another
-        /// app can read it; the same report on the same day overwrites the earlier file. htmlSource
-        /// is null before the download finishes.
+        /// The HTML is written to the app's own cache folder as "&lt;name&gt; &lt;date&gt;.html";
+        /// the same report on the same day overwrites the earlier file. The receiving app reads it
+        /// through a content URI that the share intent grants it. htmlSource is null before the
+        /// download finishes, and then nothing is shared.
         /// </summary>
         private void TbiEmail_Clicked(object sender, EventArgs e)
         {
-            var filepath = Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath, $"{reportName} {reportDate}.html");
+            if (htmlSource == null)
+            {
+                DisplayAlert("Notice", "Please wait until the report has finished loading.", "OK");
+                return;
+            }
+            var filepath = Path.Combine(CrossCurrentActivity.Current.Activity.CacheDir.AbsolutePath, $"{reportName} {reportDate}.html");
 
             System.IO.File.WriteAllText(filepath, htmlSource);
             Java.IO.File file = new Java.IO.File(filepath);
-            // False as the second argument makes the file readable by every app, not only this
-            // one, which the receiving email app needs.
-            file.SetReadable(true, false);
-            var uri = Android.Net.Uri.FromFile(file); 
+            // True as the second argument keeps the file readable by this app only; the receiving
+            // email app gets it through the granted content URI.
+            file.SetReadable(true, true);
+            var uri = Android.Support.V4.Content.FileProvider.GetUriForFile(CrossCurrentActivity.Current.Activity, CrossCurrentActivity.Current.Activity.PackageName + ".fileprovider", file);
 
             var intent = new Android.Content.Intent(Android.Content.Intent.ActionSend);
             intent.SetType("text/html");
+            intent.AddFlags(ActivityFlags.GrantReadUriPermission);
             intent.PutExtra(Android.Content.Intent.ExtraSubject, "FenviLia Report");
             intent.PutExtra(Android.Content.Intent.ExtraStream, uri);
 
@@ -87,12 +95,13 @@ namespace DalviTec.Pages
         }
 
         /// <summary>
-        /// Starts the download each time the page appears. If the service call fails, the page is
-        /// popped and the user goes back to the list.
+        /// Starts the download each time the page appears; it is cancelled when the page
+        /// disappears. If the service call fails, the page is popped and the user goes back to the
+        /// list.
         /// </summary>
         protected override async void OnAppearing()
         {
-            CancellationTokenSource cts = new CancellationTokenSource();
+            var cts = this.cts = new CancellationTokenSource();
 
             var progress = new Progress<DownloadBytesProgress>();
             progress.ProgressChanged += progress_ProgressChanged;
@@ -101,12 +110,18 @@ namespace DalviTec.Pages
 
             if (!response.IsOK)
             {
-                if (Navigation.NavigationStack.Count != 0)
+                if (Navigation.NavigationStack.Count != 0 && !cts.IsCancellationRequested)
                 {
                     await Navigation.PopAsync();
                 }
                 return;
             }
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            cts?.Cancel();
         }
 
         /// <summary>

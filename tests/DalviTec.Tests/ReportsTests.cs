@@ -45,19 +45,21 @@ namespace DalviTec.Tests
         }
 
         [Fact]
-        public void EmailWritesTheReportToDownloadsAndOpensTheShareChooser()
+        public void EmailWritesTheReportToTheAppsCacheAndSharesItThroughAContentUri()
         {
             OpenReports();
             Screen.Tap("Clock In Clock Out Exceptions Report");
             Screen.Tap("Email");
 
-            var file = Path.Combine(Phone.Folder, "storage", "emulated", "0", "Download", "Clock In Clock Out Exceptions Report " + Yesterday + ".html");
+            var name = "Clock In Clock Out Exceptions Report " + Yesterday + ".html";
+            var file = Path.Combine(Phone.Folder, "data", "data", "com.fenvilia.dalvitec", "cache", name);
+            Assert.False(File.Exists(Path.Combine(Phone.Folder, "storage", "emulated", "0", "Download", name)));
             var html = File.ReadAllText(file);
             Assert.Contains("<tr><td>Ben Clark</td><td>Server</td><td>11:00 AM - 7:00 PM</td><td>11:05 AM</td><td>-</td><td>No clock out</td></tr>", html);
             Assert.Contains("<td>Dan Evans</td><td>Shift Lead</td><td>2:00 PM - 10:00 PM</td><td>1:55 PM</td><td>9:30 PM</td><td>Early clock out (30 min)</td>", html);
             Assert.DoesNotContain("Ann Baker", html);
             Assert.Equal("android.intent.action.CHOOSER android.intent.extra.INTENT={android.intent.action.SEND type=text/html android.intent.extra.SUBJECT=FenviLia Report "
-                + "android.intent.extra.STREAM=file://" + file + "} android.intent.extra.TITLE=Share via", Phone.Opened.Last());
+                + "android.intent.extra.STREAM=content://com.fenvilia.dalvitec.fileprovider/cache/" + Uri.EscapeDataString(name) + "} android.intent.extra.TITLE=Share via", Phone.Opened.Last());
         }
 
         [Fact]

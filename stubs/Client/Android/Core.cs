@@ -16,6 +16,17 @@ namespace Android.Content
         public virtual string PackageName => Phone.PackageName;
         public virtual Android.Content.Res.Resources Resources => Android.Content.Res.Resources.System;
 
+        /// <summary>The app's own cache folder (data/data/PACKAGE/cache in the device folder): no other app reads it.</summary>
+        public virtual Java.IO.File CacheDir
+        {
+            get
+            {
+                var path = System.IO.Path.Combine(Phone.Folder, "data", "data", PackageName, "cache");
+                System.IO.Directory.CreateDirectory(path);
+                return new Java.IO.File(path);
+            }
+        }
+
         public virtual object GetSystemService(string name)
         {
             if (name == NotificationService)
@@ -48,6 +59,7 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags
     {
+        GrantReadUriPermission = 1,
         NewTask = 268435456,
         ClearTop = 67108864,
         SingleTop = 536870912,

@@ -313,6 +313,20 @@ namespace Android.Support.V4.Content
     public static class ContextCompat
     {
     }
+
+    /// <summary>content:// URIs for files in the app's cache folder (the cache-path root "cache"); another app reads one only through an intent that grants it.</summary>
+    public class FileProvider
+    {
+        public static Android.Net.Uri GetUriForFile(Android.Content.Context context, string authority, Java.IO.File file)
+        {
+            var root = context.CacheDir.AbsolutePath + System.IO.Path.DirectorySeparatorChar;
+            if (!file.AbsolutePath.StartsWith(root))
+            {
+                throw new ArgumentException("Failed to find configured root that contains " + file.AbsolutePath);
+            }
+            return Android.Net.Uri.Parse("content://" + authority + "/cache/" + System.Uri.EscapeDataString(file.AbsolutePath.Substring(root.Length)));
+        }
+    }
 }
 
 namespace Java.Lang

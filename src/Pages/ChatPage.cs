@@ -204,10 +204,11 @@ namespace DalviTec.Pages
                     }
                     else
                     {
-                        // When registration fails, the page still goes on to request a chat URL,
-                        // using an empty authorization.
+                        // When registration fails, no chat URL is requested and no web view is
+                        // built, so the next appearance tries again.
                         CustomDisplayAlert alert = new CustomDisplayAlert(this, "Oops! Something went wrong when registering user chat", "Please try again later", "OK");
                         alert.Show();
+                        return;
                     }
                 }
 
@@ -216,8 +217,15 @@ namespace DalviTec.Pages
                 if (retResultURL.IsOK)
                 {
                     // The service returns the URL as a quoted string, so the quotes are removed
-                    // before it goes into the query string. If the call fails, chatURL stays "".
+                    // before it goes into the query string.
                     chatURL = retResultURL.Result.Replace("\"", "");
+                }
+                else
+                {
+                    // No web view is built without a URL, so the next appearance tries again.
+                    CustomDisplayAlert alert = new CustomDisplayAlert(this, "Oops! Something went wrong when loading the chat", "Please try again later", "OK");
+                    alert.Show();
+                    return;
                 }
 
                 // Removes the loading indicator. The page content is then replaced entirely by the
@@ -248,8 +256,7 @@ namespace DalviTec.Pages
             catch (Exception ex)
             {
                 // Any failure during the load is reported to App Center along with unit, user and
-                // device context. The user sees no message, and the flag in OnAppearing is still
-                // reset.
+                // device context, and the user is told. The flag in OnAppearing is still reset.
                 var properties = new Dictionary<string, string> {
                     { "Location", "LoadChat in Chat page"},
                     { "UnitID", App.CurrentUnit.MemberID.ToString()},
@@ -259,6 +266,8 @@ namespace DalviTec.Pages
                     { "StackTrace", ex.StackTrace}
                 };
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, properties);
+                CustomDisplayAlert alert = new CustomDisplayAlert(this, "Oops! Something went wrong when loading the chat", "Please try again later", "OK");
+                alert.Show();
             }
 
         }

@@ -108,6 +108,7 @@ namespace DalviTec.Pages
                                 Color = CustomColor.gray_300.ToFormsColor()
                             },
                             layoutChatNotification,
+                            layoutScheduleNotification,
                             btnOK
                         }
                     }

@@ -69,6 +69,8 @@ namespace DalviTec.Tests
             Assert.False((bool)setting["SettingValue"]);
             Screen.Toggle("Chat Notifications");
             Assert.True((bool)State.ChatNotificationSettings.Single(s => (string)s["DeviceID"] == App.DeviceID)["SettingValue"]);
+            Screen.Toggle("Schedule Notification");
+            Assert.False(Helpers.Settings.SettingSchedulePushNotificationSwitch);
             Screen.Tap("OK");
             Assert.Equal("Chat", Screen.Title);
         }
@@ -86,7 +88,7 @@ namespace DalviTec.Tests
         }
 
         [Fact]
-        public void ARefusedRegistrationOrAStaleAuthorizationGivesAChatWithoutRequest()
+        public void ARefusedRegistrationOrAStaleAuthorizationBuildsNoChatWithoutRequest()
         {
             SignIn();
             // A chat application the back-end does not know: the registration is refused.
@@ -97,12 +99,14 @@ namespace DalviTec.Tests
                 OpenChat();
                 Assert.Equal("Oops! Something went wrong when registering user chat", Screen.Dialog.Title);
                 Screen.Answer("OK");
-                Assert.True(Screen.Shows("WebView: https://chatplugin.example/sidebox.html?request=" + Environment.NewLine));
+                Assert.False(Screen.Shows("WebView"));
             }
             finally
             {
                 State.ChatAppID = appID;
             }
+            OpenChat();
+            Assert.True(Screen.Shows("WebView: https://chatplugin.example/sidebox.html?request=" + ChatUser().Requests[101]));
 
             // A stored authorization without a device key in it (S6) or one the back-end does not know.
             foreach (var stored in new[] { "manager", "manager:unknown" })
@@ -110,7 +114,9 @@ namespace DalviTec.Tests
                 CrossSecureStorage.Current.SetValue("ALUserAuth_manager", Convert.ToBase64String(Encoding.UTF8.GetBytes(stored)));
                 CrossSecureStorage.Current.SetValue("ALUserDeviceKey_manager", "");
                 OpenChat();
-                Assert.True(Screen.Shows("WebView: https://chatplugin.example/sidebox.html?request=" + Environment.NewLine));
+                Assert.Equal("Oops! Something went wrong when loading the chat", Screen.Dialog.Title);
+                Screen.Answer("OK");
+                Assert.False(Screen.Shows("WebView"));
             }
         }
     }

@@ -509,7 +509,10 @@ namespace DalviTec.Pages
                         groupLog.Add(new Grouping<string, LogBookModel>(item.Key, item.OrderByDescending(i => i.CreatedOn)));
                     }
 
-                    ScrollListNote(inputDate, ScrollToPosition.Center);
+                    // A date that has no day in the answer is not scrolled to, as ScrollListNote would
+                    // load this same window again.
+                    if (groupLog.Any(x => x.Key == inputDate.ToString("ddd, MMMM dd, yyyy")))
+                        ScrollListNote(inputDate, ScrollToPosition.Center);
                 }
             }
             else {

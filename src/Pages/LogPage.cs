@@ -231,7 +231,7 @@ namespace DalviTec.Pages
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 Children =
                     {
-                        {mainLayout, Constraint.Constant(0), Constraint.Constant(0),
+                        {scrollview, Constraint.Constant(0), Constraint.Constant(0),
                             Constraint.RelativeToParent(parent => { return parent.Width; }),
                             Constraint.RelativeToParent(parent => { return parent.Height; })
                         },
@@ -253,11 +253,11 @@ namespace DalviTec.Pages
                     }
             };
 
-            // The scroll view takes mainLayout as its content and becomes the page content, so
-            // relativeLayout and the indicator it holds are not part of what the page shows.
+            // The scroll view takes mainLayout as its content and fills relativeLayout, which
+            // becomes the page content, so the indicator shows over the form.
             scrollview.Content = mainLayout;
 
-            Content = scrollview;
+            Content = relativeLayout;
         }
 
         private void TbiShare_Clicked(object sender, EventArgs e)
@@ -393,8 +393,6 @@ namespace DalviTec.Pages
                         });
                     displayAlert.Show();
                 }
-                // When the call throws, this line is skipped, so the indicator stays visible after
-                // the error is tracked.
                 loadingIndicator.IsVisible = false;
             }
             catch (Exception ex)
@@ -411,6 +409,12 @@ namespace DalviTec.Pages
                     { "Device model",App.DeviceModel},
                 };
                 Crashes.TrackError(ex, dataInfo);
+                loadingIndicator.IsVisible = false;
+                CustomDisplayAlert displayAlert = new CustomDisplayAlert(
+                    this,
+                    "Oops! Something went wrong",
+                    "The logbook entry was not saved. Please try again later.", "OK");
+                displayAlert.Show();
             }
 
 

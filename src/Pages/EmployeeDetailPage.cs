@@ -512,7 +512,7 @@ namespace DalviTec.Pages
 
 
                 // The schedule list sits below the fixed header and fills the rest of the page.
-                Content = new StackLayout { Spacing = 0, Children = { layoutMain, grayLine, scheduleListView } };
+                Content = new StackLayout { Spacing = 0, Children = { layoutMain, grayLine, ai, scheduleListView } };
             }
             catch (Exception ex)
             {
@@ -631,12 +631,13 @@ namespace DalviTec.Pages
 
         /// <summary>
         /// Caps notes at 1000 characters by putting back the previous text. This assignment fires
-        /// TextChanged again with the shorter text, which then passes.
+        /// TextChanged again with the shorter text, which then passes. A null text (an employee
+        /// with no note) passes too.
         /// </summary>
         void EntryNote_TextChanged(object sender, TextChangedEventArgs e)
         {
             // restrict max length
-            if (e.NewTextValue.Length > 1000)
+            if (e.NewTextValue?.Length > 1000)
             {
                 entryNote.Text = e.OldTextValue;
             }
@@ -689,7 +690,7 @@ namespace DalviTec.Pages
             base.OnAppearing();
             ai.IsVisible = true;
             var Now = DateTime.Now;
-            int todayDayOfWeek = (int)Now.DayOfWeek;
+            int todayDayOfWeek = (Now.Date - getFirstDateOfWeek(Now).Date).Days;
             // The window starts on the culture's first day of the week, and AddDays(13) makes it
             // fourteen days long. The loop below includes the last day, so it builds exactly 14
             // groups.
@@ -752,9 +753,8 @@ namespace DalviTec.Pages
                     }
 
                     scheduleListView.ItemsSource = groupedSchedules;
-                    // The day-of-week number is used as the group index. Sunday is 0 in DayOfWeek,
-                    // and the groups count from the window start, so today's first entry is
-                    // centred.
+                    // Today's offset from the window start is used as the group index, as the
+                    // groups count from the window start, so today's first entry is centred.
                     scheduleListView.ScrollTo(groupedSchedules[todayDayOfWeek][0], groupedSchedules[todayDayOfWeek], ScrollToPosition.Center, true);
                 }
                 else
@@ -893,13 +893,16 @@ namespace DalviTec.Pages
         /// <summary>
         /// Moves the date back to the culture's first day of the week and keeps the time of day.
         /// With Sunday as the first day, Wednesday gives a difference of 0 - 3 = -3, which lands on
-        /// the Sunday before.
+        /// the Sunday before. With Monday as the first day, Sunday gives 1 - 0 = 1, which is moved a
+        /// week back to the Monday before.
         /// </summary>
         public static DateTime getFirstDateOfWeek(DateTime date)
 
         {
 
             int diff = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek - date.DayOfWeek;
+            if (diff > 0)
+                diff -= 7;
 
             return date.AddDays(diff);
 

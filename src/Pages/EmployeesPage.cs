@@ -230,7 +230,7 @@ namespace DalviTec.Pages
 
                 groupedEmployee.Clear();
                 // A fresh collection is created rather than reusing the cleared one, so
-                // ItemsSource must be reassigned below.
+                // ItemsSource must be reassigned below, through the search box's current filter.
                 groupedEmployee = new ObservableCollection<Grouping<string, ManagerEmployeeModel>>();
 
                 // If the first load returns a null result, listEmployee is still null here and the
@@ -251,7 +251,7 @@ namespace DalviTec.Pages
                     lblNoEmployee.IsVisible = true;
                 }
 
-                employeeListView.ItemsSource = groupedEmployee;
+                EntrySearch_TextChanged(entrySearch, new TextChangedEventArgs(null, entrySearch.Text ?? ""));
             }
             catch (Exception ex)
             {

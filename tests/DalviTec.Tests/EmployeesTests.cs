@@ -39,6 +39,11 @@ namespace DalviTec.Tests
             Assert.Contains("Ben Clark", screen);
             Assert.DoesNotContain("Ann Baker", screen);
             Assert.DoesNotContain("# B", screen);
+            // Back from a detail the list reloads and keeps the search.
+            Screen.Tap("Ben Clark");
+            Screen.Back();
+            Assert.Contains("- Ben Clark | Server", Screen.Render());
+            Assert.DoesNotContain("Ann Baker", Screen.Render());
             Screen.Type("Search", "e");
             Assert.Contains("Eva Fox", Screen.Render());
             Assert.Contains("Dan Evans", Screen.Render());
@@ -223,6 +228,28 @@ namespace DalviTec.Tests
                     ivy.Privilege = new Server.Privilege();
                     airport.Disable = disabled;
                 }
+            }
+        }
+
+        [Fact]
+        public void NoteEditingOfAnEmployeeWithNoNoteOpensAgainAfterACancel()
+        {
+            var ben = Employee(2);
+            lock (State) ben.MgrApps_Notes = null;
+            try
+            {
+                SignIn();
+                Screen.Tap("Ben Clark");
+                Screen.Tap("edit.png #2");
+                Screen.Type("1", "Can open");
+                Screen.Tap("Cancel");
+                Screen.Tap("edit.png #2");
+                Assert.False(Phone.ProcessEnded);
+                Assert.Contains("[ Save ]", Screen.Render());
+            }
+            finally
+            {
+                lock (State) ben.MgrApps_Notes = "";
             }
         }
 

@@ -143,6 +143,8 @@ namespace DalviTec.Pages
                         return;
                     }
                 }
+                // A type that is not found or has no public constructor opens the default item.
+                NavigateTo(defaultOption);
             }
             else
             {
@@ -167,10 +169,10 @@ namespace DalviTec.Pages
         {
             try
             {
-                if (previousItem != null)
+                if (previousItem != null && previousItem != option)
                 {
-                    // The old item is always cleared first; if the same item is passed again it is
-                    // not marked selected again below.
+                    // The old item is cleared when another item is chosen; the same item passed
+                    // again stays selected.
                     previousItem.Selected = false;
                 }
                 // Selecting the item already shown, or passing null, falls through to a rebuild of

@@ -40,6 +40,25 @@ namespace DalviTec.Tests
         }
 
         [Fact]
+        public void AnUnknownRedirectOpensTheRosterAndAScreenChosenAfterARedirectFollowsTheUnit()
+        {
+            SignIn();
+            Screen.Back();
+            Phone.Launch(typeof(App).Assembly, new Android.Content.Intent(Android.Content.Intent.ActionMain).PutExtra("redirectPage", "DalviTec.Pages.RemovedPage"));
+            Assert.Equal("Roster - Downtown", Screen.Title);
+
+            Screen.Back();
+            Phone.Push("{'title':'Availability','message':'Cara changed hers','redirectPage':'DalviTec.Pages.EmployeeAvailabilityPage'}");
+            Phone.OpenNotification(Phone.Notifications.Single());
+            Assert.StartsWith("Employee Availability", Screen.Title);
+            Screen.Menu();
+            Screen.Tap("Roster");
+            Screen.Menu();
+            Screen.Pick("Unit", "Airport");
+            Assert.Equal("Roster - Airport", Screen.Title);
+        }
+
+        [Fact]
         public void AnnouncementsAreShownOneByOneAndStayReadAfterARestart()
         {
             SignIn();

@@ -427,7 +427,8 @@ namespace DalviTec.Pages
             try
             {
                 // A failed token request shows a notice and leaves userToken null; an exception is
-                // only logged, and in both cases the method falls through without navigating.
+                // logged; in both cases the form is enabled again and the method falls through
+                // without navigating.
                 var serviceResToken = await ServiceController.GetTokenLogin<TokenModel>(this, username, password, selectedCompany, WebService.Instance.ServiceInfo.DatabaseServerName);
                 if (serviceResToken.IsOK)
                 {
@@ -451,6 +452,7 @@ namespace DalviTec.Pages
                         };
                 Crashes.TrackError(ex, properties);
                 // It's OK. Let user continue.
+                EnableLoginUI(true);
             }
 
             // The user state, stored token and saved username are set before push registration and

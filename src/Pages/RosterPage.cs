@@ -662,8 +662,8 @@ namespace DalviTec.Pages
                             forecastModelList = new List<LaborForecastModel>();
                         }
 
-                        // Only the first forecast entry is shown. With no entries, the labels keep
-                        // whatever text they had before.
+                        // Only the first forecast entry is shown. With no entries, the labels are
+                        // cleared.
                         if (forecastModelList.Count > 0)
                         {
                             var f = forecastModelList[0];
@@ -675,6 +675,10 @@ namespace DalviTec.Pages
                                         + Math.Round(f.ScheduledTotalDollars / f.ForeCastSales * 100).ToString() + "%  "
                                         + Math.Round(f.ScheduledTotalHours, 2).ToString() + " hrs";
                             lblSalesForecast.Text = "Sales forecast: $" + Math.Round(f.ForeCastSales, 2).ToString();
+                        }
+                        else
+                        {
+                            lblLaborData.Text = lblSalesForecast.Text = "";
                         }
                     }
                     else
@@ -710,6 +714,11 @@ namespace DalviTec.Pages
             if (r.IsOK)
             {
                 calendarModelList = r.Result;
+            }
+            else
+            {
+                // A failed call drops the previous day's events.
+                calendarModelList = null;
             }
 
             // When there are events, the list is sized to them and the empty label is hidden.

@@ -48,6 +48,8 @@ namespace DalviTec.Tests
             screen = Screen.Render();
             Assert.Contains("No Employees Scheduled", screen);
             Assert.Contains("No Calendar Events", screen);
+            Assert.DoesNotContain("Sales forecast: $", screen);
+            Assert.DoesNotContain("Scheduled labor: $", screen);
         }
 
         [Fact]

@@ -33,6 +33,25 @@ namespace DalviTec.Tests
             }
         }
 
+        /// <summary>Runs the test with older messages of Sam Carter's in the unit, one a day from five days ago back, and then drops them.</summary>
+        static void WithOlderNotes(int count, Action test)
+        {
+            var older = Enumerable.Range(1, count).Select(i => new Server.Broadcast
+            {
+                MessageID = 900 + i, UnitID = 101, FirstName = "Sam", LastName = "Carter", MessageSubject = "Old note " + i, MessageBody = "Old",
+                SentDate = DateTime.Today.AddDays(-5 - i), Recipients = new System.Collections.Generic.List<Server.Recipient>()
+            }).ToList();
+            lock (State) State.BroadcastMessages.AddRange(older);
+            try
+            {
+                test();
+            }
+            finally
+            {
+                lock (State) State.BroadcastMessages.RemoveAll(m => older.Contains(m));
+            }
+        }
+
         [Fact]
         public void TheListShowsTheUnitsMessagesByDayNewestFirst()
         {
@@ -53,13 +72,7 @@ namespace DalviTec.Tests
         [Fact]
         public void TenMessagesComeAtATimeAndAUnitWithoutAnySaysSo()
         {
-            var older = Enumerable.Range(1, 11).Select(i => new Server.Broadcast
-            {
-                MessageID = 900 + i, UnitID = 101, FirstName = "Sam", LastName = "Carter", MessageSubject = "Old note " + i, MessageBody = "Old",
-                SentDate = DateTime.Today.AddDays(-5 - i), Recipients = new System.Collections.Generic.List<Server.Recipient>()
-            }).ToList();
-            lock (State) State.BroadcastMessages.AddRange(older);
-            try
+            WithOlderNotes(11, () =>
             {
                 OpenList();
                 Assert.Equal(10, Rows().Length);
@@ -67,11 +80,7 @@ namespace DalviTec.Tests
                 Screen.Scroll();
                 Assert.Equal(13, Rows().Length);
                 Assert.Contains("Old note 11 |", Rows()[12]);
-            }
-            finally
-            {
-                lock (State) State.BroadcastMessages.RemoveAll(m => older.Contains(m));
-            }
+            });
 
             Screen.Menu();
             Screen.Tap("Logout");
@@ -98,13 +107,7 @@ namespace DalviTec.Tests
         [Fact]
         public void TheLastRowSeenAgainWhileItsPageLoadsAsksForThatPageOnce()
         {
-            var older = Enumerable.Range(1, 25).Select(i => new Server.Broadcast
-            {
-                MessageID = 900 + i, UnitID = 101, FirstName = "Sam", LastName = "Carter", MessageSubject = "Old note " + i, MessageBody = "Old",
-                SentDate = DateTime.Today.AddDays(-5 - i), Recipients = new System.Collections.Generic.List<Server.Recipient>()
-            }).ToList();
-            lock (State) State.BroadcastMessages.AddRange(older);
-            try
+            WithOlderNotes(25, () =>
             {
                 OpenList();
                 LastRowAppearsTwice();
@@ -118,11 +121,7 @@ namespace DalviTec.Tests
                 LastRowAppearsTwice();
                 Assert.Equal(20, Rows().Length);
                 Assert.Equal(20, Rows().Distinct().Count());
-            }
-            finally
-            {
-                lock (State) State.BroadcastMessages.RemoveAll(m => older.Contains(m));
-            }
+            });
         }
 
         [Fact]

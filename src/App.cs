@@ -33,7 +33,7 @@ namespace DalviTec
     /// </summary>
     public class App : Application, ILoginManager
     {
-        public static ILoginManager Ilm;
+        public static ILoginManager LoginManager;
         public static UnitModel CurrentUnit;
         public static int DeviceWidth;
         public static int DeviceHeight;
@@ -88,7 +88,7 @@ namespace DalviTec
 
         public App()
         {
-            Ilm = this;
+            LoginManager = this;
             MainPage = new LoadingPage();
         }
 

@@ -202,7 +202,7 @@ namespace DalviTec.Pages
             {
                 Command = new Command(() =>
                 {
-                    App.Ilm.ShowTermPage();
+                    App.LoginManager.ShowTermPage();
                 })
             });
 
@@ -487,7 +487,7 @@ namespace DalviTec.Pages
                 // register push
                 App.RegisterPushNotification();
 
-                App.Ilm.ShowMainPage();
+                App.LoginManager.ShowMainPage();
             }
         }
 

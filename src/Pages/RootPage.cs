@@ -265,7 +265,7 @@ namespace DalviTec.Pages
                     break;
                 case "Logout":
                     // Logout returns the empty page as the detail while the logout runs.
-                    App.Ilm.Logout(false);
+                    App.LoginManager.Logout(false);
                     break;
             }
             return page;

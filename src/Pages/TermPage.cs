@@ -93,7 +93,7 @@ namespace DalviTec.Pages
         {
             if (fromPage == "LoginPage")
             {
-                App.Ilm.ShowLoginPage();
+                App.LoginManager.ShowLoginPage();
             }
             else if (Navigation.NavigationStack.Count > 0)
                 await Navigation.PopAsync();

@@ -70,7 +70,7 @@ namespace DalviTec.Services
                     // The first 426 signs out; calls of the same session answered after it only return.
                     if (!authorized || App.UserToken != null)
                     {
-                        App.Ilm?.Logout(true);
+                        App.LoginManager?.Logout(true);
                     }
                 }
                 else if (!response.IsSuccessStatusCode && !isSendingErrorLog)
@@ -143,7 +143,7 @@ namespace DalviTec.Services
             }
             if (!response.IsSuccessStatusCode)
             {
-                App.Ilm?.Logout(false);
+                App.LoginManager?.Logout(false);
                 return false;
             }
             App.UserToken = JsonConvert.DeserializeObject<TokenModel>(await response.Content.ReadAsStringAsync());

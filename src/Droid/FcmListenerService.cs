@@ -56,19 +56,18 @@ namespace DalviTec.Droid
                     App.listPushNotification = new List<RemoteMessage>();
                 }
 
-                bool newMessage = false;
+                bool repeatedMessage = false;
 
                 // True when an earlier stored message has the same title and text (a missing key
-                // counting as empty), so despite its name this flag marks a repeat, which is then
-                // dropped.
+                // counting as empty); a repeat is then dropped.
                 if (App.listPushNotification.Count > 0 && App.listPushNotification.FirstOrDefault(m => (m.Data.ContainsKey("title") ? m.Data["title"] : "") == title && (m.Data.ContainsKey("message") ? m.Data["message"] : "") == body) != null)
                 {
-                    newMessage = true;
+                    repeatedMessage = true;
                 }
 
                 // The message is stored before SendNotification runs, so BuildNotification already
                 // finds it in the list.
-                if (!App.listPushNotification.Contains(message) && !newMessage)
+                if (!App.listPushNotification.Contains(message) && !repeatedMessage)
                 {
                     App.listPushNotification.Add(message);
 

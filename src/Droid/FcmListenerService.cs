@@ -131,7 +131,7 @@ namespace DalviTec.Droid
                               .SetSmallIcon(icon)
                               .SetContentTitle(title)
                               .SetContentText(message)
-                              .SetColor((int)Color.Argb(1, (int)color.R, (int)color.G, (int)color.B))
+                              .SetColor((int)Color.Argb(1, color.R, color.G, color.B))
                               .SetAutoCancel(true)
                               .SetContentIntent(pendingIntent);
 
@@ -167,7 +167,7 @@ namespace DalviTec.Droid
                               .SetSmallIcon(icon)
                               .SetContentTitle(title)
                               .SetContentText(message)
-                              .SetColor((int)Color.Argb(1, (int)color.R, (int)color.G, (int)color.B))
+                              .SetColor((int)Color.Argb(1, color.R, color.G, color.B))
                               .SetAutoCancel(true)
                               .SetContentIntent(pendingIntent);
 

@@ -66,8 +66,8 @@ namespace DalviTec.Droid
             string androidVersion = Plugin.DeviceInfo.CrossDeviceInfo.Current.Version;
             if (androidVersion.Contains("."))
             {
-                int bracketIndex = androidVersion.IndexOf(".");
-                var androidVersionShort = androidVersion.Substring(0, bracketIndex);
+                int dotIndex = androidVersion.IndexOf(".");
+                var androidVersionShort = androidVersion.Substring(0, dotIndex);
                 if (SafeConvert.SafeInt16(androidVersionShort) >= 5)
                 {
                     Window.AddFlags(WindowManagerFlags.DrawsSystemBarBackgrounds);

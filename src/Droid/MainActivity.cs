@@ -147,7 +147,7 @@ namespace DalviTec.Droid
 
         private void CheckAppPermissions()
         {
-            if ((int)Build.VERSION.SdkInt < 23)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M)
             {
                 return;
             }

@@ -197,7 +197,7 @@ namespace DalviTec.Droid
                 errorModel.ServerName = WebService.Instance.ServiceInfo.DatabaseServerName;
                 // The exception text, the handler's and then the real one's, travels in the
                 // status-code field.
-                errorModel.WebServiceResponseStatusCode = "Exception in the Managing app on MainActivity.cs: " + exception.Message.ToString() + ": " + exception.InnerException?.Message;
+                errorModel.WebServiceResponseStatusCode = "Exception in the Managing app on MainActivity.cs: " + exception.Message + ": " + exception.InnerException?.Message;
 
                 string url = "api/manager/errorlog";
                 var Content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(errorModel));

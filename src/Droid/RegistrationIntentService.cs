@@ -28,12 +28,12 @@ namespace DalviTec.Droid
 
         public static void EnqueueWork(Context context, Intent work)
         {
-            Java.Lang.Class class1 = Java.Lang.Class.FromType(typeof(RegistrationIntentService));
+            Java.Lang.Class serviceClass = Java.Lang.Class.FromType(typeof(RegistrationIntentService));
 
             try
             {
                 // Failures are only written to the console, so the queued registration is lost.
-                EnqueueWork(context, class1, MY_JOB_ID, work);
+                EnqueueWork(context, serviceClass, MY_JOB_ID, work);
             }
             catch (System.Exception ex)
             {

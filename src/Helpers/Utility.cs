@@ -73,8 +73,8 @@ namespace DalviTec.Helpers
             if (System.DateTime.TryParse(inputTime, out t))
             {
                 System.TimeZoneInfo LocalTimeZone = System.TimeZoneInfo.Local;
-                System.TimeZoneInfo dest = System.TimeZoneInfo.FindSystemTimeZoneById("America/Chicago");
-                returnValue = System.TimeZoneInfo.ConvertTime(t, dest, LocalTimeZone).ToString("MM/dd/yyyy hh:mm tt");
+                System.TimeZoneInfo chicagoTimeZone = System.TimeZoneInfo.FindSystemTimeZoneById("America/Chicago");
+                returnValue = System.TimeZoneInfo.ConvertTime(t, chicagoTimeZone, LocalTimeZone).ToString("MM/dd/yyyy hh:mm tt");
             }
             else
             {

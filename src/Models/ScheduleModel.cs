@@ -141,19 +141,19 @@ namespace DalviTec.Models
                     // rejoined. Other segments are kept unchanged.
                     if (JobID == -99)
                     {
-                        string[] splristedStrings = _comments.Split(new string[] { "---" }, StringSplitOptions.None);
-                        if (!string.IsNullOrEmpty(splristedStrings[0]))
+                        string[] splittedStrings = _comments.Split(new string[] { "---" }, StringSplitOptions.None);
+                        if (!string.IsNullOrEmpty(splittedStrings[0]))
                         {
                             DateTime dateVal;
-                            if (DateTime.TryParse(splristedStrings[0], out dateVal))
+                            if (DateTime.TryParse(splittedStrings[0], out dateVal))
                             {
                                 //Convert server date time to app date time
                                 DateTime sysTime = dateVal;
                                 TimeZoneInfo localZone = TimeZoneInfo.Local;
                                 var currUtcDiff =
                                          Math.Round((TimeZoneInfo.ConvertTimeToUtc(DateTime.Now, localZone) - DateTime.Now).TotalHours);
-                                splristedStrings[0] = sysTime.AddHours(5 - currUtcDiff).ToString("M/d/yy h:mmtt");
-                                _comments = string.Join("---", splristedStrings);
+                                splittedStrings[0] = sysTime.AddHours(5 - currUtcDiff).ToString("M/d/yy h:mmtt");
+                                _comments = string.Join("---", splittedStrings);
                             }
                         }
                     }

@@ -58,8 +58,8 @@ namespace DalviTec.Models
                 // Shifts starting before 17:00 on their own date are "AM": 16:59 gives "AM", 17:00
                 // gives "PM".
                 startTime = value;
-                DateTime broukenOutAMEndTime = startTime.Date.AddHours(17);
-                AM_PM = startTime < broukenOutAMEndTime ? "AM" : "PM";
+                DateTime brokenOutAMEndTime = startTime.Date.AddHours(17);
+                AM_PM = startTime < brokenOutAMEndTime ? "AM" : "PM";
             }
         }
         public DateTime EndTime { get; set; }

@@ -148,11 +148,10 @@ namespace DalviTec.Models
                             if (DateTime.TryParse(splittedStrings[0], out dateVal))
                             {
                                 //Convert server date time to app date time
-                                DateTime sysTime = dateVal;
                                 TimeZoneInfo localZone = TimeZoneInfo.Local;
                                 var currUtcDiff =
                                          Math.Round((TimeZoneInfo.ConvertTimeToUtc(DateTime.Now, localZone) - DateTime.Now).TotalHours);
-                                splittedStrings[0] = sysTime.AddHours(5 - currUtcDiff).ToString("M/d/yy h:mmtt");
+                                splittedStrings[0] = dateVal.AddHours(5 - currUtcDiff).ToString("M/d/yy h:mmtt");
                                 _comments = string.Join("---", splittedStrings);
                             }
                         }

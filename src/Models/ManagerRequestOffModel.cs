@@ -65,20 +65,20 @@ namespace DalviTec.Models
             get
             {
                 // Convert.ToDateTime(null) yields DateTime.MinValue rather than throwing.
-                DateTime st = Convert.ToDateTime(StartTime);
-                DateTime et = Convert.ToDateTime(EndTime);
+                DateTime outStart = Convert.ToDateTime(StartTime);
+                DateTime outEnd = Convert.ToDateTime(EndTime);
 
                 // Compares culture-formatted short times, so it matches only where the current
                 // culture renders them like "4:00 AM". Both midnight to 11:59 PM and 4:00 AM to
                 // 3:59 AM count as all day.
-                if ((st.ToShortTimeString() == "12:00 AM" && et.ToShortTimeString() == "11:59 PM") ||
-                    (st.ToShortTimeString() == "4:00 AM" && et.ToShortTimeString() == "3:59 AM"))
+                if ((outStart.ToShortTimeString() == "12:00 AM" && outEnd.ToShortTimeString() == "11:59 PM") ||
+                    (outStart.ToShortTimeString() == "4:00 AM" && outEnd.ToShortTimeString() == "3:59 AM"))
                 {
-                    return st.ToString("ddd M/d") + " All Day";
+                    return outStart.ToString("ddd M/d") + " All Day";
                 }
                 else
                 {
-                    return st.ToString("ddd M/d h:mmtt - ") + et.ToString("h:mmtt");
+                    return outStart.ToString("ddd M/d h:mmtt - ") + outEnd.ToString("h:mmtt");
                 }
             }
         }

@@ -28,24 +28,21 @@ namespace DalviTec.Models
         {
             get
             {
-                // Convert.ToDateTime returns a DateTime argument unchanged.
-                DateTime outStart = Convert.ToDateTime(StartDateTime);
-                DateTime outEnd = Convert.ToDateTime(EndDateTime);
                 // IsAllDay is the string "Y". Any other value, null included, means not all-day.
                 if (IsAllDay == "Y")
                 {
-                    return outStart.ToString("ddd M/d") + " All Day";
+                    return StartDateTime.ToString("ddd M/d") + " All Day";
                 }
                 else if (StartDateTime.ToString("hh:mm tt") == EndDateTime.ToString("hh:mm tt"))
                 {
                     // Equal clock times also count as all day, even on different dates: 9:00 AM
                     // Monday to 9:00 AM Tuesday shows as all day.
-                    return outStart.ToString("ddd M/d") + " All Day";
+                    return StartDateTime.ToString("ddd M/d") + " All Day";
                 }
                 else
                 {
                     // In an en-US culture this gives e.g. "Tue 3/5 9:00AM - 5:30PM".
-                    return outStart.ToString("ddd M/d h:mmtt - ") + outEnd.ToString("h:mmtt");
+                    return StartDateTime.ToString("ddd M/d h:mmtt - ") + EndDateTime.ToString("h:mmtt");
                 }
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
@@ -65,7 +66,7 @@ namespace DalviTec.Services
                     request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", App.UserToken.AccessToken);
                 }
                 var response = await client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
-                if ((int)response.StatusCode == 426)
+                if (response.StatusCode == HttpStatusCode.UpgradeRequired)
                 {
                     // The first 426 signs out; calls of the same session answered after it only return.
                     if (!authorized || App.UserToken != null)
@@ -137,7 +138,7 @@ namespace DalviTec.Services
                 { "client_id", Constant.ClientId },
                 { "client_secret", Constant.ClientSecret }
             }), false);
-            if (response == null || (int)response.StatusCode == 426)
+            if (response == null || response.StatusCode == HttpStatusCode.UpgradeRequired)
             {
                 return false;
             }

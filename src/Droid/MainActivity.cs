@@ -66,8 +66,8 @@ namespace DalviTec.Droid
             string androidVersion = Plugin.DeviceInfo.CrossDeviceInfo.Current.Version;
             if (androidVersion.Contains("."))
             {
-                int bracketIndex = androidVersion.IndexOf(".");
-                var androidVersionShort = androidVersion.Substring(0, bracketIndex);
+                int dotIndex = androidVersion.IndexOf(".");
+                var androidVersionShort = androidVersion.Substring(0, dotIndex);
                 if (SafeConvert.SafeInt16(androidVersionShort) >= 5)
                 {
                     Window.AddFlags(WindowManagerFlags.DrawsSystemBarBackgrounds);
@@ -147,7 +147,7 @@ namespace DalviTec.Droid
 
         private void CheckAppPermissions()
         {
-            if ((int)Build.VERSION.SdkInt < 23)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M)
             {
                 return;
             }
@@ -197,7 +197,7 @@ namespace DalviTec.Droid
                 errorModel.ServerName = WebService.Instance.ServiceInfo.DatabaseServerName;
                 // The exception text, the handler's and then the real one's, travels in the
                 // status-code field.
-                errorModel.WebServiceResponseStatusCode = "Exception in the Managing app on MainActivity.cs: " + exception.Message.ToString() + ": " + exception.InnerException?.Message;
+                errorModel.WebServiceResponseStatusCode = "Exception in the Managing app on MainActivity.cs: " + exception.Message + ": " + exception.InnerException?.Message;
 
                 string url = "api/manager/errorlog";
                 var Content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(errorModel));

@@ -10,26 +10,26 @@ namespace DalviTec.Controls
         {
             cellDataTemplate = new DataTemplate(() =>
             {
-                Label dsd = new Label
+                Label lblStartDate = new Label
                 {
                     HorizontalOptions = LayoutOptions.EndAndExpand,
                     VerticalOptions = LayoutOptions.CenterAndExpand,
                     FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                     LineBreakMode = LineBreakMode.TailTruncation
                 };
-                dsd.SetBinding(Label.TextProperty, "DisplayStartDate");
+                lblStartDate.SetBinding(Label.TextProperty, "DisplayStartDate");
 
-                Label ded = new Label
+                Label lblEndDate = new Label
                 {
                     HorizontalOptions = LayoutOptions.EndAndExpand,
                     VerticalOptions = LayoutOptions.CenterAndExpand,
                     FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                     LineBreakMode = LineBreakMode.TailTruncation
                 };
-                ded.SetBinding(Label.TextProperty, "DisplayEndDate");
+                lblEndDate.SetBinding(Label.TextProperty, "DisplayEndDate");
                 // ShowEndDate hides the end date when it does not apply, and the start date then
                 // sits alone in the stack.
-                ded.SetBinding(Label.IsVisibleProperty, "ShowEndDate");
+                lblEndDate.SetBinding(Label.IsVisibleProperty, "ShowEndDate");
 
                 BoxView boxView = new BoxView()
                 {
@@ -55,8 +55,8 @@ namespace DalviTec.Controls
                     Orientation = StackOrientation.Vertical,
                     Children =
                     {
-                        dsd,
-                        ded
+                        lblStartDate,
+                        lblEndDate
                     }
                 };
 

@@ -49,7 +49,7 @@ namespace DalviTec.Controls
                 };
                 title.SetBinding(Label.TextProperty, "Title");
 
-                StackLayout tStack = new StackLayout
+                StackLayout dateStack = new StackLayout
                 {
                     VerticalOptions = LayoutOptions.CenterAndExpand,
                     Orientation = StackOrientation.Vertical,
@@ -92,7 +92,7 @@ namespace DalviTec.Controls
                         }
                     }
                 };
-                grid.Children.Add(tStack, 0, 0);
+                grid.Children.Add(dateStack, 0, 0);
                 grid.Children.Add(boxView, 1, 0);
                 grid.Children.Add(title, 2, 0);
 

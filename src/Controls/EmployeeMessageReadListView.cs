@@ -36,7 +36,7 @@ namespace DalviTec.Controls
                 imgRead.SetBinding(IsVisibleProperty, "Visible");
 
                 // Columns split 7:3 star, so the name gets 70% of the width and the read mark 30%.
-                Grid gridtText = new Grid
+                Grid gridText = new Grid
                 {
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -49,12 +49,12 @@ namespace DalviTec.Controls
                         new ColumnDefinition() {Width=new GridLength(3, GridUnitType.Star)},
                     }
                 };
-                gridtText.Children.Add(lblText, 0, 0);
-                gridtText.Children.Add(imgRead, 1, 0);
+                gridText.Children.Add(lblText, 0, 0);
+                gridText.Children.Add(imgRead, 1, 0);
 
                 return new ViewCell
                 {
-                    View = gridtText,
+                    View = gridText,
                 };
             });
 

@@ -74,7 +74,7 @@ namespace DalviTec.Controls
                     LineBreakMode = LineBreakMode.TailTruncation
                 };
                 Request_Off_Status.SetBinding(Label.TextProperty, new Binding("Status"));
-                Label lblRequest_Off_Comenter = new Label
+                Label lblRequest_Off_Comment = new Label
                 {
                     TextColor = Color.Black,
                     HorizontalOptions = LayoutOptions.Start,
@@ -83,7 +83,7 @@ namespace DalviTec.Controls
                     FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                     LineBreakMode = LineBreakMode.TailTruncation
                 };
-                lblRequest_Off_Comenter.SetBinding(Label.TextProperty, new Binding("CommentRequestOff"));
+                lblRequest_Off_Comment.SetBinding(Label.TextProperty, new Binding("CommentRequestOff"));
 
                 Label lbl_Request_Off_at = new Label
                 {
@@ -117,7 +117,7 @@ namespace DalviTec.Controls
                         HorizontalOptions = LayoutOptions.FillAndExpand,
                         Children = {
                                  mainGrid,
-                                 new ContentView {Padding = new Thickness(10, 0, 0, 0),Content =   lblRequest_Off_Comenter},
+                                 new ContentView {Padding = new Thickness(10, 0, 0, 0),Content =   lblRequest_Off_Comment},
                                  lbl_Request_Off_at,
                           }
                     }

@@ -56,7 +56,7 @@ namespace DalviTec.Controls
             // time the request was sent underneath.
             template1 = new DataTemplate(() =>
             {
-                Label Request_Off_Name = new Label
+                Label Request_Off_Time = new Label
                 {
                     TextColor = Color.Black,
                     HorizontalOptions = LayoutOptions.Start,
@@ -64,7 +64,7 @@ namespace DalviTec.Controls
                     FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                     LineBreakMode = LineBreakMode.TailTruncation
                 };
-                Request_Off_Name.SetBinding(Label.TextProperty, new Binding("DisplayTimeRequestOff"));
+                Request_Off_Time.SetBinding(Label.TextProperty, new Binding("DisplayTimeRequestOff"));
                 Label Request_Off_Status = new Label
                 {
                     TextColor = Color.Black,
@@ -107,7 +107,7 @@ namespace DalviTec.Controls
                 // status out of view.
                 mainGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(3.0, GridUnitType.Star) });
                 mainGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-                mainGrid.Children.Add(Request_Off_Name, 0, 0);
+                mainGrid.Children.Add(Request_Off_Time, 0, 0);
                 mainGrid.Children.Add(Request_Off_Status, 1, 0);
                 return new ViewCell
                 {

@@ -10,7 +10,7 @@ namespace DalviTec.Controls
         /// These three templates are built once in the constructor and shared by every row; each
         /// row gets new labels because the template factory runs again for each cell.
         /// </summary>
-        DataTemplate template1, template2, template3;
+        DataTemplate requestOffTemplate, shiftTradeTemplate, requestToWorkTemplate;
 
         public class ActivityDataTemplateSelector : DataTemplateSelector
         {
@@ -18,9 +18,9 @@ namespace DalviTec.Controls
             /// Left unset, the matching case returns null, so all three templates must be assigned
             /// before the list shows any items.
             /// </summary>
-            public DataTemplate template1 { get; set; }
-            public DataTemplate template2 { get; set; }
-            public DataTemplate template3 { get; set; }
+            public DataTemplate requestOffTemplate { get; set; }
+            public DataTemplate shiftTradeTemplate { get; set; }
+            public DataTemplate requestToWorkTemplate { get; set; }
             /// <summary>
             /// Picks a row layout from the item's Type string; the match is exact and
             /// case-sensitive, so "Request Off", "Shift Trade" and "Request To Work" must appear
@@ -37,13 +37,13 @@ namespace DalviTec.Controls
                 switch (activity.Type)
                 {
                     case "Request Off":
-                        returnTemplate = template1;
+                        returnTemplate = requestOffTemplate;
                         break;
                     case "Shift Trade":
-                        returnTemplate = template2;
+                        returnTemplate = shiftTradeTemplate;
                         break;
                     case "Request To Work":
-                        returnTemplate = template3;
+                        returnTemplate = requestToWorkTemplate;
                         break;
                 }
                 return returnTemplate;
@@ -54,7 +54,7 @@ namespace DalviTec.Controls
         {
             // The time-off row shows the time and status side by side, with the comment and the
             // time the request was sent underneath.
-            template1 = new DataTemplate(() =>
+            requestOffTemplate = new DataTemplate(() =>
             {
                 Label Request_Off_Time = new Label
                 {
@@ -125,7 +125,7 @@ namespace DalviTec.Controls
             });
             // The shift-trade row shows the time and job on one line, then the name, comment and
             // sent time beneath them.
-            template2 = new DataTemplate(() =>
+            shiftTradeTemplate = new DataTemplate(() =>
             {
                 Label lblShiftTradeScheduleName = new Label
                 {
@@ -210,7 +210,7 @@ namespace DalviTec.Controls
             });
             // The request-to-work row has no grid; the requested date, the comment and the sent
             // date are stacked one above another.
-            template3 = new DataTemplate(() =>
+            requestToWorkTemplate = new DataTemplate(() =>
             {
                 Label lbl_Request_To_Work_Desired_Shift = new Label
                 {
@@ -260,7 +260,7 @@ namespace DalviTec.Controls
             });
             // The selector gets the same template instances that this control holds; a ListView
             // expects its selector to hand back the same instance for each kind of item.
-            ItemTemplate = new ActivityDataTemplateSelector() { template1 = template1, template2 = template2, template3 = template3 };
+            ItemTemplate = new ActivityDataTemplateSelector() { requestOffTemplate = requestOffTemplate, shiftTradeTemplate = shiftTradeTemplate, requestToWorkTemplate = requestToWorkTemplate };
         }
     }
 }

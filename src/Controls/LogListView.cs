@@ -17,13 +17,13 @@ namespace DalviTec.Controls
         public delegate void BtnAddClickedHandler(DateTime date);
         public event BtnAddClickedHandler BtnAddClicked;
 
-        DataTemplate template1;
-        DataTemplate template2;
+        DataTemplate expandedTemplate;
+        DataTemplate compactTemplate;
         public ObservableCollection<Grouping<string, LogBookModel>> LogCollection;
         public LogListView()
         {
 
-            template1 = new DataTemplate(() =>
+            expandedTemplate = new DataTemplate(() =>
             {
                 var _subject = new Label
                 {
@@ -75,7 +75,7 @@ namespace DalviTec.Controls
 
             });
 
-            template2 = new DataTemplate(() =>
+            compactTemplate = new DataTemplate(() =>
             {
                 // TwoLineLabel is used with tail truncation so long subjects stay short in compact
                 // rows.
@@ -126,7 +126,7 @@ namespace DalviTec.Controls
 
             // The selector chooses the layout for each entry, so the expanded and compact cells
             // can sit in the same group.
-            ItemTemplate = new LogDataTemplateSelector { template1 = template1, template2= template2 };
+            ItemTemplate = new LogDataTemplateSelector { expandedTemplate = expandedTemplate, compactTemplate= compactTemplate };
             // Grouping has to be on for GroupHeaderTemplate to be used and for LogCollection's
             // groups to show under their Key headings.
             IsGroupingEnabled = true;
@@ -258,8 +258,8 @@ namespace DalviTec.Controls
     /// </summary>
     public class LogDataTemplateSelector : DataTemplateSelector
     {
-        public DataTemplate template1 { get; set; }
-        public DataTemplate template2 { get; set; }
+        public DataTemplate expandedTemplate { get; set; }
+        public DataTemplate compactTemplate { get; set; }
 
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
         {
@@ -272,10 +272,10 @@ namespace DalviTec.Controls
             switch (template)
             {
                 case "Expanded View":
-                    selectedTemplate = template1;
+                    selectedTemplate = expandedTemplate;
                     break;
                 case "Compact View":
-                    selectedTemplate = template2;
+                    selectedTemplate = compactTemplate;
                     break;
             }
          

@@ -156,7 +156,7 @@ namespace DalviTec.Controls
                 lblDate.SetBinding(Label.TextProperty, new Binding("Key"));
                
 
-                var lblAdd = new Image
+                var imgAdd = new Image
                 {
 
                     Source = "newEntry.png",
@@ -210,7 +210,7 @@ namespace DalviTec.Controls
 
                 // The image raises no click of its own, so this recognizer is the only way the add
                 // button responds.
-                lblAdd.GestureRecognizers.Add(tapGestureRecognizer);
+                imgAdd.GestureRecognizers.Add(tapGestureRecognizer);
 
                 var cc = new ContentView()
                 {
@@ -236,7 +236,7 @@ namespace DalviTec.Controls
                                           // The date fills the row and the add image sits on the
                                           // right, with a 16 unit right margin.
                                           Orientation = StackOrientation.Horizontal,
-                                         Children = {cc,  lblAdd },
+                                         Children = {cc,  imgAdd },
                                         Padding = new Thickness(0,0, 16, 5),
                                          HorizontalOptions = LayoutOptions.FillAndExpand
                                      },

@@ -212,7 +212,7 @@ namespace DalviTec.Controls
                 // button responds.
                 imgAdd.GestureRecognizers.Add(tapGestureRecognizer);
 
-                var cc = new ContentView()
+                var dateContainer = new ContentView()
                 {
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     Padding = new Thickness(0, 8, 0, 8),
@@ -236,7 +236,7 @@ namespace DalviTec.Controls
                                           // The date fills the row and the add image sits on the
                                           // right, with a 16 unit right margin.
                                           Orientation = StackOrientation.Horizontal,
-                                         Children = {cc,  imgAdd },
+                                         Children = {dateContainer,  imgAdd },
                                         Padding = new Thickness(0,0, 16, 5),
                                          HorizontalOptions = LayoutOptions.FillAndExpand
                                      },

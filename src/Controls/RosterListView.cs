@@ -26,14 +26,14 @@ namespace DalviTec.Controls
         {
             cellDataTemplate = new DataTemplate(() =>
             {
-                Label employeeSchedule = new Label
+                Label employeeName = new Label
                 {
                     HorizontalOptions = LayoutOptions.Start,
                     VerticalOptions = LayoutOptions.CenterAndExpand,
                     FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                     LineBreakMode = LineBreakMode.TailTruncation
                 };
-                employeeSchedule.SetBinding(Label.TextProperty, "EmployeeName");
+                employeeName.SetBinding(Label.TextProperty, "EmployeeName");
 
                 Label employeeTime = new Label
                 {
@@ -126,7 +126,7 @@ namespace DalviTec.Controls
                     ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) }, new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) } },
                     Children =
                     {
-                        { new StackLayout { VerticalOptions = LayoutOptions.CenterAndExpand, Children = { employeeSchedule, employeeTime } }, 0, 0 },
+                        { new StackLayout { VerticalOptions = LayoutOptions.CenterAndExpand, Children = { employeeName, employeeTime } }, 0, 0 },
                         { new StackLayout { VerticalOptions = LayoutOptions.CenterAndExpand, Children = { employeeJob, scheduleShiftCost } }, 1, 0 }
                     }
                 };

@@ -103,7 +103,7 @@ namespace DalviTec.Controls
                 tapGestureRecognizer.Tapped += Tap_Tapped;
                 employeeDetails.GestureRecognizers.Add(tapGestureRecognizer);
 
-                StackLayout sl = new StackLayout
+                StackLayout breakStack = new StackLayout
                 {
                     Padding = new Thickness(5, 0, 0, 0),
                     Orientation = StackOrientation.Horizontal,
@@ -114,7 +114,7 @@ namespace DalviTec.Controls
                         employeeDetails
                     }
                 };
-                sl.SetBinding(VisualElement.IsVisibleProperty, "BreakVisible");
+                breakStack.SetBinding(VisualElement.IsVisibleProperty, "BreakVisible");
 
                 // The grid row is a fixed ninth of the device height, so the name, time, job and
                 // cost part keeps one height while the comment and break lines below it grow.
@@ -146,7 +146,7 @@ namespace DalviTec.Controls
                         {
                             {grid},
                             {employeeComment},
-                            {sl}
+                            {breakStack}
                         }
                     }
                 };

@@ -88,7 +88,7 @@ namespace DalviTec.Controls
                                                     tapGestureRecognizer.Tapped += Tap_Tapped;
                                                     employeeDetails.GestureRecognizers.Add(tapGestureRecognizer);
 
-                                                    StackLayout sl = new StackLayout
+                                                    StackLayout breakStack = new StackLayout
                                                     {
                                                         Padding = new Thickness(5, 0, 0, 0),
                                                         Orientation = StackOrientation.Horizontal,
@@ -100,7 +100,7 @@ namespace DalviTec.Controls
                                                             employeeDetails
                                                         }
                                                     };
-                                                    sl.SetBinding(VisualElement.IsVisibleProperty, "BreakVisible");
+                                                    breakStack.SetBinding(VisualElement.IsVisibleProperty, "BreakVisible");
 
                                                     Grid grid = new Grid
                                                     {
@@ -115,7 +115,7 @@ namespace DalviTec.Controls
                                                     // Tap_Tapped depends on this nesting: link, break
                                                     // stack, this stack, grid, cell. Moving the break
                                                     // stack changes the walk.
-                                                    grid.Children.Add(new StackLayout { Padding = new Thickness(10, 0, 0, 0), Spacing = 0, Children = { scheduleTime, employeeComment, sl } }, 1, 0);
+                                                    grid.Children.Add(new StackLayout { Padding = new Thickness(10, 0, 0, 0), Spacing = 0, Children = { scheduleTime, employeeComment, breakStack } }, 1, 0);
                                                     grid.Children.Add(scheduleJob, 2, 0);
 
                                                     return new ViewCell

@@ -131,7 +131,7 @@ namespace DalviTec.Controls
             dateTemplate = new DataTemplate(() =>
             {
 
-                Label lblLastStartingDate = new Label
+                Label lblSubmitDate = new Label
                 {
                     TextColor = Color.Black,
                     HorizontalOptions = LayoutOptions.Start,
@@ -139,9 +139,7 @@ namespace DalviTec.Controls
                     FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                     LineBreakMode = LineBreakMode.TailTruncation
                 };
-                // Shows the submission date even though the variable name suggests otherwise; the
-                // binding path is what decides the content.
-                lblLastStartingDate.SetBinding(Label.TextProperty, "RequestedAt");
+                lblSubmitDate.SetBinding(Label.TextProperty, "RequestedAt");
 
                 Label lblComment = new Label
                 {
@@ -181,7 +179,7 @@ namespace DalviTec.Controls
                     Children =
                     {
                         lblEmployeeName,
-                        lblLastStartingDate,
+                        lblSubmitDate,
                         lblStatus
                     }
                 };

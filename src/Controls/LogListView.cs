@@ -17,13 +17,13 @@ namespace DalviTec.Controls
         public delegate void BtnAddClickedHandler(DateTime date);
         public event BtnAddClickedHandler BtnAddClicked;
 
-        DataTemplate template1;
-        DataTemplate template2;
+        DataTemplate expandedTemplate;
+        DataTemplate compactTemplate;
         public ObservableCollection<Grouping<string, LogBookModel>> LogCollection;
         public LogListView()
         {
 
-            template1 = new DataTemplate(() =>
+            expandedTemplate = new DataTemplate(() =>
             {
                 var _subject = new Label
                 {
@@ -75,7 +75,7 @@ namespace DalviTec.Controls
 
             });
 
-            template2 = new DataTemplate(() =>
+            compactTemplate = new DataTemplate(() =>
             {
                 // TwoLineLabel is used with tail truncation so long subjects stay short in compact
                 // rows.
@@ -126,7 +126,7 @@ namespace DalviTec.Controls
 
             // The selector chooses the layout for each entry, so the expanded and compact cells
             // can sit in the same group.
-            ItemTemplate = new LogDataTemplateSelector { template1 = template1, template2= template2 };
+            ItemTemplate = new LogDataTemplateSelector { expandedTemplate = expandedTemplate, compactTemplate= compactTemplate };
             // Grouping has to be on for GroupHeaderTemplate to be used and for LogCollection's
             // groups to show under their Key headings.
             IsGroupingEnabled = true;
@@ -156,7 +156,7 @@ namespace DalviTec.Controls
                 lblDate.SetBinding(Label.TextProperty, new Binding("Key"));
                
 
-                var lblAdd = new Image
+                var imgAdd = new Image
                 {
 
                     Source = "newEntry.png",
@@ -210,9 +210,9 @@ namespace DalviTec.Controls
 
                 // The image raises no click of its own, so this recognizer is the only way the add
                 // button responds.
-                lblAdd.GestureRecognizers.Add(tapGestureRecognizer);
+                imgAdd.GestureRecognizers.Add(tapGestureRecognizer);
 
-                var cc = new ContentView()
+                var dateContainer = new ContentView()
                 {
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     Padding = new Thickness(0, 8, 0, 8),
@@ -236,7 +236,7 @@ namespace DalviTec.Controls
                                           // The date fills the row and the add image sits on the
                                           // right, with a 16 unit right margin.
                                           Orientation = StackOrientation.Horizontal,
-                                         Children = {cc,  lblAdd },
+                                         Children = {dateContainer,  imgAdd },
                                         Padding = new Thickness(0,0, 16, 5),
                                          HorizontalOptions = LayoutOptions.FillAndExpand
                                      },
@@ -258,8 +258,8 @@ namespace DalviTec.Controls
     /// </summary>
     public class LogDataTemplateSelector : DataTemplateSelector
     {
-        public DataTemplate template1 { get; set; }
-        public DataTemplate template2 { get; set; }
+        public DataTemplate expandedTemplate { get; set; }
+        public DataTemplate compactTemplate { get; set; }
 
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
         {
@@ -272,10 +272,10 @@ namespace DalviTec.Controls
             switch (template)
             {
                 case "Expanded View":
-                    selectedTemplate = template1;
+                    selectedTemplate = expandedTemplate;
                     break;
                 case "Compact View":
-                    selectedTemplate = template2;
+                    selectedTemplate = compactTemplate;
                     break;
             }
          

@@ -26,14 +26,14 @@ namespace DalviTec.Controls
         {
             cellDataTemplate = new DataTemplate(() =>
             {
-                Label employeeSchedule = new Label
+                Label employeeName = new Label
                 {
                     HorizontalOptions = LayoutOptions.Start,
                     VerticalOptions = LayoutOptions.CenterAndExpand,
                     FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                     LineBreakMode = LineBreakMode.TailTruncation
                 };
-                employeeSchedule.SetBinding(Label.TextProperty, "EmployeeName");
+                employeeName.SetBinding(Label.TextProperty, "EmployeeName");
 
                 Label employeeTime = new Label
                 {
@@ -103,7 +103,7 @@ namespace DalviTec.Controls
                 tapGestureRecognizer.Tapped += Tap_Tapped;
                 employeeDetails.GestureRecognizers.Add(tapGestureRecognizer);
 
-                StackLayout sl = new StackLayout
+                StackLayout breakStack = new StackLayout
                 {
                     Padding = new Thickness(5, 0, 0, 0),
                     Orientation = StackOrientation.Horizontal,
@@ -114,7 +114,7 @@ namespace DalviTec.Controls
                         employeeDetails
                     }
                 };
-                sl.SetBinding(VisualElement.IsVisibleProperty, "BreakVisible");
+                breakStack.SetBinding(VisualElement.IsVisibleProperty, "BreakVisible");
 
                 // The grid row is a fixed ninth of the device height, so the name, time, job and
                 // cost part keeps one height while the comment and break lines below it grow.
@@ -126,7 +126,7 @@ namespace DalviTec.Controls
                     ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) }, new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) } },
                     Children =
                     {
-                        { new StackLayout { VerticalOptions = LayoutOptions.CenterAndExpand, Children = { employeeSchedule, employeeTime } }, 0, 0 },
+                        { new StackLayout { VerticalOptions = LayoutOptions.CenterAndExpand, Children = { employeeName, employeeTime } }, 0, 0 },
                         { new StackLayout { VerticalOptions = LayoutOptions.CenterAndExpand, Children = { employeeJob, scheduleShiftCost } }, 1, 0 }
                     }
                 };
@@ -146,7 +146,7 @@ namespace DalviTec.Controls
                         {
                             {grid},
                             {employeeComment},
-                            {sl}
+                            {breakStack}
                         }
                     }
                 };

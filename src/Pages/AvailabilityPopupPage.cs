@@ -286,8 +286,8 @@ namespace DalviTec.Pages
                 // The alert shows one minute before the business-day start as the last allowed
                 // time, e.g. 3:59 AM when the day starts at 4. A start hour of 0 gives an hour of
                 // -1, which TimeSpan carries back to 23:59 of the day before.
-                CustomDisplayAlert CDA = new CustomDisplayAlert(this, "Notice", $"The time range you selected extends past the end of the business day ({DateTime.Today.Add(new TimeSpan(firstHourOfBusinessDay - 1, 59, 0)).ToString("h:mm tt")}). Please select a shorter time range.", "OK", null, "", null);
-                CDA.Show();
+                CustomDisplayAlert alert = new CustomDisplayAlert(this, "Notice", $"The time range you selected extends past the end of the business day ({DateTime.Today.Add(new TimeSpan(firstHourOfBusinessDay - 1, 59, 0)).ToString("h:mm tt")}). Please select a shorter time range.", "OK", null, "", null);
+                alert.Show();
                 return;
             }
 

@@ -215,12 +215,12 @@ namespace DalviTec.Pages
 
         private void Picker_SelectedIndexChanged(object sender, EventArgs e)
         {
-            var selectedIndexChanged = (picker.SelectedItem as AvailabilityFillModel);
-            if (selectedIndexChanged != null)
+            var selectedOption = (picker.SelectedItem as AvailabilityFillModel);
+            if (selectedOption != null)
             {
                 // The all-day options hide the times and set both pickers to the business-day
                 // start. The confirm handler then treats this zero-length range as the whole day.
-                if (selectedIndexChanged.Description.Contains("all day"))
+                if (selectedOption.Description.Contains("all day"))
                 {
                     layoutTime.IsVisible = false;
                     tpStartTime.Time = new TimeSpan(firstHourOfBusinessDay, 0, 0);
@@ -232,7 +232,7 @@ namespace DalviTec.Pages
                 }
                 // The match is case-sensitive, so "Unavailable" entries do not match "Available"
                 // and get the red color.
-                picker.BackgroundColor = selectedIndexChanged.Description.Contains("Available") ? Xamarin.Forms.Color.LightGreen : CustomColor.red_300.ToFormsColor();
+                picker.BackgroundColor = selectedOption.Description.Contains("Available") ? Xamarin.Forms.Color.LightGreen : CustomColor.red_300.ToFormsColor();
             }
         }
 

@@ -29,7 +29,7 @@ namespace DalviTec.Pages
         private PopupManageRequestOff popupManage;
         private CustomButton btnApprove, btnDeny;
 
-        public ApproveRequestOffPage(ManagerRequestOffModel rof, List<ManagerRequestOffModel> listRequestOff)
+        public ApproveRequestOffPage(ManagerRequestOffModel requestOff, List<ManagerRequestOffModel> listRequestOff)
         {
             btnApprove = new CustomButton
             {
@@ -48,8 +48,8 @@ namespace DalviTec.Pages
             };
 
             Title = "Approve Request Off";
-            model = rof;
-            otherDates = listRequestOff.Where(i => i != rof && i.EmployeeID == rof.EmployeeID && i.RequestedAt == rof.RequestedAt && i.Status == "Not yet approved").ToList();
+            model = requestOff;
+            otherDates = listRequestOff.Where(i => i != requestOff && i.EmployeeID == requestOff.EmployeeID && i.RequestedAt == requestOff.RequestedAt && i.Status == "Not yet approved").ToList();
 
             navPopup = PopupNavigation.Instance;
 
@@ -67,18 +67,18 @@ namespace DalviTec.Pages
                             VerticalTextAlignment = TextAlignment.Center,
                             VerticalOptions = LayoutOptions.Center
                         },
-                        new Label { Text = rof.EmployeeName, FontAttributes = FontAttributes.Bold },
-                        new Label { Text = $"{rof.DisplayTime} ({rof.JobName})" },
-                        new Label { Text = rof.RequestedAt },
-                        new Label { Text = $"Status: {rof.Status}" },
-                        new Label { Text = $"Comment: {rof.Comment}" }
+                        new Label { Text = requestOff.EmployeeName, FontAttributes = FontAttributes.Bold },
+                        new Label { Text = $"{requestOff.DisplayTime} ({requestOff.JobName})" },
+                        new Label { Text = requestOff.RequestedAt },
+                        new Label { Text = $"Status: {requestOff.Status}" },
+                        new Label { Text = $"Comment: {requestOff.Comment}" }
                     }
             };
 
             // A reason is shown only when a denial left one.
-            if (!string.IsNullOrEmpty(rof.RejectReason))
+            if (!string.IsNullOrEmpty(requestOff.RejectReason))
             {
-                innerLayout.Children.Add(new Label { Text = $"Reason: {rof.RejectReason}" });
+                innerLayout.Children.Add(new Label { Text = $"Reason: {requestOff.RejectReason}" });
             }
 
             var requestInfoFrame = new Frame

@@ -495,9 +495,9 @@ namespace DalviTec.Pages
         #region Request off server function
         void RequestoffListView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            var rof = e.Item as ManagerRequestOffModel;
+            var requestOff = e.Item as ManagerRequestOffModel;
             // Passes the full fetched list, not the filtered or grouped view.
-            Navigation.PushAsync(new ApproveRequestOffPage(rof, listRequestOff));
+            Navigation.PushAsync(new ApproveRequestOffPage(requestOff, listRequestOff));
             // Clears the selection so the same row can be tapped again.
             requestoffListView.SelectedItem = null;
         }

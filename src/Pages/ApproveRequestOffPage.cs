@@ -171,7 +171,7 @@ namespace DalviTec.Pages
             }
             else
             {
-                CustomDisplayAlert cda = new CustomDisplayAlert(
+                CustomDisplayAlert confirm = new CustomDisplayAlert(
                     this,
                     "Notice",
                     $"Are you sure you want to {action.ToLower()} this request off?",
@@ -182,7 +182,7 @@ namespace DalviTec.Pages
                     {
                         await post(action, otherDates);
                     });
-                cda.Show();
+                confirm.Show();
             }
         }
 
@@ -203,7 +203,7 @@ namespace DalviTec.Pages
 
             if (ret.IsOK && ret.Result)
             {
-                CustomDisplayAlert cda = new CustomDisplayAlert(
+                CustomDisplayAlert alert = new CustomDisplayAlert(
                     this,
                     "Notice",
                     $"This request off has been {(approve ? "approved" : "denied")}!",
@@ -217,11 +217,11 @@ namespace DalviTec.Pages
                     },
                     "",
                     null);
-                cda.Show();
+                alert.Show();
             }
             else
             {
-                var cda = new CustomDisplayAlert(
+                var alert = new CustomDisplayAlert(
                 this,
                 "Oops! Something went wrong",
                 $"Can't submit your {(approve ? "approval" : "denial")}. Please try again later",
@@ -229,7 +229,7 @@ namespace DalviTec.Pages
                 null,
                 "",
                 null);
-                cda.Show();
+                alert.Show();
             }
         }
     }

@@ -879,7 +879,7 @@ namespace DalviTec.Pages
         {
             // The title and wording switch to a warning when OverlapMessage is non-empty. This is
             // the same test that adds the Notice label to the shift details.
-            CustomDisplayAlert cda = new CustomDisplayAlert(
+            CustomDisplayAlert confirm = new CustomDisplayAlert(
                 this,
                 string.IsNullOrEmpty(model.OverlapMessage) ? "Notice" : "Warning",
                 string.IsNullOrEmpty(model.OverlapMessage) ? "Are you sure you want to approve this shift trade?" : "You are about to create an overlapping shift that needs to be fixed in the scheduler. Are you sure you want to approve this shift trade?",
@@ -890,7 +890,7 @@ namespace DalviTec.Pages
                 {
                     await approve();
                 });
-            cda.Show();
+            confirm.Show();
         }
 
         private async System.Threading.Tasks.Task approve()
@@ -903,7 +903,7 @@ namespace DalviTec.Pages
             // shows the same error as a failed one, and the page stays open.
             if (ret.IsOK && ret.Result)
             {
-                CustomDisplayAlert cda = new CustomDisplayAlert(
+                CustomDisplayAlert alert = new CustomDisplayAlert(
                     this,
                     "Notice",
                     $"This pending shift trade has been approved!",
@@ -919,11 +919,11 @@ namespace DalviTec.Pages
                     },
                     "",
                     null);
-                cda.Show();
+                alert.Show();
             }
             else
             {
-                var cda = new CustomDisplayAlert(
+                var alert = new CustomDisplayAlert(
                 this,
                 "Oops! Something went wrong",
                 "Can't submit your approval. Please try again later",
@@ -931,7 +931,7 @@ namespace DalviTec.Pages
                 null,
                 "",
                 null);
-                cda.Show();
+                alert.Show();
             }
         }
 
@@ -941,7 +941,7 @@ namespace DalviTec.Pages
         /// </summary>
         private void BtnReject_Clicked(object sender, EventArgs e)
         {
-            CustomDisplayAlert cda = new CustomDisplayAlert(
+            CustomDisplayAlert confirm = new CustomDisplayAlert(
                 this,
                 "Notice",
                 "Are you sure you want to reject this shift trade?",
@@ -952,7 +952,7 @@ namespace DalviTec.Pages
                 {
                     await reject();
                 });
-            cda.Show();
+            confirm.Show();
         }
 
         private async System.Threading.Tasks.Task reject()
@@ -963,7 +963,7 @@ namespace DalviTec.Pages
             // error alert shows and the page stays open for another try.
             if (ret.IsOK && ret.Result)
             {
-                CustomDisplayAlert cda = new CustomDisplayAlert(
+                CustomDisplayAlert alert = new CustomDisplayAlert(
                     this,
                     "Notice",
                     $"This pending shift trade has been rejected!",
@@ -977,11 +977,11 @@ namespace DalviTec.Pages
                     },
                     "",
                     null);
-                cda.Show();
+                alert.Show();
             }
             else
             {
-                var cda = new CustomDisplayAlert(
+                var alert = new CustomDisplayAlert(
                 this,
                 "Oops! Something went wrong",
                 "Can't submit your rejection. Please try again later",
@@ -989,7 +989,7 @@ namespace DalviTec.Pages
                 null,
                 "",
                 null);
-                cda.Show();
+                alert.Show();
             }
         }
     }

@@ -79,10 +79,10 @@ namespace DalviTec.Pages
 
             navCal = PopupNavigation.Instance;
 
-            // Despite the name, this sums the minutes of unpaid breaks only, and a paid break adds
-            // 0. Example: an unpaid 30-minute break plus a paid 15-minute break gives 30, and
-            // dividing by 60 below turns that into 0.5 hours.
-            var requestingPaidHours = (model.Break1IsPaid ? 0 : model.Break1Length) +
+            // Sums the minutes of unpaid breaks only; a paid break adds 0. Example: an unpaid
+            // 30-minute break plus a paid 15-minute break gives 30, and dividing by 60 below turns
+            // that into 0.5 hours.
+            var unpaidBreakMinutes = (model.Break1IsPaid ? 0 : model.Break1Length) +
                 (model.Break2IsPaid ? 0 : model.Break2Length) +
                 (model.Break3IsPaid ? 0 : model.Break3Length) +
                 (model.Break4IsPaid ? 0 : model.Break4Length) +
@@ -101,8 +101,8 @@ namespace DalviTec.Pages
             // The requesting employee gains the whole shift less the unpaid break hours, rounded
             // to two places, with no floor at zero. Example: 20 remaining, an 8.5-hour shift and
             // 30 unpaid minutes give 20 + 8.5 - 0.5 = 28.
-            var requestingEmployeeRemainingAfter = inputModel.EmployeeRequestingHourRemaining + shiftLengthHour - Math.Round(requestingPaidHours / 60d, 2);
-            var requestingEmployeeTotalAfter = inputModel.EmployeeRequestingHourTotal + shiftLengthHour - Math.Round(requestingPaidHours / 60d, 2);
+            var requestingEmployeeRemainingAfter = inputModel.EmployeeRequestingHourRemaining + shiftLengthHour - Math.Round(unpaidBreakMinutes / 60d, 2);
+            var requestingEmployeeTotalAfter = inputModel.EmployeeRequestingHourTotal + shiftLengthHour - Math.Round(unpaidBreakMinutes / 60d, 2);
 
             var breakDetailLabel = new Label
             {
@@ -218,10 +218,10 @@ namespace DalviTec.Pages
             };
             // Shown only when at least one unpaid break minute exists. With none, the shift length
             // already equals the paid hours. Example: 8.5 - 0.5 shows "(8 paid hours)".
-            if (requestingPaidHours > 0)
+            if (unpaidBreakMinutes > 0)
             {
                 paidHoursLabel.IsVisible = true;
-                paidHoursLabel.Text = $"({shiftLengthHour - Math.Round(requestingPaidHours / 60d, 2)} paid hours)";
+                paidHoursLabel.Text = $"({shiftLengthHour - Math.Round(unpaidBreakMinutes / 60d, 2)} paid hours)";
             }
 
             calendarListView = new CalendarListView();

@@ -320,7 +320,7 @@ namespace DalviTec.Pages
             // Every hour figure on the page turns red above 30, so the same 30 is repeated in each
             // label and must be changed in all of them. ▼ marks the giving-up side and ▲ the
             // requesting side.
-            var shiftLengthLeftHourAfter = new Label
+            var tradingHourLeftAfter = new Label
             {
                 TextColor = tradingEmployeeRemainingAfter > 30 ? Color.Red : CustomColor.green_500.ToFormsColor(),
                 VerticalTextAlignment = TextAlignment.Start,
@@ -331,7 +331,7 @@ namespace DalviTec.Pages
                 Text = "▼ " + tradingEmployeeRemainingAfter
             };
 
-            var shiftLengthTotalHourAfter = new Label
+            var tradingHourTotalAfter = new Label
             {
                 TextColor = tradingEmployeeTotalAfter > 30 ? Color.Red : CustomColor.green_500.ToFormsColor(),
                 VerticalTextAlignment = TextAlignment.Start,
@@ -536,7 +536,7 @@ namespace DalviTec.Pages
                                         }, 0, 0
                                     },
                                     {
-                                        shiftLengthLeftHourAfter, 1, 0
+                                        tradingHourLeftAfter, 1, 0
                                     }
                                 }
                             }, 1, 1
@@ -574,7 +574,7 @@ namespace DalviTec.Pages
                                             Text = $"{ inputModel.EmployeeTradingHourTotal }"
                                         }, 0, 0                                },
                                     {
-                                        shiftLengthTotalHourAfter, 1, 0
+                                        tradingHourTotalAfter, 1, 0
                                     }
                                 }
                             }, 1, 2

@@ -88,10 +88,9 @@ namespace DalviTec.Pages
                 (model.Break4IsPaid ? 0 : model.Break4Length) +
                 (model.Break5IsPaid ? 0 : model.Break5Length);
 
-            TimeSpan shiftLength = new TimeSpan();
             // TotalHours keeps the fraction, so 9:00 to 17:30 gives 8.5. An end earlier than the
             // start gives a negative length.
-            shiftLength = inputModel.EndTime - inputModel.StartTime;
+            TimeSpan shiftLength = inputModel.EndTime - inputModel.StartTime;
             var shiftLengthHour = shiftLength.TotalHours;
             // The giving-up employee loses the whole shift length, floored at 0 so the figure
             // never goes negative. Example: 6 remaining and an 8.5-hour shift show 0 rather than

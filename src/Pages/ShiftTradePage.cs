@@ -194,15 +194,15 @@ namespace DalviTec.Pages
                         // loading the same objects twice would shift them twice.
                         foreach (var s in listShift)
                         {
-                            var easternZone = TimeZoneInfo.FindSystemTimeZoneById(TimeZoneInfo.Local.Id);
+                            var localZone = TimeZoneInfo.FindSystemTimeZoneById(TimeZoneInfo.Local.Id);
 
                             // The zone found by the local zone's id is the local zone. Each date is
                             // taken to UTC by the zone's offset on that date itself (half-hour zones
                             // included), then converted from UTC to local time with the same offset.
-                            DateTime systemDateTime = TimeZone.CurrentTimeZone.ToLocalTime(s.DatePosted - easternZone.GetUtcOffset(s.DatePosted));
+                            DateTime systemDateTime = TimeZone.CurrentTimeZone.ToLocalTime(s.DatePosted - localZone.GetUtcOffset(s.DatePosted));
                             s.DatePosted = systemDateTime;
 
-                            DateTime systemDateTime1 = TimeZone.CurrentTimeZone.ToLocalTime(s.DateRequested - easternZone.GetUtcOffset(s.DateRequested));
+                            DateTime systemDateTime1 = TimeZone.CurrentTimeZone.ToLocalTime(s.DateRequested - localZone.GetUtcOffset(s.DateRequested));
                             s.DateRequested = systemDateTime1;
 
                             // Only distinct calendar dates of StartTime are kept; each becomes one

@@ -199,11 +199,9 @@ namespace DalviTec.Pages
                             // The zone found by the local zone's id is the local zone. Each date is
                             // taken to UTC by the zone's offset on that date itself (half-hour zones
                             // included), then converted from UTC to local time with the same offset.
-                            DateTime systemDateTime = TimeZone.CurrentTimeZone.ToLocalTime(s.DatePosted - localZone.GetUtcOffset(s.DatePosted));
-                            s.DatePosted = systemDateTime;
+                            s.DatePosted = TimeZone.CurrentTimeZone.ToLocalTime(s.DatePosted - localZone.GetUtcOffset(s.DatePosted));
 
-                            DateTime systemDateTime1 = TimeZone.CurrentTimeZone.ToLocalTime(s.DateRequested - localZone.GetUtcOffset(s.DateRequested));
-                            s.DateRequested = systemDateTime1;
+                            s.DateRequested = TimeZone.CurrentTimeZone.ToLocalTime(s.DateRequested - localZone.GetUtcOffset(s.DateRequested));
 
                             // Only distinct calendar dates of StartTime are kept; each becomes one
                             // group.

@@ -168,10 +168,10 @@ namespace DalviTec.Pages
 
         private void ShiftListView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            ShiftTradeModel s = e.Item as ShiftTradeModel;
+            ShiftTradeModel shiftTrade = e.Item as ShiftTradeModel;
             // The tap is not awaited and SelectedItem is not cleared, so the row can stay
             // highlighted.
-            Navigation.PushAsync(new ApproveShiftTradePage(s));
+            Navigation.PushAsync(new ApproveShiftTradePage(shiftTrade));
         }
 
         private async Task getShiftTradeList()

@@ -472,11 +472,11 @@ namespace DalviTec.Pages
             {
                 if (entryMaxDate.Text.SafeDecimal() < 1 || entryMaxDate.Text.SafeDecimal() > 365)
                 {
-                    var dis = new CustomDisplayAlert(this, "Notice", "Please enter a non-decimal number between 1 & 365", "OK", async () =>
+                    var alert = new CustomDisplayAlert(this, "Notice", "Please enter a non-decimal number between 1 & 365", "OK", async () =>
                     {
                         entryMaxDate.Focus();
                     });
-                    dis.Show();
+                    alert.Show();
                 }
                 else
                 {
@@ -494,8 +494,8 @@ namespace DalviTec.Pages
                     {
                         maxRequestOffDays = entryMaxDate.Text.SafeInt16();
                         lblMaximumDate.Text = maxRequestOffDays.ToString();
-                        var dis = new CustomDisplayAlert(this, "Success", "The maximum days for requesting off has been updated", "OK", null);
-                        dis.Show();
+                        var alert = new CustomDisplayAlert(this, "Success", "The maximum days for requesting off has been updated", "OK", null);
+                        alert.Show();
                     }
                     // The popup closes whether or not the post succeeded, once validation has
                     // passed.
@@ -506,11 +506,11 @@ namespace DalviTec.Pages
                 }
             }
             else {
-                var dis = new CustomDisplayAlert(this, "Notice", "Please enter a non-decimal number between 1 & 365", "OK", async () =>
+                var alert = new CustomDisplayAlert(this, "Notice", "Please enter a non-decimal number between 1 & 365", "OK", async () =>
                 {
                     entryMaxDate.Focus();
                 });
-                dis.Show();
+                alert.Show();
             }
 
         }
@@ -707,22 +707,22 @@ namespace DalviTec.Pages
                 if (btnBlock.Text == "Block")
                 {
                     model.InfoValue = "Block";
-                    var dis = new CustomDisplayAlert(this, "Confirm", $"Block employees from creating new requests off for {lblBlockDate.Text}?", "No", null, "Yes", async () =>
+                    var confirm = new CustomDisplayAlert(this, "Confirm", $"Block employees from creating new requests off for {lblBlockDate.Text}?", "No", null, "Yes", async () =>
                    {
                        await block(model);
                    });
-                    dis.Show();
+                    confirm.Show();
                 }
                 else if (btnBlock.Text == "Unblock")
                 {
                     // Unblocking posts the same key with InfoValue "Allow". The flag makes block()
                     // warn when the date falls before the earliest allowed date.
                     model.InfoValue = "Allow";
-                    var dis = new CustomDisplayAlert(this, "Confirm", $"Allow employees to submit new requests off for {lblBlockDate.Text}?", "No", null, "Yes", async () =>
+                    var confirm = new CustomDisplayAlert(this, "Confirm", $"Allow employees to submit new requests off for {lblBlockDate.Text}?", "No", null, "Yes", async () =>
                     {
                         await block(model, true);
                     });
-                    dis.Show();
+                    confirm.Show();
                 }
             }
             catch (Exception exception)
@@ -750,7 +750,7 @@ namespace DalviTec.Pages
         private void PickerEarliestDate_DateSelected(object sender, DateChangedEventArgs e)
         {
             pickerEarliestDate.Unfocus();
-            var dis = new CustomDisplayAlert(this, "Confirm", $"Are you sure you want to set the earliest allowed request off date to {e.NewDate.ToString("ddd MM/dd/yy")}?", "No", async () =>
+            var confirm = new CustomDisplayAlert(this, "Confirm", $"Are you sure you want to set the earliest allowed request off date to {e.NewDate.ToString("ddd MM/dd/yy")}?", "No", async () =>
             {
                 pickerEarliestDate.DateSelected -= PickerEarliestDate_DateSelected;
                 pickerEarliestDate.Date = e.OldDate;
@@ -775,7 +775,7 @@ namespace DalviTec.Pages
                     alert.Show();
                 }
             });
-            dis.Show();
+            confirm.Show();
         }
 
         private void UpdateCalendar(DateTime inputDate)
@@ -874,7 +874,7 @@ namespace DalviTec.Pages
             {
                 // Builds "blocked" or "allowed" from InfoValue by lowercasing it and appending
                 // "ed".
-                var dis = new CustomDisplayAlert(this, "Success", $"New requests off for this date will be {model.InfoValue.ToLower()}ed", "OK", async () =>
+                var alert = new CustomDisplayAlert(this, "Success", $"New requests off for this date will be {model.InfoValue.ToLower()}ed", "OK", async () =>
                 {
                     try
                     {
@@ -912,13 +912,13 @@ namespace DalviTec.Pages
                         };
                     }
                 });
-                dis.Show();
+                alert.Show();
 
             }
             else
             {
-                var dis = new CustomDisplayAlert(this, "Oops! Something went wrong", "Can't submit your block request. Please try again later", "OK", null);
-                dis.Show();
+                var alert = new CustomDisplayAlert(this, "Oops! Something went wrong", "Can't submit your block request. Please try again later", "OK", null);
+                alert.Show();
             }
             // This line runs as soon as the alert is shown, before the user dismisses it.
             editorBlockReason.Text = "";

@@ -434,7 +434,7 @@ namespace DalviTec.Pages
             }
             catch (Exception exception)
             {
-                var dic = new Dictionary<string, string>
+                var crashDetails = new Dictionary<string, string>
                 {
                     { "Location", "Ctor in BlockRequestOff page" },
                     { "UnitID", App.CurrentUnit.MemberID.ToString() },
@@ -443,7 +443,7 @@ namespace DalviTec.Pages
                     { "Device model", App.DeviceModel },
                     { "StackTrace", exception.StackTrace }
                 };
-                Crashes.TrackError(exception, dic);
+                Crashes.TrackError(exception, crashDetails);
             }
         }
 
@@ -661,7 +661,7 @@ namespace DalviTec.Pages
             }
             catch (Exception exception)
             {
-                var dic = new Dictionary<string, string>
+                var crashDetails = new Dictionary<string, string>
                 {
                     { "Location", "On Appearing in BlockRequestOff page" },
                     { "UnitID", App.CurrentUnit.MemberID.ToString() },
@@ -669,7 +669,7 @@ namespace DalviTec.Pages
                     { "DeviceID", App.DeviceID },
                     { "Device model", App.DeviceModel }
                 };
-                Crashes.TrackError(exception, dic);
+                Crashes.TrackError(exception, crashDetails);
             }
         }
 
@@ -727,7 +727,7 @@ namespace DalviTec.Pages
             }
             catch (Exception exception)
             {
-                var dic = new Dictionary<string, string>
+                var crashDetails = new Dictionary<string, string>
                 {
                     { "Location", "Ctor in LogListView page" },
                     { "UnitID", App.CurrentUnit.MemberID.ToString() },
@@ -737,7 +737,7 @@ namespace DalviTec.Pages
                     { "lblBlockDate.Text", lblBlockDate.Text },
                     { "StackTrace", exception.StackTrace }
                 };
-                Crashes.TrackError(exception, dic);
+                Crashes.TrackError(exception, crashDetails);
             }
 
         }
@@ -850,7 +850,7 @@ namespace DalviTec.Pages
             }
             catch (Exception exception)
             {
-                var dic = new Dictionary<string, string>
+                var crashDetails = new Dictionary<string, string>
                 {
                     { "Location", "Calendar_DateClicked in BlockRequestOff page" },
                     { "Username", Settings.Username },
@@ -859,7 +859,7 @@ namespace DalviTec.Pages
                     { "DeviceID", App.DeviceID },
                     { "Device model", App.DeviceModel }
                 };
-                Crashes.TrackError(exception, dic);
+                Crashes.TrackError(exception, crashDetails);
             }
         }
 
@@ -894,7 +894,7 @@ namespace DalviTec.Pages
                     }
                     catch (Exception exception)
                     {
-                        var dic = new Dictionary<string, string>
+                        var crashDetails = new Dictionary<string, string>
                         {
                             { "Location", "block in BlockRequestOffPage" },
                             { "Username", Settings.Username },
@@ -903,7 +903,7 @@ namespace DalviTec.Pages
                             { "DeviceID", App.DeviceID },
                             { "Device model", App.DeviceModel }
                         };
-                        Crashes.TrackError(exception, dic);
+                        Crashes.TrackError(exception, crashDetails);
                         // This replaces the global attachment callback for all later crash
                         // reports, not only this one.
                         Crashes.GetErrorAttachments = (report) =>

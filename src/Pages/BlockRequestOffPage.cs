@@ -270,9 +270,9 @@ namespace DalviTec.Pages
                 // Text comes from OnAppearing or from a confirmed change, never straight from the
                 // picker.
                 gridEarliestDate.Children.Add(lblEarliestDate, 1, 0);
-                TapGestureRecognizer tagsGestureEarliestDate = new TapGestureRecognizer();
-                tagsGestureEarliestDate.Tapped += TapGestureEarliestDate_Tapped;
-                lblEarliestDate.GestureRecognizers.Add(tagsGestureEarliestDate);
+                TapGestureRecognizer tapGestureEarliestDate = new TapGestureRecognizer();
+                tapGestureEarliestDate.Tapped += TapGestureEarliestDate_Tapped;
+                lblEarliestDate.GestureRecognizers.Add(tapGestureEarliestDate);
                 layoutMain.Children.Add(gridEarliestDate);
                 layoutMain.Children.Add(new StackLayout
                 {
@@ -304,9 +304,9 @@ namespace DalviTec.Pages
                         }
                     }
                 });
-                TapGestureRecognizer tagsGestureMaximumDate = new TapGestureRecognizer();
-                tagsGestureMaximumDate.Tapped += TapGestureMaximumDate_Tapped;
-                lblMaximumDate.GestureRecognizers.Add(tagsGestureMaximumDate);
+                TapGestureRecognizer tapGestureMaximumDate = new TapGestureRecognizer();
+                tapGestureMaximumDate.Tapped += TapGestureMaximumDate_Tapped;
+                lblMaximumDate.GestureRecognizers.Add(tapGestureMaximumDate);
 
                 layoutMain.Children.Add(horizontalLine);
                 layoutMain.Children.Add(new ContentView

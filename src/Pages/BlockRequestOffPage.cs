@@ -636,10 +636,10 @@ namespace DalviTec.Pages
                             UpdateCalendar(earliestAllowedRequestOffDate);
                             calendar.RaiseSpecialDatesChanged();
                         }
-                        var result1 = await ServiceController.GetMaximumRequestOffDays<short>(this, Convert.ToInt16(App.CurrentUnit.MemberID));
-                        if (result1.IsOK)
+                        var maxDays = await ServiceController.GetMaximumRequestOffDays<short>(this, Convert.ToInt16(App.CurrentUnit.MemberID));
+                        if (maxDays.IsOK)
                         {
-                            maxRequestOffDays = result1.Result;
+                            maxRequestOffDays = maxDays.Result;
                             entryMaxDate.Text = maxRequestOffDays.ToString();
                             lblMaximumDate.Text = maxRequestOffDays.ToString();
                         }

@@ -622,8 +622,8 @@ namespace DalviTec.Pages
                             // today's time of day.
                             for (int i = 1; i < DateTime.Now.Day; i++)
                             {
-                                DateTime inputDate = DateTime.Now.AddDays(-(DateTime.Now.Day - i));
-                                calendar.SpecialDates.Add(new XamForms.Controls.SpecialDate(inputDate)
+                                DateTime pastDate = DateTime.Now.AddDays(-(DateTime.Now.Day - i));
+                                calendar.SpecialDates.Add(new XamForms.Controls.SpecialDate(pastDate)
                                 {
                                     Selectable = true,
                                     BackgroundColor = CustomColor.gray_300.ToFormsColor(),
@@ -801,8 +801,8 @@ namespace DalviTec.Pages
             // days. A date in the past gives a negative count, and nothing is added.
             for (int i = 0; i <= dayCount; i++)
             {
-                DateTime inputDate1 = DateTime.Now.AddDays(i);
-                calendar.SpecialDates.Add(new XamForms.Controls.SpecialDate(inputDate1)
+                DateTime shadedDate = DateTime.Now.AddDays(i);
+                calendar.SpecialDates.Add(new XamForms.Controls.SpecialDate(shadedDate)
                 {
                     Selectable = true,
                     BackgroundColor = Color.Yellow

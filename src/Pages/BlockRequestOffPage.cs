@@ -607,11 +607,11 @@ namespace DalviTec.Pages
                         // an empty list, so an unblocked date loses its lock and the shading is drawn.
                         {
                             calendar.SpecialDates.Clear();
-                            foreach (var date in listBlockModels)
+                            foreach (var blockedDate in listBlockModels)
                             {
                                 // Blocked dates get the lock image. Shading added later for the
                                 // same date goes into the same collection.
-                                calendar.SpecialDates.Add(new XamForms.Controls.SpecialDate(date.Date)
+                                calendar.SpecialDates.Add(new XamForms.Controls.SpecialDate(blockedDate.Date)
                                 {
                                     Selectable = true,
                                     BackgroundImage = ImageSource.FromFile("yellowlocked.png") as FileImageSource
@@ -818,10 +818,10 @@ namespace DalviTec.Pages
                 var selectedDate = e.DateTime;
                 // Matches on exact DateTime equality, time of day included, against the dates
                 // loaded from the service. When there is no match, the Block path is offered.
-                BlockRequestOffModel date = listBlockModels != null && listBlockModels.Count > 0 ? listBlockModels.FirstOrDefault(i => i.Date == selectedDate) : null;
-                if (date != null)
+                BlockRequestOffModel blockedDate = listBlockModels != null && listBlockModels.Count > 0 ? listBlockModels.FirstOrDefault(i => i.Date == selectedDate) : null;
+                if (blockedDate != null)
                 {
-                    editorBlockReason.Text = date.Notes;
+                    editorBlockReason.Text = blockedDate.Notes;
                     // An existing block's reason is shown read-only. The reason is editable only
                     // when creating a block.
                     editorBlockReason.IsEnabled = false;

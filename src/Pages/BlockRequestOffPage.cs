@@ -867,7 +867,7 @@ namespace DalviTec.Pages
         /// Posts a block or unblock. A true flag means unblock, and only then is the earliest-date
         /// notice shown. The reason editor is cleared on success and on failure alike.
         /// </summary>
-        private async Task block(BlockRequestOffModel model, bool flag = false)
+        private async Task block(BlockRequestOffModel model, bool isUnblock = false)
         {
             var result = await ServiceController.PostBlockRequestOff<bool>(this, model);
             if (result.IsOK && result.Result)
@@ -882,7 +882,7 @@ namespace DalviTec.Pages
                         // Its exceptions are caught inside OnAppearing, not here.
                         OnAppearing();
                         // Re-parses the display text of lblBlockDate using the current culture.
-                        if (flag && Convert.ToDateTime(lblBlockDate.Text) < pickerEarliestDate.Date)
+                        if (isUnblock && Convert.ToDateTime(lblBlockDate.Text) < pickerEarliestDate.Date)
                         {
                             var notice = new CustomDisplayAlert(this, "Notice", $"The earliest allowed request off date is {lblEarliestDate.Text}.", "OK", null);
                             notice.Show();

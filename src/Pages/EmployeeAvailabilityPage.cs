@@ -228,11 +228,11 @@ namespace DalviTec.Pages
             // Requests are matched to employees by full name string, so two employees with the
             // same full name resolve to the first in the name-sorted list; no match means the tap
             // does nothing.
-            ManagerEmployeeModel manager = App.listEmployee.FirstOrDefault(i => i.EmployeeFullName == model.EmployeeName);
+            ManagerEmployeeModel employee = App.listEmployee.FirstOrDefault(i => i.EmployeeFullName == model.EmployeeName);
 
-            if (manager != null)
+            if (employee != null)
             {
-                await Navigation.PushAsync(new AvailablePage(manager, model));
+                await Navigation.PushAsync(new AvailablePage(employee, model));
             }
         }
 

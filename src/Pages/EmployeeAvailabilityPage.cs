@@ -63,7 +63,7 @@ namespace DalviTec.Pages
 
             tbiSetting = new ToolbarItem
             {
-                Icon = (FileImageSource)"settings.png",
+                Icon = "settings.png",
                 Text = "Settings",
             };
             {

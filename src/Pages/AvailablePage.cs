@@ -52,7 +52,7 @@ namespace DalviTec.Pages
         /// are the DOW values in availabilityGroup and set its order.
         /// </summary>
         List<string> listWeekDays = new List<string> { "Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday", "Sunday" };
-        List<string> listWeekDays2 = new List<string> { "SUN", "MON", "TUE", "WED", "THU", "FRI", "SAT" };
+        List<string> listWeekDayCodes = new List<string> { "SUN", "MON", "TUE", "WED", "THU", "FRI", "SAT" };
         List<ManagerEmployeeModel> listEmployee = new List<ManagerEmployeeModel>();
         List<AvailabilityFillModel> listAvailabilityFill = new List<AvailabilityFillModel>();
         List<EmployeeAvailabilityModel> listEmployeeAvailability = new List<EmployeeAvailabilityModel>();
@@ -888,7 +888,7 @@ namespace DalviTec.Pages
         #region btnCurrent & btnRequest
 
         /// <summary>
-        /// Rebuilds availabilityGroup for one employee, one day at a time in listWeekDays2 order,
+        /// Rebuilds availabilityGroup for one employee, one day at a time in listWeekDayCodes order,
         /// so Sunday is listed first. Rows are copied into new objects, so edits on screen never
         /// touch the objects in inputModel. Some days get one placeholder instead: a day with no
         /// matching row, or every day when inputModel is null or empty. A placeholder is Available
@@ -902,7 +902,7 @@ namespace DalviTec.Pages
 
             if (inputModel != null && inputModel.Count > 0)
             {
-                foreach (string day in listWeekDays2)
+                foreach (string day in listWeekDayCodes)
                 {
                     // DOW is matched against the three-letter codes, so source rows must use SUN
                     // to SAT exactly. Rows with any other DOW are not shown.
@@ -954,7 +954,7 @@ namespace DalviTec.Pages
             }
             else
             {
-                foreach (string day in listWeekDays2)
+                foreach (string day in listWeekDayCodes)
                 {
                     availabilityGroup.Add(new EmployeeAvailabilityModel()
                     {
@@ -1159,7 +1159,7 @@ namespace DalviTec.Pages
                     if (checkListEntire.Count > 0)
                     {
                         // Convert listEntire into list contains the same element as listChanged
-                        var theEntireListInOrder = checkListEntire.OrderBy(j => listWeekDays2.IndexOf(j.DOW)).ToList();
+                        var theEntireListInOrder = checkListEntire.OrderBy(j => listWeekDayCodes.IndexOf(j.DOW)).ToList();
 
                         // List Contains the records of availabilityGroup (Change)
                         var availabilityGroupList = availabilityGroup.Where(ii => theEntireListInOrder.Any(j => j.DOW == ii.DOW && (j.Available != ii.Available || j.StartTime != ii.StartTime || j.EndTime != ii.EndTime))).ToList();

@@ -906,13 +906,13 @@ namespace DalviTec.Pages
                 {
                     // DOW is matched against the three-letter codes, so source rows must use SUN
                     // to SAT exactly. Rows with any other DOW are not shown.
-                    List<EmployeeAvailabilityModel> ori = inputModel.FindAll(s => s.DOW == day && s.EmployeeID == employeeID);
-                    if (ori.Count > 0)
+                    List<EmployeeAvailabilityModel> dayRows = inputModel.FindAll(s => s.DOW == day && s.EmployeeID == employeeID);
+                    if (dayRows.Count > 0)
                     {
-                        foreach (EmployeeAvailabilityModel original in ori)
+                        foreach (EmployeeAvailabilityModel original in dayRows)
                         {
                             // FirstHourOfBusinessDay comes from the page, not from the source row.
-                            EmployeeAvailabilityModel newM = new EmployeeAvailabilityModel()
+                            EmployeeAvailabilityModel copy = new EmployeeAvailabilityModel()
                             {
                                 Available = original.Available,
                                 Comments = original.Comments,
@@ -932,7 +932,7 @@ namespace DalviTec.Pages
                                 FirstHourOfBusinessDay = firstHourOfBusinessDay,
                                 UnitID = original.UnitID,
                             };
-                            availabilityGroup.Add(newM);
+                            availabilityGroup.Add(copy);
                         }
                     }
                     else

@@ -893,10 +893,10 @@ namespace DalviTec.Pages
         /// touch the objects in inputModel. Some days get one placeholder instead: a day with no
         /// matching row, or every day when inputModel is null or empty. A placeholder is Available
         /// "Y" with start and end both at firstHourOfBusinessDay, e.g. 04:00-04:00 for the default
-        /// 4. The group therefore always holds at least seven rows afterwards. flag true makes the
-        /// rows editable; false marks them pending for the approval view.
+        /// 4. The group therefore always holds at least seven rows afterwards. isEditable true makes
+        /// the rows editable; false marks them pending for the approval view.
         /// </summary>
-        private void UpdateAvailabilityGroup(List<EmployeeAvailabilityModel> inputModel, int employeeID, string employeeName, bool flag)
+        private void UpdateAvailabilityGroup(List<EmployeeAvailabilityModel> inputModel, int employeeID, string employeeName, bool isEditable)
         {
             availabilityGroup.Clear();
 
@@ -976,8 +976,8 @@ namespace DalviTec.Pages
             // This loop variable shadows the model field, so inside the loop model is the row.
             foreach (EmployeeAvailabilityModel model in availabilityGroup)
             {
-                model.IsEnabled = flag;
-                model.IsInPendingMode = !flag;
+                model.IsEnabled = isEditable;
+                model.IsInPendingMode = !isEditable;
             }
 
             availabilityListView.ItemsSource = null;

@@ -1747,59 +1747,59 @@ namespace DalviTec.Pages
             for (int i = 0; i < listChanged.ToList().Count; i++)
             {
                 EmployeeAvailabilityModel current = listCurrent[i];
-                EmployeeAvailabilityModel changed1 = listChanged[i];
-                if (changed1.Available != current.Available ||
-                    changed1.StartHour != current.StartHour ||
-                    changed1.StartMinute != current.StartMinute ||
-                    changed1.EndHour != current.EndHour ||
-                    changed1.EndMinute != current.EndMinute)
+                EmployeeAvailabilityModel changed = listChanged[i];
+                if (changed.Available != current.Available ||
+                    changed.StartHour != current.StartHour ||
+                    changed.StartMinute != current.StartMinute ||
+                    changed.EndHour != current.EndHour ||
+                    changed.EndMinute != current.EndMinute)
                 {
-                    listIsChanged.Add(changed1);
+                    listIsChanged.Add(changed);
                 }
             }
             if (listIsChanged != null)
             {
                 foreach (EmployeeAvailabilityModel item in listIsChanged)
                 {
-                    List<string> cList = Utility.GetChangedProperties<EmployeeAvailabilityModel>(listCurrent.FirstOrDefault(i => i.DOW.Substring(0, 3).ToLower() == item.DOW.Substring(0, 3).ToLower()), item)
+                    List<string> changedProperties = Utility.GetChangedProperties<EmployeeAvailabilityModel>(listCurrent.FirstOrDefault(i => i.DOW.Substring(0, 3).ToLower() == item.DOW.Substring(0, 3).ToLower()), item)
                         .FindAll(i => i == "Available" || i == "StartHour" || i == "StartMinute" || i == "EndHour" || i == "EndMinute");
                     // Minute changes fold into the hour entry so each time picker is matched once.
                     // Example: a changed StartHour and StartMinute give two "StartHour" entries,
                     // and Distinct reduces them to one.
-                    if (cList.Contains("StartHour") && cList.Contains("StartMinute"))
+                    if (changedProperties.Contains("StartHour") && changedProperties.Contains("StartMinute"))
                     {
-                        cList[cList.FindIndex(ind => ind.Equals("StartMinute"))] = "StartHour";
+                        changedProperties[changedProperties.FindIndex(ind => ind.Equals("StartMinute"))] = "StartHour";
                     }
-                    if (cList.Contains("EndHour") && cList.Contains("EndMinute"))
+                    if (changedProperties.Contains("EndHour") && changedProperties.Contains("EndMinute"))
                     {
-                        cList[cList.FindIndex(ind => ind.Equals("EndMinute"))] = "EndHour";
+                        changedProperties[changedProperties.FindIndex(ind => ind.Equals("EndMinute"))] = "EndHour";
                     }
-                    var cList2 = cList.Distinct().ToList();
+                    var changedControlTypes = changedProperties.Distinct().ToList();
                     // Property names are swapped for control type names so they can be compared
                     // with GetType().ToString() below.
-                    if (cList2.Contains("Available"))
+                    if (changedControlTypes.Contains("Available"))
                     {
-                        cList2[cList2.FindIndex(ind => ind.Equals("Available"))] = "DalviTec.Controls.CustomLabel";
+                        changedControlTypes[changedControlTypes.FindIndex(ind => ind.Equals("Available"))] = "DalviTec.Controls.CustomLabel";
                     }
-                    if (cList2.Contains("StartHour"))
+                    if (changedControlTypes.Contains("StartHour"))
                     {
-                        cList2[cList2.FindIndex(ind => ind.Equals("StartHour"))] = "DalviTec.Controls.CustomTimePicker";
+                        changedControlTypes[changedControlTypes.FindIndex(ind => ind.Equals("StartHour"))] = "DalviTec.Controls.CustomTimePicker";
                     }
-                    if (cList2.Contains("EndHour"))
+                    if (changedControlTypes.Contains("EndHour"))
                     {
-                        cList2[cList2.FindIndex(ind => ind.Equals("EndHour"))] = "DalviTec.Controls.CustomEndTimePicker";
+                        changedControlTypes[changedControlTypes.FindIndex(ind => ind.Equals("EndHour"))] = "DalviTec.Controls.CustomEndTimePicker";
                     }
 
                     for (int ii = 0; ii < gridAvailable.Children.Count; ii++)
                     {
-                        View theV = gridAvailable.Children[ii];
+                        View view = gridAvailable.Children[ii];
                         // ClassId is a full day name, so its first three letters, lower-cased, are
                         // compared with the row's DOW lower-cased. DOW must therefore be a
                         // three-letter code.
-                        if (!String.IsNullOrEmpty(theV.ClassId) && theV.ClassId.Substring(0, 3).ToLower() == item.DOW.ToLower())
+                        if (!String.IsNullOrEmpty(view.ClassId) && view.ClassId.Substring(0, 3).ToLower() == item.DOW.ToLower())
                         {
-                            string viewType = theV.GetType().ToString();
-                            if (cList2.Contains(viewType))
+                            string viewType = view.GetType().ToString();
+                            if (changedControlTypes.Contains(viewType))
                             {
                                 switch (viewType)
                                 {
@@ -1807,11 +1807,11 @@ namespace DalviTec.Pages
                                         ((CustomLabel)gridAvailable.Children.ElementAt(ii)).BackgroundColor = CustomColor.lime_300.ToFormsColor();
                                         break;
                                     case "DalviTec.Controls.CustomTimePicker":
-                                        if (cList.Contains("StartHour"))
+                                        if (changedProperties.Contains("StartHour"))
                                             gridAvailable.Children.ElementAt(ii).BackgroundColor = CustomColor.lime_300.ToFormsColor();
                                         break;
                                     case "DalviTec.Controls.CustomEndTimePicker":
-                                        if (cList.Contains("EndHour"))
+                                        if (changedProperties.Contains("EndHour"))
                                             gridAvailable.Children.ElementAt(ii).BackgroundColor = CustomColor.lime_300.ToFormsColor();
                                         break;
                                 }

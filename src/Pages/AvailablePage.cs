@@ -2053,10 +2053,10 @@ namespace DalviTec.Pages
                 {
                     if (picker.Items[i] != "Unavailable")
                     {
-                        var foundIndex = listAvailabilityFill.FirstOrDefault(k => k.Description == picker.Items[i]);
+                        var fill = listAvailabilityFill.FirstOrDefault(k => k.Description == picker.Items[i]);
                         // The comparison is on strings, so fill entries must use exactly that
                         // form.
-                        if (foundIndex != null && startTime.ToString(@"hh\:mm\:ss") == foundIndex.StartTime && endTime.ToString(@"hh\:mm\:ss") == foundIndex.EndTime)
+                        if (fill != null && startTime.ToString(@"hh\:mm\:ss") == fill.StartTime && endTime.ToString(@"hh\:mm\:ss") == fill.EndTime)
                         {
                             availableIndex = i;
                         }

@@ -1328,8 +1328,8 @@ namespace DalviTec.Pages
               }, "Yes", async () =>
               {
                   managerModel.Approved = true;
-                  ServiceResult<bool> model = await ServiceController.ManageEmployeeAvailability<bool>(this, managerModel);
-                  if (model.IsOK == true && model.Result == true)
+                  ServiceResult<bool> result = await ServiceController.ManageEmployeeAvailability<bool>(this, managerModel);
+                  if (result.IsOK == true && result.Result == true)
                   {
                       await this.Navigation.PopAsync();
                   }
@@ -1403,9 +1403,9 @@ namespace DalviTec.Pages
                 }
                 #endregion Fill EmployeeAvailabilityManagerModel
 
-                ServiceResult<bool> model = await ServiceController.ManageEmployeeAvailability<bool>(this, employeeAvailabilityManagerModel);
+                ServiceResult<bool> result = await ServiceController.ManageEmployeeAvailability<bool>(this, employeeAvailabilityManagerModel);
 
-                if (model.IsOK == true && model.Result == true)
+                if (result.IsOK == true && result.Result == true)
                 {                                        
                     isTimeChanged = false;
                     // Success
@@ -1473,9 +1473,9 @@ namespace DalviTec.Pages
                 }
             }
 
-            ServiceResult<bool> model = await ServiceController.ManageEmployeeAvailability<bool>(this, employeeAvailabilityManagerModel);
+            ServiceResult<bool> result = await ServiceController.ManageEmployeeAvailability<bool>(this, employeeAvailabilityManagerModel);
 
-            if (model.IsOK == true && model.Result == true)
+            if (result.IsOK == true && result.Result == true)
             {
                 isTimeChanged = false;
                 await getEmployeeAvailability();
@@ -1878,10 +1878,10 @@ namespace DalviTec.Pages
         {
             if (App.CurrentUnit != null)
             {
-                ServiceResult<List<EmployeeAvailabilityModel>> model = await ServiceController.GetEmployeeAvailability<List<EmployeeAvailabilityModel>>(this, App.CurrentUnit.MemberID);
-                if (model.IsOK)
+                ServiceResult<List<EmployeeAvailabilityModel>> result = await ServiceController.GetEmployeeAvailability<List<EmployeeAvailabilityModel>>(this, App.CurrentUnit.MemberID);
+                if (result.IsOK)
                 {
-                    listEmployeeAvailability = model.Result;
+                    listEmployeeAvailability = result.Result;
                     if (employeeID == -1)
                     {
                         employeeID = this.model.EmployeeID;

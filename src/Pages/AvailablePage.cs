@@ -1439,7 +1439,6 @@ namespace DalviTec.Pages
             var getByEmployeeName = listEmployeeAvailability.Where(i => i.FullName == btnEmployee.Text);
             if (getByEmployeeName.Count() > 0)
             {
-                int employeeID = getByEmployeeName.First().EmployeeID;
                 firstName = getByEmployeeName.First().FirstName;
                 lastName = getByEmployeeName.First().LastName;
             }
@@ -1448,7 +1447,6 @@ namespace DalviTec.Pages
                 var checkEmployee = listEmployee.FirstOrDefault(i => i.EmployeeFullName == btnEmployee.Text);
                 if (checkEmployee != null)
                 {
-                    int employeeID = checkEmployee.EmployeeID;
                     firstName = checkEmployee.FirstName;
                     lastName = checkEmployee.LastName;
                 }

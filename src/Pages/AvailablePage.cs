@@ -290,14 +290,13 @@ namespace DalviTec.Pages
             btnApprove.Clicked += BtnApprove_Clicked;
             btnReject.Clicked += BtnReject_Clicked;
 
-            StackLayout stackSave = new StackLayout()
+            layoutSave = new StackLayout()
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.Start,
                 Orientation = StackOrientation.Horizontal,
                 Children = { btnSave, btnCancel }
             };
-            layoutSave = stackSave;
 
             gridBtnApprove.Children.Add(btnApprove, 0, 0);
             gridBtnApprove.Children.Add(btnReject, 1, 0);
@@ -351,14 +350,13 @@ namespace DalviTec.Pages
             lvEmployee.SeparatorVisibility = SeparatorVisibility.None;
             lvEmployee.VerticalOptions = LayoutOptions.FillAndExpand;
 
-            StackLayout layoutEmployeeSearch = new StackLayout()
+            layoutEmployeeList = new StackLayout()
             {
                 Children = { sbEmployee, lvEmployee },
                 Spacing = 10,
                 VerticalOptions = LayoutOptions.Center,
                 IsVisible = false
             };
-            layoutEmployeeList = layoutEmployeeSearch;
 
 
 
@@ -375,7 +373,7 @@ namespace DalviTec.Pages
 
             #region Grid gridAvailable
 
-            Grid gridAvailable = new Grid()
+            gridAvailable = new Grid()
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 RowDefinitions = {
@@ -395,7 +393,6 @@ namespace DalviTec.Pages
                     new ColumnDefinition() { Width = new GridLength(0.95, GridUnitType.Star) }
                 }
             };
-            this.gridAvailable = gridAvailable;
 
             #region Day Of the Week Label
 

@@ -1170,21 +1170,21 @@ namespace DalviTec.Pages
                         foreach (string day in availabilityGroupList.Select(x => x.DOW).Distinct().ToList())
                         {
                             List<EmployeeAvailabilityModel> availabilityGroupCheck = availabilityGroup.Where(k => k.DOW == day).ToList();
-                            List<EmployeeAvailabilityModel> checkListChangedCheck = theEntireListInOrder.Where(l => l.DOW == day).ToList();
-                            if (availabilityGroupCheck != null && availabilityGroupCheck.Count > 0 && checkListChangedCheck != null && checkListChangedCheck.Count > 0)
+                            List<EmployeeAvailabilityModel> originalDayRows = theEntireListInOrder.Where(l => l.DOW == day).ToList();
+                            if (availabilityGroupCheck != null && availabilityGroupCheck.Count > 0 && originalDayRows != null && originalDayRows.Count > 0)
                             {
                                 // A different row count on a day is a change by itself, for
                                 // example two ranges on screen against one stored. Equal counts
                                 // are compared pair by pair in list order. On-screen rows of a day
                                 // are in ascending StartTime after a merge. Stored rows keep,
                                 // within each day, the order the service returned.
-                                if (availabilityGroupCheck.Count == checkListChangedCheck.Count)
+                                if (availabilityGroupCheck.Count == originalDayRows.Count)
                                 {
                                     for (int i = 0; i < availabilityGroupCheck.Count; i++)
                                     {
                                         // Track Changes
                                         EmployeeAvailabilityModel changedModel = availabilityGroupCheck[i];
-                                        EmployeeAvailabilityModel originalModel = checkListChangedCheck[i];
+                                        EmployeeAvailabilityModel originalModel = originalDayRows[i];
                                         if (changedModel.Available != originalModel.Available || changedModel.StartTime != originalModel.StartTime || changedModel.EndTime != originalModel.EndTime)
                                         {
                                             isTimeChanged = true;

@@ -604,8 +604,8 @@ namespace DalviTec.Pages
 
                         if (showErrorMessage == true)
                         {
-                            CustomDisplayAlert show = new CustomDisplayAlert(this, "Notice", "Please select the same availability in the same day.", "OK", null, "", null);
-                            show.Show();
+                            CustomDisplayAlert alert = new CustomDisplayAlert(this, "Notice", "Please select the same availability in the same day.", "OK", null, "", null);
+                            alert.Show();
                             // Returns with the popup still open, so the manager can correct the
                             // choice.
                             return;
@@ -660,7 +660,7 @@ namespace DalviTec.Pages
                     {
                         // Delete removes the tapped instance itself (e.Item), not a value match.
                         // The popup is popped only if one is still on the stack.
-                        CustomDisplayAlert show = new CustomDisplayAlert(this, "Deleting Availability", "Are you sure you want to delete this availability?", "No", null, "Yes", async () =>
+                        CustomDisplayAlert confirm = new CustomDisplayAlert(this, "Deleting Availability", "Are you sure you want to delete this availability?", "No", null, "Yes", async () =>
                         {
 
                             // Delete the Available Tile from 'availabilityGroup'
@@ -671,7 +671,7 @@ namespace DalviTec.Pages
                             if (navPopup.PopupStack.Any())
                                 await navPopup.PopAsync(true);
                         });
-                        show.Show();
+                        confirm.Show();
 
 
                     };
@@ -703,8 +703,8 @@ namespace DalviTec.Pages
                     {
 
                         // SHOW ERROR MESSAGE
-                        CustomDisplayAlert show = new CustomDisplayAlert(this, "Notice", "Please select the same availability in the same day.", "OK", null, "", null);
-                        show.Show();
+                        CustomDisplayAlert alert = new CustomDisplayAlert(this, "Notice", "Please select the same availability in the same day.", "OK", null, "", null);
+                        alert.Show();
                     }
                 }
             }

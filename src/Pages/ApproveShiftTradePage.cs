@@ -79,19 +79,18 @@ namespace DalviTec.Pages
 
             navCal = PopupNavigation.Instance;
 
-            // Despite the name, this sums the minutes of unpaid breaks only, and a paid break adds
-            // 0. Example: an unpaid 30-minute break plus a paid 15-minute break gives 30, and
-            // dividing by 60 below turns that into 0.5 hours.
-            var requestingPaidHours = (model.Break1IsPaid ? 0 : model.Break1Length) +
+            // Sums the minutes of unpaid breaks only; a paid break adds 0. Example: an unpaid
+            // 30-minute break plus a paid 15-minute break gives 30, and dividing by 60 below turns
+            // that into 0.5 hours.
+            var unpaidBreakMinutes = (model.Break1IsPaid ? 0 : model.Break1Length) +
                 (model.Break2IsPaid ? 0 : model.Break2Length) +
                 (model.Break3IsPaid ? 0 : model.Break3Length) +
                 (model.Break4IsPaid ? 0 : model.Break4Length) +
                 (model.Break5IsPaid ? 0 : model.Break5Length);
 
-            TimeSpan shiftLength = new TimeSpan();
             // TotalHours keeps the fraction, so 9:00 to 17:30 gives 8.5. An end earlier than the
             // start gives a negative length.
-            shiftLength = inputModel.EndTime - inputModel.StartTime;
+            TimeSpan shiftLength = inputModel.EndTime - inputModel.StartTime;
             var shiftLengthHour = shiftLength.TotalHours;
             // The giving-up employee loses the whole shift length, floored at 0 so the figure
             // never goes negative. Example: 6 remaining and an 8.5-hour shift show 0 rather than
@@ -101,8 +100,8 @@ namespace DalviTec.Pages
             // The requesting employee gains the whole shift less the unpaid break hours, rounded
             // to two places, with no floor at zero. Example: 20 remaining, an 8.5-hour shift and
             // 30 unpaid minutes give 20 + 8.5 - 0.5 = 28.
-            var requestingEmployeeRemainingAfter = inputModel.EmployeeRequestingHourRemaining + shiftLengthHour - Math.Round(requestingPaidHours / 60d, 2);
-            var requestingEmployeeTotalAfter = inputModel.EmployeeRequestingHourTotal + shiftLengthHour - Math.Round(requestingPaidHours / 60d, 2);
+            var requestingEmployeeRemainingAfter = inputModel.EmployeeRequestingHourRemaining + shiftLengthHour - Math.Round(unpaidBreakMinutes / 60d, 2);
+            var requestingEmployeeTotalAfter = inputModel.EmployeeRequestingHourTotal + shiftLengthHour - Math.Round(unpaidBreakMinutes / 60d, 2);
 
             var breakDetailLabel = new Label
             {
@@ -218,10 +217,10 @@ namespace DalviTec.Pages
             };
             // Shown only when at least one unpaid break minute exists. With none, the shift length
             // already equals the paid hours. Example: 8.5 - 0.5 shows "(8 paid hours)".
-            if (requestingPaidHours > 0)
+            if (unpaidBreakMinutes > 0)
             {
                 paidHoursLabel.IsVisible = true;
-                paidHoursLabel.Text = $"({shiftLengthHour - Math.Round(requestingPaidHours / 60d, 2)} paid hours)";
+                paidHoursLabel.Text = $"({shiftLengthHour - Math.Round(unpaidBreakMinutes / 60d, 2)} paid hours)";
             }
 
             calendarListView = new CalendarListView();
@@ -320,7 +319,7 @@ namespace DalviTec.Pages
             // Every hour figure on the page turns red above 30, so the same 30 is repeated in each
             // label and must be changed in all of them. ▼ marks the giving-up side and ▲ the
             // requesting side.
-            var shiftLengthLeftHourAfter = new Label
+            var tradingHourLeftAfter = new Label
             {
                 TextColor = tradingEmployeeRemainingAfter > 30 ? Color.Red : CustomColor.green_500.ToFormsColor(),
                 VerticalTextAlignment = TextAlignment.Start,
@@ -331,7 +330,7 @@ namespace DalviTec.Pages
                 Text = "▼ " + tradingEmployeeRemainingAfter
             };
 
-            var shiftLengthTotalHourAfter = new Label
+            var tradingHourTotalAfter = new Label
             {
                 TextColor = tradingEmployeeTotalAfter > 30 ? Color.Red : CustomColor.green_500.ToFormsColor(),
                 VerticalTextAlignment = TextAlignment.Start,
@@ -536,7 +535,7 @@ namespace DalviTec.Pages
                                         }, 0, 0
                                     },
                                     {
-                                        shiftLengthLeftHourAfter, 1, 0
+                                        tradingHourLeftAfter, 1, 0
                                     }
                                 }
                             }, 1, 1
@@ -574,7 +573,7 @@ namespace DalviTec.Pages
                                             Text = $"{ inputModel.EmployeeTradingHourTotal }"
                                         }, 0, 0                                },
                                     {
-                                        shiftLengthTotalHourAfter, 1, 0
+                                        tradingHourTotalAfter, 1, 0
                                     }
                                 }
                             }, 1, 2
@@ -879,7 +878,7 @@ namespace DalviTec.Pages
         {
             // The title and wording switch to a warning when OverlapMessage is non-empty. This is
             // the same test that adds the Notice label to the shift details.
-            CustomDisplayAlert cda = new CustomDisplayAlert(
+            CustomDisplayAlert confirm = new CustomDisplayAlert(
                 this,
                 string.IsNullOrEmpty(model.OverlapMessage) ? "Notice" : "Warning",
                 string.IsNullOrEmpty(model.OverlapMessage) ? "Are you sure you want to approve this shift trade?" : "You are about to create an overlapping shift that needs to be fixed in the scheduler. Are you sure you want to approve this shift trade?",
@@ -890,7 +889,7 @@ namespace DalviTec.Pages
                 {
                     await approve();
                 });
-            cda.Show();
+            confirm.Show();
         }
 
         private async System.Threading.Tasks.Task approve()
@@ -903,7 +902,7 @@ namespace DalviTec.Pages
             // shows the same error as a failed one, and the page stays open.
             if (ret.IsOK && ret.Result)
             {
-                CustomDisplayAlert cda = new CustomDisplayAlert(
+                CustomDisplayAlert alert = new CustomDisplayAlert(
                     this,
                     "Notice",
                     $"This pending shift trade has been approved!",
@@ -919,11 +918,11 @@ namespace DalviTec.Pages
                     },
                     "",
                     null);
-                cda.Show();
+                alert.Show();
             }
             else
             {
-                var cda = new CustomDisplayAlert(
+                var alert = new CustomDisplayAlert(
                 this,
                 "Oops! Something went wrong",
                 "Can't submit your approval. Please try again later",
@@ -931,7 +930,7 @@ namespace DalviTec.Pages
                 null,
                 "",
                 null);
-                cda.Show();
+                alert.Show();
             }
         }
 
@@ -941,7 +940,7 @@ namespace DalviTec.Pages
         /// </summary>
         private void BtnReject_Clicked(object sender, EventArgs e)
         {
-            CustomDisplayAlert cda = new CustomDisplayAlert(
+            CustomDisplayAlert confirm = new CustomDisplayAlert(
                 this,
                 "Notice",
                 "Are you sure you want to reject this shift trade?",
@@ -952,7 +951,7 @@ namespace DalviTec.Pages
                 {
                     await reject();
                 });
-            cda.Show();
+            confirm.Show();
         }
 
         private async System.Threading.Tasks.Task reject()
@@ -963,7 +962,7 @@ namespace DalviTec.Pages
             // error alert shows and the page stays open for another try.
             if (ret.IsOK && ret.Result)
             {
-                CustomDisplayAlert cda = new CustomDisplayAlert(
+                CustomDisplayAlert alert = new CustomDisplayAlert(
                     this,
                     "Notice",
                     $"This pending shift trade has been rejected!",
@@ -977,11 +976,11 @@ namespace DalviTec.Pages
                     },
                     "",
                     null);
-                cda.Show();
+                alert.Show();
             }
             else
             {
-                var cda = new CustomDisplayAlert(
+                var alert = new CustomDisplayAlert(
                 this,
                 "Oops! Something went wrong",
                 "Can't submit your rejection. Please try again later",
@@ -989,7 +988,7 @@ namespace DalviTec.Pages
                 null,
                 "",
                 null);
-                cda.Show();
+                alert.Show();
             }
         }
     }

@@ -52,7 +52,7 @@ namespace DalviTec.Pages
         /// are the DOW values in availabilityGroup and set its order.
         /// </summary>
         List<string> listWeekDays = new List<string> { "Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday", "Sunday" };
-        List<string> listWeekDays2 = new List<string> { "SUN", "MON", "TUE", "WED", "THU", "FRI", "SAT" };
+        List<string> listWeekDayCodes = new List<string> { "SUN", "MON", "TUE", "WED", "THU", "FRI", "SAT" };
         List<ManagerEmployeeModel> listEmployee = new List<ManagerEmployeeModel>();
         List<AvailabilityFillModel> listAvailabilityFill = new List<AvailabilityFillModel>();
         List<EmployeeAvailabilityModel> listEmployeeAvailability = new List<EmployeeAvailabilityModel>();
@@ -290,14 +290,13 @@ namespace DalviTec.Pages
             btnApprove.Clicked += BtnApprove_Clicked;
             btnReject.Clicked += BtnReject_Clicked;
 
-            StackLayout stackSave = new StackLayout()
+            layoutSave = new StackLayout()
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.Start,
                 Orientation = StackOrientation.Horizontal,
                 Children = { btnSave, btnCancel }
             };
-            layoutSave = stackSave;
 
             gridBtnApprove.Children.Add(btnApprove, 0, 0);
             gridBtnApprove.Children.Add(btnReject, 1, 0);
@@ -351,14 +350,13 @@ namespace DalviTec.Pages
             lvEmployee.SeparatorVisibility = SeparatorVisibility.None;
             lvEmployee.VerticalOptions = LayoutOptions.FillAndExpand;
 
-            StackLayout layoutEmployeeSearch = new StackLayout()
+            layoutEmployeeList = new StackLayout()
             {
                 Children = { sbEmployee, lvEmployee },
                 Spacing = 10,
                 VerticalOptions = LayoutOptions.Center,
                 IsVisible = false
             };
-            layoutEmployeeList = layoutEmployeeSearch;
 
 
 
@@ -375,7 +373,7 @@ namespace DalviTec.Pages
 
             #region Grid gridAvailable
 
-            Grid gridAvailable = new Grid()
+            gridAvailable = new Grid()
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 RowDefinitions = {
@@ -395,7 +393,6 @@ namespace DalviTec.Pages
                     new ColumnDefinition() { Width = new GridLength(0.95, GridUnitType.Star) }
                 }
             };
-            this.gridAvailable = gridAvailable;
 
             #region Day Of the Week Label
 
@@ -607,8 +604,8 @@ namespace DalviTec.Pages
 
                         if (showErrorMessage == true)
                         {
-                            CustomDisplayAlert show = new CustomDisplayAlert(this, "Notice", "Please select the same availability in the same day.", "OK", null, "", null);
-                            show.Show();
+                            CustomDisplayAlert alert = new CustomDisplayAlert(this, "Notice", "Please select the same availability in the same day.", "OK", null, "", null);
+                            alert.Show();
                             // Returns with the popup still open, so the manager can correct the
                             // choice.
                             return;
@@ -663,7 +660,7 @@ namespace DalviTec.Pages
                     {
                         // Delete removes the tapped instance itself (e.Item), not a value match.
                         // The popup is popped only if one is still on the stack.
-                        CustomDisplayAlert show = new CustomDisplayAlert(this, "Deleting Availability", "Are you sure you want to delete this availability?", "No", null, "Yes", async () =>
+                        CustomDisplayAlert confirm = new CustomDisplayAlert(this, "Deleting Availability", "Are you sure you want to delete this availability?", "No", null, "Yes", async () =>
                         {
 
                             // Delete the Available Tile from 'availabilityGroup'
@@ -674,7 +671,7 @@ namespace DalviTec.Pages
                             if (navPopup.PopupStack.Any())
                                 await navPopup.PopAsync(true);
                         });
-                        show.Show();
+                        confirm.Show();
 
 
                     };
@@ -706,8 +703,8 @@ namespace DalviTec.Pages
                     {
 
                         // SHOW ERROR MESSAGE
-                        CustomDisplayAlert show = new CustomDisplayAlert(this, "Notice", "Please select the same availability in the same day.", "OK", null, "", null);
-                        show.Show();
+                        CustomDisplayAlert alert = new CustomDisplayAlert(this, "Notice", "Please select the same availability in the same day.", "OK", null, "", null);
+                        alert.Show();
                     }
                 }
             }
@@ -888,31 +885,31 @@ namespace DalviTec.Pages
         #region btnCurrent & btnRequest
 
         /// <summary>
-        /// Rebuilds availabilityGroup for one employee, one day at a time in listWeekDays2 order,
+        /// Rebuilds availabilityGroup for one employee, one day at a time in listWeekDayCodes order,
         /// so Sunday is listed first. Rows are copied into new objects, so edits on screen never
         /// touch the objects in inputModel. Some days get one placeholder instead: a day with no
         /// matching row, or every day when inputModel is null or empty. A placeholder is Available
         /// "Y" with start and end both at firstHourOfBusinessDay, e.g. 04:00-04:00 for the default
-        /// 4. The group therefore always holds at least seven rows afterwards. flag true makes the
-        /// rows editable; false marks them pending for the approval view.
+        /// 4. The group therefore always holds at least seven rows afterwards. isEditable true makes
+        /// the rows editable; false marks them pending for the approval view.
         /// </summary>
-        private void UpdateAvailabilityGroup(List<EmployeeAvailabilityModel> inputModel, int employeeID, string employeeName, bool flag)
+        private void UpdateAvailabilityGroup(List<EmployeeAvailabilityModel> inputModel, int employeeID, string employeeName, bool isEditable)
         {
             availabilityGroup.Clear();
 
             if (inputModel != null && inputModel.Count > 0)
             {
-                foreach (string day in listWeekDays2)
+                foreach (string day in listWeekDayCodes)
                 {
                     // DOW is matched against the three-letter codes, so source rows must use SUN
                     // to SAT exactly. Rows with any other DOW are not shown.
-                    List<EmployeeAvailabilityModel> ori = inputModel.FindAll(s => s.DOW == day && s.EmployeeID == employeeID);
-                    if (ori.Count > 0)
+                    List<EmployeeAvailabilityModel> dayRows = inputModel.FindAll(s => s.DOW == day && s.EmployeeID == employeeID);
+                    if (dayRows.Count > 0)
                     {
-                        foreach (EmployeeAvailabilityModel original in ori)
+                        foreach (EmployeeAvailabilityModel original in dayRows)
                         {
                             // FirstHourOfBusinessDay comes from the page, not from the source row.
-                            EmployeeAvailabilityModel newM = new EmployeeAvailabilityModel()
+                            EmployeeAvailabilityModel copy = new EmployeeAvailabilityModel()
                             {
                                 Available = original.Available,
                                 Comments = original.Comments,
@@ -932,7 +929,7 @@ namespace DalviTec.Pages
                                 FirstHourOfBusinessDay = firstHourOfBusinessDay,
                                 UnitID = original.UnitID,
                             };
-                            availabilityGroup.Add(newM);
+                            availabilityGroup.Add(copy);
                         }
                     }
                     else
@@ -954,7 +951,7 @@ namespace DalviTec.Pages
             }
             else
             {
-                foreach (string day in listWeekDays2)
+                foreach (string day in listWeekDayCodes)
                 {
                     availabilityGroup.Add(new EmployeeAvailabilityModel()
                     {
@@ -976,8 +973,8 @@ namespace DalviTec.Pages
             // This loop variable shadows the model field, so inside the loop model is the row.
             foreach (EmployeeAvailabilityModel model in availabilityGroup)
             {
-                model.IsEnabled = flag;
-                model.IsInPendingMode = !flag;
+                model.IsEnabled = isEditable;
+                model.IsInPendingMode = !isEditable;
             }
 
             availabilityListView.ItemsSource = null;
@@ -1159,7 +1156,7 @@ namespace DalviTec.Pages
                     if (checkListEntire.Count > 0)
                     {
                         // Convert listEntire into list contains the same element as listChanged
-                        var theEntireListInOrder = checkListEntire.OrderBy(j => listWeekDays2.IndexOf(j.DOW)).ToList();
+                        var theEntireListInOrder = checkListEntire.OrderBy(j => listWeekDayCodes.IndexOf(j.DOW)).ToList();
 
                         // List Contains the records of availabilityGroup (Change)
                         var availabilityGroupList = availabilityGroup.Where(ii => theEntireListInOrder.Any(j => j.DOW == ii.DOW && (j.Available != ii.Available || j.StartTime != ii.StartTime || j.EndTime != ii.EndTime))).ToList();
@@ -1173,21 +1170,21 @@ namespace DalviTec.Pages
                         foreach (string day in availabilityGroupList.Select(x => x.DOW).Distinct().ToList())
                         {
                             List<EmployeeAvailabilityModel> availabilityGroupCheck = availabilityGroup.Where(k => k.DOW == day).ToList();
-                            List<EmployeeAvailabilityModel> checkListChangedCheck = theEntireListInOrder.Where(l => l.DOW == day).ToList();
-                            if (availabilityGroupCheck != null && availabilityGroupCheck.Count > 0 && checkListChangedCheck != null && checkListChangedCheck.Count > 0)
+                            List<EmployeeAvailabilityModel> originalDayRows = theEntireListInOrder.Where(l => l.DOW == day).ToList();
+                            if (availabilityGroupCheck != null && availabilityGroupCheck.Count > 0 && originalDayRows != null && originalDayRows.Count > 0)
                             {
                                 // A different row count on a day is a change by itself, for
                                 // example two ranges on screen against one stored. Equal counts
                                 // are compared pair by pair in list order. On-screen rows of a day
                                 // are in ascending StartTime after a merge. Stored rows keep,
                                 // within each day, the order the service returned.
-                                if (availabilityGroupCheck.Count == checkListChangedCheck.Count)
+                                if (availabilityGroupCheck.Count == originalDayRows.Count)
                                 {
                                     for (int i = 0; i < availabilityGroupCheck.Count; i++)
                                     {
                                         // Track Changes
                                         EmployeeAvailabilityModel changedModel = availabilityGroupCheck[i];
-                                        EmployeeAvailabilityModel originalModel = checkListChangedCheck[i];
+                                        EmployeeAvailabilityModel originalModel = originalDayRows[i];
                                         if (changedModel.Available != originalModel.Available || changedModel.StartTime != originalModel.StartTime || changedModel.EndTime != originalModel.EndTime)
                                         {
                                             isTimeChanged = true;
@@ -1328,8 +1325,8 @@ namespace DalviTec.Pages
               }, "Yes", async () =>
               {
                   managerModel.Approved = true;
-                  ServiceResult<bool> model = await ServiceController.ManageEmployeeAvailability<bool>(this, managerModel);
-                  if (model.IsOK == true && model.Result == true)
+                  ServiceResult<bool> result = await ServiceController.ManageEmployeeAvailability<bool>(this, managerModel);
+                  if (result.IsOK == true && result.Result == true)
                   {
                       await this.Navigation.PopAsync();
                   }
@@ -1403,9 +1400,9 @@ namespace DalviTec.Pages
                 }
                 #endregion Fill EmployeeAvailabilityManagerModel
 
-                ServiceResult<bool> model = await ServiceController.ManageEmployeeAvailability<bool>(this, employeeAvailabilityManagerModel);
+                ServiceResult<bool> result = await ServiceController.ManageEmployeeAvailability<bool>(this, employeeAvailabilityManagerModel);
 
-                if (model.IsOK == true && model.Result == true)
+                if (result.IsOK == true && result.Result == true)
                 {                                        
                     isTimeChanged = false;
                     // Success
@@ -1439,7 +1436,6 @@ namespace DalviTec.Pages
             var getByEmployeeName = listEmployeeAvailability.Where(i => i.FullName == btnEmployee.Text);
             if (getByEmployeeName.Count() > 0)
             {
-                int employeeID = getByEmployeeName.First().EmployeeID;
                 firstName = getByEmployeeName.First().FirstName;
                 lastName = getByEmployeeName.First().LastName;
             }
@@ -1448,7 +1444,6 @@ namespace DalviTec.Pages
                 var checkEmployee = listEmployee.FirstOrDefault(i => i.EmployeeFullName == btnEmployee.Text);
                 if (checkEmployee != null)
                 {
-                    int employeeID = checkEmployee.EmployeeID;
                     firstName = checkEmployee.FirstName;
                     lastName = checkEmployee.LastName;
                 }
@@ -1473,9 +1468,9 @@ namespace DalviTec.Pages
                 }
             }
 
-            ServiceResult<bool> model = await ServiceController.ManageEmployeeAvailability<bool>(this, employeeAvailabilityManagerModel);
+            ServiceResult<bool> result = await ServiceController.ManageEmployeeAvailability<bool>(this, employeeAvailabilityManagerModel);
 
-            if (model.IsOK == true && model.Result == true)
+            if (result.IsOK == true && result.Result == true)
             {
                 isTimeChanged = false;
                 await getEmployeeAvailability();
@@ -1747,59 +1742,59 @@ namespace DalviTec.Pages
             for (int i = 0; i < listChanged.ToList().Count; i++)
             {
                 EmployeeAvailabilityModel current = listCurrent[i];
-                EmployeeAvailabilityModel changed1 = listChanged[i];
-                if (changed1.Available != current.Available ||
-                    changed1.StartHour != current.StartHour ||
-                    changed1.StartMinute != current.StartMinute ||
-                    changed1.EndHour != current.EndHour ||
-                    changed1.EndMinute != current.EndMinute)
+                EmployeeAvailabilityModel changed = listChanged[i];
+                if (changed.Available != current.Available ||
+                    changed.StartHour != current.StartHour ||
+                    changed.StartMinute != current.StartMinute ||
+                    changed.EndHour != current.EndHour ||
+                    changed.EndMinute != current.EndMinute)
                 {
-                    listIsChanged.Add(changed1);
+                    listIsChanged.Add(changed);
                 }
             }
             if (listIsChanged != null)
             {
                 foreach (EmployeeAvailabilityModel item in listIsChanged)
                 {
-                    List<string> cList = Utility.GetChangedProperties<EmployeeAvailabilityModel>(listCurrent.FirstOrDefault(i => i.DOW.Substring(0, 3).ToLower() == item.DOW.Substring(0, 3).ToLower()), item)
+                    List<string> changedProperties = Utility.GetChangedProperties<EmployeeAvailabilityModel>(listCurrent.FirstOrDefault(i => i.DOW.Substring(0, 3).ToLower() == item.DOW.Substring(0, 3).ToLower()), item)
                         .FindAll(i => i == "Available" || i == "StartHour" || i == "StartMinute" || i == "EndHour" || i == "EndMinute");
                     // Minute changes fold into the hour entry so each time picker is matched once.
                     // Example: a changed StartHour and StartMinute give two "StartHour" entries,
                     // and Distinct reduces them to one.
-                    if (cList.Contains("StartHour") && cList.Contains("StartMinute"))
+                    if (changedProperties.Contains("StartHour") && changedProperties.Contains("StartMinute"))
                     {
-                        cList[cList.FindIndex(ind => ind.Equals("StartMinute"))] = "StartHour";
+                        changedProperties[changedProperties.FindIndex(ind => ind.Equals("StartMinute"))] = "StartHour";
                     }
-                    if (cList.Contains("EndHour") && cList.Contains("EndMinute"))
+                    if (changedProperties.Contains("EndHour") && changedProperties.Contains("EndMinute"))
                     {
-                        cList[cList.FindIndex(ind => ind.Equals("EndMinute"))] = "EndHour";
+                        changedProperties[changedProperties.FindIndex(ind => ind.Equals("EndMinute"))] = "EndHour";
                     }
-                    var cList2 = cList.Distinct().ToList();
+                    var changedControlTypes = changedProperties.Distinct().ToList();
                     // Property names are swapped for control type names so they can be compared
                     // with GetType().ToString() below.
-                    if (cList2.Contains("Available"))
+                    if (changedControlTypes.Contains("Available"))
                     {
-                        cList2[cList2.FindIndex(ind => ind.Equals("Available"))] = "DalviTec.Controls.CustomLabel";
+                        changedControlTypes[changedControlTypes.FindIndex(ind => ind.Equals("Available"))] = "DalviTec.Controls.CustomLabel";
                     }
-                    if (cList2.Contains("StartHour"))
+                    if (changedControlTypes.Contains("StartHour"))
                     {
-                        cList2[cList2.FindIndex(ind => ind.Equals("StartHour"))] = "DalviTec.Controls.CustomTimePicker";
+                        changedControlTypes[changedControlTypes.FindIndex(ind => ind.Equals("StartHour"))] = "DalviTec.Controls.CustomTimePicker";
                     }
-                    if (cList2.Contains("EndHour"))
+                    if (changedControlTypes.Contains("EndHour"))
                     {
-                        cList2[cList2.FindIndex(ind => ind.Equals("EndHour"))] = "DalviTec.Controls.CustomEndTimePicker";
+                        changedControlTypes[changedControlTypes.FindIndex(ind => ind.Equals("EndHour"))] = "DalviTec.Controls.CustomEndTimePicker";
                     }
 
                     for (int ii = 0; ii < gridAvailable.Children.Count; ii++)
                     {
-                        View theV = gridAvailable.Children[ii];
+                        View view = gridAvailable.Children[ii];
                         // ClassId is a full day name, so its first three letters, lower-cased, are
                         // compared with the row's DOW lower-cased. DOW must therefore be a
                         // three-letter code.
-                        if (!String.IsNullOrEmpty(theV.ClassId) && theV.ClassId.Substring(0, 3).ToLower() == item.DOW.ToLower())
+                        if (!String.IsNullOrEmpty(view.ClassId) && view.ClassId.Substring(0, 3).ToLower() == item.DOW.ToLower())
                         {
-                            string viewType = theV.GetType().ToString();
-                            if (cList2.Contains(viewType))
+                            string viewType = view.GetType().ToString();
+                            if (changedControlTypes.Contains(viewType))
                             {
                                 switch (viewType)
                                 {
@@ -1807,11 +1802,11 @@ namespace DalviTec.Pages
                                         ((CustomLabel)gridAvailable.Children.ElementAt(ii)).BackgroundColor = CustomColor.lime_300.ToFormsColor();
                                         break;
                                     case "DalviTec.Controls.CustomTimePicker":
-                                        if (cList.Contains("StartHour"))
+                                        if (changedProperties.Contains("StartHour"))
                                             gridAvailable.Children.ElementAt(ii).BackgroundColor = CustomColor.lime_300.ToFormsColor();
                                         break;
                                     case "DalviTec.Controls.CustomEndTimePicker":
-                                        if (cList.Contains("EndHour"))
+                                        if (changedProperties.Contains("EndHour"))
                                             gridAvailable.Children.ElementAt(ii).BackgroundColor = CustomColor.lime_300.ToFormsColor();
                                         break;
                                 }
@@ -1878,10 +1873,10 @@ namespace DalviTec.Pages
         {
             if (App.CurrentUnit != null)
             {
-                ServiceResult<List<EmployeeAvailabilityModel>> model = await ServiceController.GetEmployeeAvailability<List<EmployeeAvailabilityModel>>(this, App.CurrentUnit.MemberID);
-                if (model.IsOK)
+                ServiceResult<List<EmployeeAvailabilityModel>> result = await ServiceController.GetEmployeeAvailability<List<EmployeeAvailabilityModel>>(this, App.CurrentUnit.MemberID);
+                if (result.IsOK)
                 {
-                    listEmployeeAvailability = model.Result;
+                    listEmployeeAvailability = result.Result;
                     if (employeeID == -1)
                     {
                         employeeID = this.model.EmployeeID;
@@ -2053,10 +2048,10 @@ namespace DalviTec.Pages
                 {
                     if (picker.Items[i] != "Unavailable")
                     {
-                        var foundIndex = listAvailabilityFill.FirstOrDefault(k => k.Description == picker.Items[i]);
+                        var fill = listAvailabilityFill.FirstOrDefault(k => k.Description == picker.Items[i]);
                         // The comparison is on strings, so fill entries must use exactly that
                         // form.
-                        if (foundIndex != null && startTime.ToString(@"hh\:mm\:ss") == foundIndex.StartTime && endTime.ToString(@"hh\:mm\:ss") == foundIndex.EndTime)
+                        if (fill != null && startTime.ToString(@"hh\:mm\:ss") == fill.StartTime && endTime.ToString(@"hh\:mm\:ss") == fill.EndTime)
                         {
                             availableIndex = i;
                         }

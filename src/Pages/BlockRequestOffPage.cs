@@ -270,9 +270,9 @@ namespace DalviTec.Pages
                 // Text comes from OnAppearing or from a confirmed change, never straight from the
                 // picker.
                 gridEarliestDate.Children.Add(lblEarliestDate, 1, 0);
-                TapGestureRecognizer tagsGestureEarliestDate = new TapGestureRecognizer();
-                tagsGestureEarliestDate.Tapped += TapGestureEarliestDate_Tapped;
-                lblEarliestDate.GestureRecognizers.Add(tagsGestureEarliestDate);
+                TapGestureRecognizer tapGestureEarliestDate = new TapGestureRecognizer();
+                tapGestureEarliestDate.Tapped += TapGestureEarliestDate_Tapped;
+                lblEarliestDate.GestureRecognizers.Add(tapGestureEarliestDate);
                 layoutMain.Children.Add(gridEarliestDate);
                 layoutMain.Children.Add(new StackLayout
                 {
@@ -304,9 +304,9 @@ namespace DalviTec.Pages
                         }
                     }
                 });
-                TapGestureRecognizer tagsGestureMaximumDate = new TapGestureRecognizer();
-                tagsGestureMaximumDate.Tapped += TapGestureMaximumDate_Tapped;
-                lblMaximumDate.GestureRecognizers.Add(tagsGestureMaximumDate);
+                TapGestureRecognizer tapGestureMaximumDate = new TapGestureRecognizer();
+                tapGestureMaximumDate.Tapped += TapGestureMaximumDate_Tapped;
+                lblMaximumDate.GestureRecognizers.Add(tapGestureMaximumDate);
 
                 layoutMain.Children.Add(horizontalLine);
                 layoutMain.Children.Add(new ContentView
@@ -434,7 +434,7 @@ namespace DalviTec.Pages
             }
             catch (Exception exception)
             {
-                var dic = new Dictionary<string, string>
+                var crashDetails = new Dictionary<string, string>
                 {
                     { "Location", "Ctor in BlockRequestOff page" },
                     { "UnitID", App.CurrentUnit.MemberID.ToString() },
@@ -443,7 +443,7 @@ namespace DalviTec.Pages
                     { "Device model", App.DeviceModel },
                     { "StackTrace", exception.StackTrace }
                 };
-                Crashes.TrackError(exception, dic);
+                Crashes.TrackError(exception, crashDetails);
             }
         }
 
@@ -472,11 +472,11 @@ namespace DalviTec.Pages
             {
                 if (entryMaxDate.Text.SafeDecimal() < 1 || entryMaxDate.Text.SafeDecimal() > 365)
                 {
-                    var dis = new CustomDisplayAlert(this, "Notice", "Please enter a non-decimal number between 1 & 365", "OK", async () =>
+                    var alert = new CustomDisplayAlert(this, "Notice", "Please enter a non-decimal number between 1 & 365", "OK", async () =>
                     {
                         entryMaxDate.Focus();
                     });
-                    dis.Show();
+                    alert.Show();
                 }
                 else
                 {
@@ -494,8 +494,8 @@ namespace DalviTec.Pages
                     {
                         maxRequestOffDays = entryMaxDate.Text.SafeInt16();
                         lblMaximumDate.Text = maxRequestOffDays.ToString();
-                        var dis = new CustomDisplayAlert(this, "Success", "The maximum days for requesting off has been updated", "OK", null);
-                        dis.Show();
+                        var alert = new CustomDisplayAlert(this, "Success", "The maximum days for requesting off has been updated", "OK", null);
+                        alert.Show();
                     }
                     // The popup closes whether or not the post succeeded, once validation has
                     // passed.
@@ -506,11 +506,11 @@ namespace DalviTec.Pages
                 }
             }
             else {
-                var dis = new CustomDisplayAlert(this, "Notice", "Please enter a non-decimal number between 1 & 365", "OK", async () =>
+                var alert = new CustomDisplayAlert(this, "Notice", "Please enter a non-decimal number between 1 & 365", "OK", async () =>
                 {
                     entryMaxDate.Focus();
                 });
-                dis.Show();
+                alert.Show();
             }
 
         }
@@ -607,11 +607,11 @@ namespace DalviTec.Pages
                         // an empty list, so an unblocked date loses its lock and the shading is drawn.
                         {
                             calendar.SpecialDates.Clear();
-                            foreach (var date in listBlockModels)
+                            foreach (var blockedDate in listBlockModels)
                             {
                                 // Blocked dates get the lock image. Shading added later for the
                                 // same date goes into the same collection.
-                                calendar.SpecialDates.Add(new XamForms.Controls.SpecialDate(date.Date)
+                                calendar.SpecialDates.Add(new XamForms.Controls.SpecialDate(blockedDate.Date)
                                 {
                                     Selectable = true,
                                     BackgroundImage = ImageSource.FromFile("yellowlocked.png") as FileImageSource
@@ -622,8 +622,8 @@ namespace DalviTec.Pages
                             // today's time of day.
                             for (int i = 1; i < DateTime.Now.Day; i++)
                             {
-                                DateTime inputDate = DateTime.Now.AddDays(-(DateTime.Now.Day - i));
-                                calendar.SpecialDates.Add(new XamForms.Controls.SpecialDate(inputDate)
+                                DateTime pastDate = DateTime.Now.AddDays(-(DateTime.Now.Day - i));
+                                calendar.SpecialDates.Add(new XamForms.Controls.SpecialDate(pastDate)
                                 {
                                     Selectable = true,
                                     BackgroundColor = CustomColor.gray_300.ToFormsColor(),
@@ -636,10 +636,10 @@ namespace DalviTec.Pages
                             UpdateCalendar(earliestAllowedRequestOffDate);
                             calendar.RaiseSpecialDatesChanged();
                         }
-                        var result1 = await ServiceController.GetMaximumRequestOffDays<short>(this, Convert.ToInt16(App.CurrentUnit.MemberID));
-                        if (result1.IsOK)
+                        var maxDays = await ServiceController.GetMaximumRequestOffDays<short>(this, Convert.ToInt16(App.CurrentUnit.MemberID));
+                        if (maxDays.IsOK)
                         {
-                            maxRequestOffDays = result1.Result;
+                            maxRequestOffDays = maxDays.Result;
                             entryMaxDate.Text = maxRequestOffDays.ToString();
                             lblMaximumDate.Text = maxRequestOffDays.ToString();
                         }
@@ -661,7 +661,7 @@ namespace DalviTec.Pages
             }
             catch (Exception exception)
             {
-                var dic = new Dictionary<string, string>
+                var crashDetails = new Dictionary<string, string>
                 {
                     { "Location", "On Appearing in BlockRequestOff page" },
                     { "UnitID", App.CurrentUnit.MemberID.ToString() },
@@ -669,7 +669,7 @@ namespace DalviTec.Pages
                     { "DeviceID", App.DeviceID },
                     { "Device model", App.DeviceModel }
                 };
-                Crashes.TrackError(exception, dic);
+                Crashes.TrackError(exception, crashDetails);
             }
         }
 
@@ -707,27 +707,27 @@ namespace DalviTec.Pages
                 if (btnBlock.Text == "Block")
                 {
                     model.InfoValue = "Block";
-                    var dis = new CustomDisplayAlert(this, "Confirm", $"Block employees from creating new requests off for {lblBlockDate.Text}?", "No", null, "Yes", async () =>
+                    var confirm = new CustomDisplayAlert(this, "Confirm", $"Block employees from creating new requests off for {lblBlockDate.Text}?", "No", null, "Yes", async () =>
                    {
                        await block(model);
                    });
-                    dis.Show();
+                    confirm.Show();
                 }
                 else if (btnBlock.Text == "Unblock")
                 {
                     // Unblocking posts the same key with InfoValue "Allow". The flag makes block()
                     // warn when the date falls before the earliest allowed date.
                     model.InfoValue = "Allow";
-                    var dis = new CustomDisplayAlert(this, "Confirm", $"Allow employees to submit new requests off for {lblBlockDate.Text}?", "No", null, "Yes", async () =>
+                    var confirm = new CustomDisplayAlert(this, "Confirm", $"Allow employees to submit new requests off for {lblBlockDate.Text}?", "No", null, "Yes", async () =>
                     {
                         await block(model, true);
                     });
-                    dis.Show();
+                    confirm.Show();
                 }
             }
             catch (Exception exception)
             {
-                var dic = new Dictionary<string, string>
+                var crashDetails = new Dictionary<string, string>
                 {
                     { "Location", "Ctor in LogListView page" },
                     { "UnitID", App.CurrentUnit.MemberID.ToString() },
@@ -737,7 +737,7 @@ namespace DalviTec.Pages
                     { "lblBlockDate.Text", lblBlockDate.Text },
                     { "StackTrace", exception.StackTrace }
                 };
-                Crashes.TrackError(exception, dic);
+                Crashes.TrackError(exception, crashDetails);
             }
 
         }
@@ -750,7 +750,7 @@ namespace DalviTec.Pages
         private void PickerEarliestDate_DateSelected(object sender, DateChangedEventArgs e)
         {
             pickerEarliestDate.Unfocus();
-            var dis = new CustomDisplayAlert(this, "Confirm", $"Are you sure you want to set the earliest allowed request off date to {e.NewDate.ToString("ddd MM/dd/yy")}?", "No", async () =>
+            var confirm = new CustomDisplayAlert(this, "Confirm", $"Are you sure you want to set the earliest allowed request off date to {e.NewDate.ToString("ddd MM/dd/yy")}?", "No", async () =>
             {
                 pickerEarliestDate.DateSelected -= PickerEarliestDate_DateSelected;
                 pickerEarliestDate.Date = e.OldDate;
@@ -775,7 +775,7 @@ namespace DalviTec.Pages
                     alert.Show();
                 }
             });
-            dis.Show();
+            confirm.Show();
         }
 
         private void UpdateCalendar(DateTime inputDate)
@@ -801,8 +801,8 @@ namespace DalviTec.Pages
             // days. A date in the past gives a negative count, and nothing is added.
             for (int i = 0; i <= dayCount; i++)
             {
-                DateTime inputDate1 = DateTime.Now.AddDays(i);
-                calendar.SpecialDates.Add(new XamForms.Controls.SpecialDate(inputDate1)
+                DateTime shadedDate = DateTime.Now.AddDays(i);
+                calendar.SpecialDates.Add(new XamForms.Controls.SpecialDate(shadedDate)
                 {
                     Selectable = true,
                     BackgroundColor = Color.Yellow
@@ -818,10 +818,10 @@ namespace DalviTec.Pages
                 var selectedDate = e.DateTime;
                 // Matches on exact DateTime equality, time of day included, against the dates
                 // loaded from the service. When there is no match, the Block path is offered.
-                BlockRequestOffModel date = listBlockModels != null && listBlockModels.Count > 0 ? listBlockModels.FirstOrDefault(i => i.Date == selectedDate) : null;
-                if (date != null)
+                BlockRequestOffModel blockedDate = listBlockModels != null && listBlockModels.Count > 0 ? listBlockModels.FirstOrDefault(i => i.Date == selectedDate) : null;
+                if (blockedDate != null)
                 {
-                    editorBlockReason.Text = date.Notes;
+                    editorBlockReason.Text = blockedDate.Notes;
                     // An existing block's reason is shown read-only. The reason is editable only
                     // when creating a block.
                     editorBlockReason.IsEnabled = false;
@@ -850,7 +850,7 @@ namespace DalviTec.Pages
             }
             catch (Exception exception)
             {
-                var dic = new Dictionary<string, string>
+                var crashDetails = new Dictionary<string, string>
                 {
                     { "Location", "Calendar_DateClicked in BlockRequestOff page" },
                     { "Username", Settings.Username },
@@ -859,7 +859,7 @@ namespace DalviTec.Pages
                     { "DeviceID", App.DeviceID },
                     { "Device model", App.DeviceModel }
                 };
-                Crashes.TrackError(exception, dic);
+                Crashes.TrackError(exception, crashDetails);
             }
         }
 
@@ -867,14 +867,14 @@ namespace DalviTec.Pages
         /// Posts a block or unblock. A true flag means unblock, and only then is the earliest-date
         /// notice shown. The reason editor is cleared on success and on failure alike.
         /// </summary>
-        private async Task block(BlockRequestOffModel model, bool flag = false)
+        private async Task block(BlockRequestOffModel model, bool isUnblock = false)
         {
             var result = await ServiceController.PostBlockRequestOff<bool>(this, model);
             if (result.IsOK && result.Result)
             {
                 // Builds "blocked" or "allowed" from InfoValue by lowercasing it and appending
                 // "ed".
-                var dis = new CustomDisplayAlert(this, "Success", $"New requests off for this date will be {model.InfoValue.ToLower()}ed", "OK", async () =>
+                var alert = new CustomDisplayAlert(this, "Success", $"New requests off for this date will be {model.InfoValue.ToLower()}ed", "OK", async () =>
                 {
                     try
                     {
@@ -882,7 +882,7 @@ namespace DalviTec.Pages
                         // Its exceptions are caught inside OnAppearing, not here.
                         OnAppearing();
                         // Re-parses the display text of lblBlockDate using the current culture.
-                        if (flag && Convert.ToDateTime(lblBlockDate.Text) < pickerEarliestDate.Date)
+                        if (isUnblock && Convert.ToDateTime(lblBlockDate.Text) < pickerEarliestDate.Date)
                         {
                             var notice = new CustomDisplayAlert(this, "Notice", $"The earliest allowed request off date is {lblEarliestDate.Text}.", "OK", null);
                             notice.Show();
@@ -894,7 +894,7 @@ namespace DalviTec.Pages
                     }
                     catch (Exception exception)
                     {
-                        var dic = new Dictionary<string, string>
+                        var crashDetails = new Dictionary<string, string>
                         {
                             { "Location", "block in BlockRequestOffPage" },
                             { "Username", Settings.Username },
@@ -903,7 +903,7 @@ namespace DalviTec.Pages
                             { "DeviceID", App.DeviceID },
                             { "Device model", App.DeviceModel }
                         };
-                        Crashes.TrackError(exception, dic);
+                        Crashes.TrackError(exception, crashDetails);
                         // This replaces the global attachment callback for all later crash
                         // reports, not only this one.
                         Crashes.GetErrorAttachments = (report) =>
@@ -912,13 +912,13 @@ namespace DalviTec.Pages
                         };
                     }
                 });
-                dis.Show();
+                alert.Show();
 
             }
             else
             {
-                var dis = new CustomDisplayAlert(this, "Oops! Something went wrong", "Can't submit your block request. Please try again later", "OK", null);
-                dis.Show();
+                var alert = new CustomDisplayAlert(this, "Oops! Something went wrong", "Can't submit your block request. Please try again later", "OK", null);
+                alert.Show();
             }
             // This line runs as soon as the alert is shown, before the user dismisses it.
             editorBlockReason.Text = "";

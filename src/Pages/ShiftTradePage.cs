@@ -168,10 +168,10 @@ namespace DalviTec.Pages
 
         private void ShiftListView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            ShiftTradeModel s = e.Item as ShiftTradeModel;
+            ShiftTradeModel shiftTrade = e.Item as ShiftTradeModel;
             // The tap is not awaited and SelectedItem is not cleared, so the row can stay
             // highlighted.
-            Navigation.PushAsync(new ApproveShiftTradePage(s));
+            Navigation.PushAsync(new ApproveShiftTradePage(shiftTrade));
         }
 
         private async Task getShiftTradeList()
@@ -194,16 +194,14 @@ namespace DalviTec.Pages
                         // loading the same objects twice would shift them twice.
                         foreach (var s in listShift)
                         {
-                            var easternZone = TimeZoneInfo.FindSystemTimeZoneById(TimeZoneInfo.Local.Id);
+                            var localZone = TimeZoneInfo.FindSystemTimeZoneById(TimeZoneInfo.Local.Id);
 
                             // The zone found by the local zone's id is the local zone. Each date is
                             // taken to UTC by the zone's offset on that date itself (half-hour zones
                             // included), then converted from UTC to local time with the same offset.
-                            DateTime systemDateTime = TimeZone.CurrentTimeZone.ToLocalTime(s.DatePosted - easternZone.GetUtcOffset(s.DatePosted));
-                            s.DatePosted = systemDateTime;
+                            s.DatePosted = TimeZone.CurrentTimeZone.ToLocalTime(s.DatePosted - localZone.GetUtcOffset(s.DatePosted));
 
-                            DateTime systemDateTime1 = TimeZone.CurrentTimeZone.ToLocalTime(s.DateRequested - easternZone.GetUtcOffset(s.DateRequested));
-                            s.DateRequested = systemDateTime1;
+                            s.DateRequested = TimeZone.CurrentTimeZone.ToLocalTime(s.DateRequested - localZone.GetUtcOffset(s.DateRequested));
 
                             // Only distinct calendar dates of StartTime are kept; each becomes one
                             // group.

@@ -341,10 +341,10 @@ namespace DalviTec.Pages
 
             // The view switch rebuilds every group from listLog so that each entry picks up the
             // new Template. Within a day, entries stay newest CreatedOn first.
-            var dd = listLog.OrderByDescending(i => i.Date).GroupBy(i => i.Date.ToString("ddd, MMMM dd, yyyy"));
+            var days = listLog.OrderByDescending(i => i.Date).GroupBy(i => i.Date.ToString("ddd, MMMM dd, yyyy"));
 
             groupLog.Clear();
-            foreach (var item in dd) {
+            foreach (var item in days) {
                 groupLog.Add(new Grouping<string, LogBookModel>(item.Key, item.OrderByDescending(i => i.CreatedOn)));
             }
         }
@@ -435,9 +435,9 @@ namespace DalviTec.Pages
                 foreach (var item in listSearchLog)
                     item.Template = listTemplate;
 
-                var dd = listSearchLog.OrderByDescending(i => i.Date).GroupBy(i => i.Date.ToString("ddd, MMMM dd, yyyy"));
+                var days = listSearchLog.OrderByDescending(i => i.Date).GroupBy(i => i.Date.ToString("ddd, MMMM dd, yyyy"));
                 groupedSearchLog.Clear();
-                foreach (var item in dd) {
+                foreach (var item in days) {
                     groupedSearchLog.Add(new Grouping<string, LogBookModel>(item.Key, item));
                 }
 
@@ -475,9 +475,9 @@ namespace DalviTec.Pages
                 foreach (var item in listSearchLog)
                     item.Template = listTemplate;
 
-                var dd = listSearchLog.OrderByDescending(i => i.Date).GroupBy(i => i.Date.ToString("ddd, MMMM dd, yyyy"));
+                var days = listSearchLog.OrderByDescending(i => i.Date).GroupBy(i => i.Date.ToString("ddd, MMMM dd, yyyy"));
 
-                foreach (var item in dd) {
+                foreach (var item in days) {
                     groupedSearchLog.Add(new Grouping<string, LogBookModel>(item.Key, item));
                 }
 
@@ -502,10 +502,10 @@ namespace DalviTec.Pages
                     foreach (var item in listLog)
                         item.Template = listTemplate;
 
-                    var dd = listLog.OrderByDescending(i => i.Date).GroupBy(i => i.Date.ToString("ddd, MMMM dd, yyyy"));
+                    var days = listLog.OrderByDescending(i => i.Date).GroupBy(i => i.Date.ToString("ddd, MMMM dd, yyyy"));
 
                     groupLog.Clear();
-                    foreach (var item in dd) {
+                    foreach (var item in days) {
                         groupLog.Add(new Grouping<string, LogBookModel>(item.Key, item.OrderByDescending(i => i.CreatedOn)));
                     }
 
@@ -531,22 +531,22 @@ namespace DalviTec.Pages
                 foreach (var item in listLog)
                     item.Template = listTemplate;
 
-                IEnumerable<IGrouping<string, LogBookModel>> dd;
+                IEnumerable<IGrouping<string, LogBookModel>> days;
 
-                dd = null;
+                days = null;
                 // ScrollToDate after fromDate means older days are being fetched, so they are
                 // ordered newest first and appended in order. Otherwise newer days arrive oldest
                 // first, so each Insert(0) leaves the newest on top. For example, 11, 12 and 13
                 // inserted over 10 give 13, 12, 11, 10.
                 if (ScrollToDate > fromDate) {
-                    dd = listLog.OrderByDescending(i => i.Date).GroupBy(i => i.Date.ToString("ddd, MMMM dd, yyyy"));
+                    days = listLog.OrderByDescending(i => i.Date).GroupBy(i => i.Date.ToString("ddd, MMMM dd, yyyy"));
                 }
                 else
-                    dd = listLog.OrderBy(i => i.Date).GroupBy(i => i.Date.ToString("ddd, MMMM dd, yyyy"));
+                    days = listLog.OrderBy(i => i.Date).GroupBy(i => i.Date.ToString("ddd, MMMM dd, yyyy"));
 
 
                 try {
-                    foreach (var item in dd) {
+                    foreach (var item in days) {
                         var date = item.Key;
                         // Each fetched day is placed by comparing it with the newest day on
                         // screen. Older days are appended at the bottom, and the rest are inserted

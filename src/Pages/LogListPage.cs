@@ -583,14 +583,14 @@ namespace DalviTec.Pages
 
         void NoteListView_ItemAppearing(object sender, ItemVisibilityEventArgs e) {
             var note = e.Item as LogBookModel;
-            var lastString = 0;
+            var lastIndex = 0;
 
             // Reference comparison shows whether the day list or the search results are being
             // displayed.
             if (logListView.ItemsSource == groupLog) {
                 // An empty source gives index -1 here, so groupLog[-1] throws.
-                lastString = groupLog.Count - 1;
-                var lastItem = groupLog[lastString];
+                lastIndex = groupLog.Count - 1;
+                var lastItem = groupLog[lastIndex];
                 if (lastItem.Count > 0) {
                     if (note == lastItem[lastItem.Count - 1]) {
                         // Reaching the last entry of the oldest day loads the three days before
@@ -600,8 +600,8 @@ namespace DalviTec.Pages
                 }
             }
             else if (logListView.ItemsSource == groupedSearchLog) {
-                lastString = groupedSearchLog.Count - 1;
-                var lastItem = groupedSearchLog[lastString];
+                lastIndex = groupedSearchLog.Count - 1;
+                var lastItem = groupedSearchLog[lastIndex];
                 if (lastItem.Count > 0) {
                     // The next search page loads only when the last result appears and the
                     // previous page was full.

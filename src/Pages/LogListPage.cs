@@ -590,9 +590,9 @@ namespace DalviTec.Pages
             if (logListView.ItemsSource == groupLog) {
                 // An empty source gives index -1 here, so groupLog[-1] throws.
                 lastIndex = groupLog.Count - 1;
-                var lastItem = groupLog[lastIndex];
-                if (lastItem.Count > 0) {
-                    if (note == lastItem[lastItem.Count - 1]) {
+                var lastGroup = groupLog[lastIndex];
+                if (lastGroup.Count > 0) {
+                    if (note == lastGroup[lastGroup.Count - 1]) {
                         // Reaching the last entry of the oldest day loads the three days before
                         // it. A last entry on the 10th fetches the 7th through the 9th.
                         loadMoreLog(note.Date.AddDays(-3), note.Date.AddDays(-1), note.Date);
@@ -601,11 +601,11 @@ namespace DalviTec.Pages
             }
             else if (logListView.ItemsSource == groupedSearchLog) {
                 lastIndex = groupedSearchLog.Count - 1;
-                var lastItem = groupedSearchLog[lastIndex];
-                if (lastItem.Count > 0) {
+                var lastGroup = groupedSearchLog[lastIndex];
+                if (lastGroup.Count > 0) {
                     // The next search page loads only when the last result appears and the
                     // previous page was full.
-                    if (note == lastItem[lastItem.Count - 1] && shouldLoadMoreSearch)
+                    if (note == lastGroup[lastGroup.Count - 1] && shouldLoadMoreSearch)
                         loadMoreSearch(searchBar.Text, 8, CurrentPageNumber);
                 }
             }

@@ -274,7 +274,7 @@ namespace DalviTec.Pages
             layoutMain.Children.Add(logListView);
 
             btnPickDate.Clicked += BtnPickDate_Clicked;
-            btnToday.Clicked += BtnToDate_Clicked;
+            btnToday.Clicked += BtnToday_Clicked;
             btnYesterday.Clicked += BtnYesterday_Clicked;
             btnLastWeek.Clicked += BtnLastWeek_Clicked;
             btnSameWeekdayLastYear.Clicked += BtnSameWeekdayLastYear_Clicked;
@@ -691,7 +691,7 @@ namespace DalviTec.Pages
                 await navDate.PopAsync();
         }
 
-        async void BtnToDate_Clicked(object sender, EventArgs e) {
+        async void BtnToday_Clicked(object sender, EventArgs e) {
             CheckGroupNote(DateTime.Now);
 
             if (navDate.PopupStack.Any())

@@ -222,9 +222,9 @@ namespace DalviTec.Pages
                     {
                         var menuItems = menuPage.ListViewMenu.ItemsSource.Cast<OptionItem>();
                         // ElementAt(1) needs at least two menu items and throws otherwise.
-                        var lastItem = menuItems.ElementAt(1);
+                        var secondItem = menuItems.ElementAt(1);
 
-                        menuPage.ListViewMenu.SelectedItem = lastItem;
+                        menuPage.ListViewMenu.SelectedItem = secondItem;
 
                         return;
                     }

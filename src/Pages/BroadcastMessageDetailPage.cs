@@ -132,7 +132,7 @@ namespace DalviTec.Pages
 			btnRead.Clicked += BtnRead_Clicked;
 			btnUnread.Clicked += BtnUnread_Clicked;
 
-			Grid gridInfo = new Grid()
+			gridInfo = new Grid()
 			{
 				RowSpacing = -5,
 				HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -148,7 +148,6 @@ namespace DalviTec.Pages
 					new ColumnDefinition{Width = new GridLength(7, GridUnitType.Star)}
 				}
 			};
-			this.gridInfo = gridInfo;
 
 			gridInfo.Children.Add(new Label {
 				Text = "From: ",

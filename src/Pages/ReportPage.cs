@@ -51,11 +51,10 @@ namespace DalviTec.Pages
             progressLabel = new Label();
             progressLabel.Text = "Loading...";
             progressLabel.HorizontalOptions = LayoutOptions.Center;
-            StackLayout stack = new StackLayout { HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.Center };
-            stack.Children.Add(new CustomActivityIndicator { IsRunning = true, IsEnabled = true });
-            stack.Children.Add(progressBar);
-            stack.Children.Add(progressLabel);
-            layout = stack;
+            layout = new StackLayout { HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.Center };
+            layout.Children.Add(new CustomActivityIndicator { IsRunning = true, IsEnabled = true });
+            layout.Children.Add(progressBar);
+            layout.Children.Add(progressLabel);
             Content = layout;
         }
 

@@ -292,8 +292,8 @@ namespace DalviTec.Pages
                     }
                     else
                     {
-                        var convoslist = await wv.EvaluateJavaScriptAsync("$applozic(\".mck-conversation-tab-link\").is(\":visible\")");
-                        if (convoslist == "true")
+                        var conversationTabState = await wv.EvaluateJavaScriptAsync("$applozic(\".mck-conversation-tab-link\").is(\":visible\")");
+                        if (conversationTabState == "true")
                         {
                             wv.Eval("$applozic(\".mck-conversation-tab-link\").click();");
                         }

@@ -274,7 +274,7 @@ namespace DalviTec.Pages
             layoutMain.Children.Add(logListView);
 
             btnPickDate.Clicked += BtnPickDate_Clicked;
-            btnToday.Clicked += BtnToDate_Clicked;
+            btnToday.Clicked += BtnToday_Clicked;
             btnYesterday.Clicked += BtnYesterday_Clicked;
             btnLastWeek.Clicked += BtnLastWeek_Clicked;
             btnSameWeekdayLastYear.Clicked += BtnSameWeekdayLastYear_Clicked;
@@ -341,10 +341,10 @@ namespace DalviTec.Pages
 
             // The view switch rebuilds every group from listLog so that each entry picks up the
             // new Template. Within a day, entries stay newest CreatedOn first.
-            var dd = listLog.OrderByDescending(i => i.Date).GroupBy(i => i.Date.ToString("ddd, MMMM dd, yyyy"));
+            var days = listLog.OrderByDescending(i => i.Date).GroupBy(i => i.Date.ToString("ddd, MMMM dd, yyyy"));
 
             groupLog.Clear();
-            foreach (var item in dd) {
+            foreach (var item in days) {
                 groupLog.Add(new Grouping<string, LogBookModel>(item.Key, item.OrderByDescending(i => i.CreatedOn)));
             }
         }
@@ -435,9 +435,9 @@ namespace DalviTec.Pages
                 foreach (var item in listSearchLog)
                     item.Template = listTemplate;
 
-                var dd = listSearchLog.OrderByDescending(i => i.Date).GroupBy(i => i.Date.ToString("ddd, MMMM dd, yyyy"));
+                var days = listSearchLog.OrderByDescending(i => i.Date).GroupBy(i => i.Date.ToString("ddd, MMMM dd, yyyy"));
                 groupedSearchLog.Clear();
-                foreach (var item in dd) {
+                foreach (var item in days) {
                     groupedSearchLog.Add(new Grouping<string, LogBookModel>(item.Key, item));
                 }
 
@@ -475,9 +475,9 @@ namespace DalviTec.Pages
                 foreach (var item in listSearchLog)
                     item.Template = listTemplate;
 
-                var dd = listSearchLog.OrderByDescending(i => i.Date).GroupBy(i => i.Date.ToString("ddd, MMMM dd, yyyy"));
+                var days = listSearchLog.OrderByDescending(i => i.Date).GroupBy(i => i.Date.ToString("ddd, MMMM dd, yyyy"));
 
-                foreach (var item in dd) {
+                foreach (var item in days) {
                     groupedSearchLog.Add(new Grouping<string, LogBookModel>(item.Key, item));
                 }
 
@@ -502,10 +502,10 @@ namespace DalviTec.Pages
                     foreach (var item in listLog)
                         item.Template = listTemplate;
 
-                    var dd = listLog.OrderByDescending(i => i.Date).GroupBy(i => i.Date.ToString("ddd, MMMM dd, yyyy"));
+                    var days = listLog.OrderByDescending(i => i.Date).GroupBy(i => i.Date.ToString("ddd, MMMM dd, yyyy"));
 
                     groupLog.Clear();
-                    foreach (var item in dd) {
+                    foreach (var item in days) {
                         groupLog.Add(new Grouping<string, LogBookModel>(item.Key, item.OrderByDescending(i => i.CreatedOn)));
                     }
 
@@ -531,22 +531,22 @@ namespace DalviTec.Pages
                 foreach (var item in listLog)
                     item.Template = listTemplate;
 
-                IEnumerable<IGrouping<string, LogBookModel>> dd;
+                IEnumerable<IGrouping<string, LogBookModel>> days;
 
-                dd = null;
+                days = null;
                 // ScrollToDate after fromDate means older days are being fetched, so they are
                 // ordered newest first and appended in order. Otherwise newer days arrive oldest
                 // first, so each Insert(0) leaves the newest on top. For example, 11, 12 and 13
                 // inserted over 10 give 13, 12, 11, 10.
                 if (ScrollToDate > fromDate) {
-                    dd = listLog.OrderByDescending(i => i.Date).GroupBy(i => i.Date.ToString("ddd, MMMM dd, yyyy"));
+                    days = listLog.OrderByDescending(i => i.Date).GroupBy(i => i.Date.ToString("ddd, MMMM dd, yyyy"));
                 }
                 else
-                    dd = listLog.OrderBy(i => i.Date).GroupBy(i => i.Date.ToString("ddd, MMMM dd, yyyy"));
+                    days = listLog.OrderBy(i => i.Date).GroupBy(i => i.Date.ToString("ddd, MMMM dd, yyyy"));
 
 
                 try {
-                    foreach (var item in dd) {
+                    foreach (var item in days) {
                         var date = item.Key;
                         // Each fetched day is placed by comparing it with the newest day on
                         // screen. Older days are appended at the bottom, and the rest are inserted
@@ -583,16 +583,16 @@ namespace DalviTec.Pages
 
         void NoteListView_ItemAppearing(object sender, ItemVisibilityEventArgs e) {
             var note = e.Item as LogBookModel;
-            var lastString = 0;
+            var lastIndex = 0;
 
             // Reference comparison shows whether the day list or the search results are being
             // displayed.
             if (logListView.ItemsSource == groupLog) {
                 // An empty source gives index -1 here, so groupLog[-1] throws.
-                lastString = groupLog.Count - 1;
-                var lastItem = groupLog[lastString];
-                if (lastItem.Count > 0) {
-                    if (note == lastItem[lastItem.Count - 1]) {
+                lastIndex = groupLog.Count - 1;
+                var lastGroup = groupLog[lastIndex];
+                if (lastGroup.Count > 0) {
+                    if (note == lastGroup[lastGroup.Count - 1]) {
                         // Reaching the last entry of the oldest day loads the three days before
                         // it. A last entry on the 10th fetches the 7th through the 9th.
                         loadMoreLog(note.Date.AddDays(-3), note.Date.AddDays(-1), note.Date);
@@ -600,12 +600,12 @@ namespace DalviTec.Pages
                 }
             }
             else if (logListView.ItemsSource == groupedSearchLog) {
-                lastString = groupedSearchLog.Count - 1;
-                var lastItem = groupedSearchLog[lastString];
-                if (lastItem.Count > 0) {
+                lastIndex = groupedSearchLog.Count - 1;
+                var lastGroup = groupedSearchLog[lastIndex];
+                if (lastGroup.Count > 0) {
                     // The next search page loads only when the last result appears and the
                     // previous page was full.
-                    if (note == lastItem[lastItem.Count - 1] && shouldLoadMoreSearch)
+                    if (note == lastGroup[lastGroup.Count - 1] && shouldLoadMoreSearch)
                         loadMoreSearch(searchBar.Text, 8, CurrentPageNumber);
                 }
             }
@@ -691,7 +691,7 @@ namespace DalviTec.Pages
                 await navDate.PopAsync();
         }
 
-        async void BtnToDate_Clicked(object sender, EventArgs e) {
+        async void BtnToday_Clicked(object sender, EventArgs e) {
             CheckGroupNote(DateTime.Now);
 
             if (navDate.PopupStack.Any())

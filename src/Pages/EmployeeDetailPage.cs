@@ -355,23 +355,23 @@ namespace DalviTec.Pages
                 btnNoteCancel.Clicked += BtnNoteCancel_Clicked;
                 btnNoteSave.Clicked += BtnNoteSave_Clicked;
 
-                var tapsw = new TapGestureRecognizer();
-                tapsw.Tapped += (s, e) => {
+                var tapCall = new TapGestureRecognizer();
+                tapCall.Tapped += (s, e) => {
                     Device.OpenUri(new Uri("tel:" + model.CellPhone));
                 };
 
-                var tel = new TapGestureRecognizer();
-                tel.Tapped += (s, e) => {
+                var tapSms = new TapGestureRecognizer();
+                tapSms.Tapped += (s, e) => {
                     Device.OpenUri(new Uri("smsto:" + model.CellPhone));
                 };
 
-                var tapsms = new TapGestureRecognizer();
-                tapsms.Tapped += TapGestureEditPhone_Tapped;
+                var tapEditPhone = new TapGestureRecognizer();
+                tapEditPhone.Tapped += TapGestureEditPhone_Tapped;
 
 
 
-                var tapedit = new TapGestureRecognizer();
-                tapedit.Tapped += TapGestureEditNote_Tapped;
+                var tapEditNote = new TapGestureRecognizer();
+                tapEditNote.Tapped += TapGestureEditNote_Tapped;
 
                 var tapavailable = new TapGestureRecognizer();
                 tapavailable.Tapped += TapGestureAvailable_Tapped;
@@ -380,10 +380,10 @@ namespace DalviTec.Pages
                 tapterminate.Tapped += TapGestureTerminate_Tapped;
 
                 imgAvailable.GestureRecognizers.Add(tapavailable);
-                imgPhone.GestureRecognizers.Add(tapsw);
-                imgSMS.GestureRecognizers.Add(tel);
-                imgEditPhone.GestureRecognizers.Add(tapsms);
-                imgEditNote.GestureRecognizers.Add(tapedit);
+                imgPhone.GestureRecognizers.Add(tapCall);
+                imgSMS.GestureRecognizers.Add(tapSms);
+                imgEditPhone.GestureRecognizers.Add(tapEditPhone);
+                imgEditNote.GestureRecognizers.Add(tapEditNote);
                 imgTerminate.GestureRecognizers.Add(tapterminate);
 
                 // A stored number with no dashes is parsed as Int64 and grouped 3-3-4, so

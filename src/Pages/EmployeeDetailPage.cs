@@ -699,10 +699,10 @@ namespace DalviTec.Pages
             if (this.model != null && isFirstTimeLoading)
             {
                 isFirstTimeLoading = false;
-                ServiceResult<List<ScheduleModel>> result1 = await ServiceController.GetEmployeeSchedule<List<ScheduleModel>>(this, model.UnitID, model.EmployeeID, firstDateOfCurrentWeek.ToString("MM-dd-yyyy"), lastDateOfNextWeek.ToString("MM-dd-yyyy"), model.FirstName, model.LastName);
-                if (result1.IsOK)
+                ServiceResult<List<ScheduleModel>> result = await ServiceController.GetEmployeeSchedule<List<ScheduleModel>>(this, model.UnitID, model.EmployeeID, firstDateOfCurrentWeek.ToString("MM-dd-yyyy"), lastDateOfNextWeek.ToString("MM-dd-yyyy"), model.FirstName, model.LastName);
+                if (result.IsOK)
                 {
-                    this.scheduleModelList = result1.Result;
+                    this.scheduleModelList = result.Result;
                     if (scheduleModelList == null)
                     {
                         scheduleModelList = new List<ScheduleModel>();
@@ -841,8 +841,8 @@ namespace DalviTec.Pages
                 model.MgrApps_Notes = entryNote.Text.Trim();
                 ai.IsVisible = true;
 
-                var result1 = await ServiceController.PostNotes<bool>(this, model);
-                if (result1.Result)
+                var result = await ServiceController.PostNotes<bool>(this, model);
+                if (result.Result)
                 {
                     lblNote.Text = model.MgrApps_Notes;
                 }
@@ -867,8 +867,8 @@ namespace DalviTec.Pages
                 model.CellPhone = entryPhone.Text.Trim();
                 ai.IsVisible = true;
 
-                var result1 = await ServiceController.PostPhoneNumber<bool>(this, model);
-                if (result1.Result)
+                var result = await ServiceController.PostPhoneNumber<bool>(this, model);
+                if (result.Result)
                 {
                     lblPhone.Text = model.CellPhone;
                 }

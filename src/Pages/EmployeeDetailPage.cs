@@ -717,20 +717,20 @@ namespace DalviTec.Pages
                     {
                         // Shifts are matched by the calendar date of StartTime. A shift that runs
                         // past midnight is listed under the day it starts.
-                        var model = scheduleModelList.FindAll(s => s.StartTime.Date == currentDate.Date);
+                        var daySchedules = scheduleModelList.FindAll(s => s.StartTime.Date == currentDate.Date);
                         // A day with no records gets one empty ScheduleModel, so its date header
                         // still shows.
-                        if (model.Count == 0)
+                        if (daySchedules.Count == 0)
                         {
                             groupedSchedules.Add(new ScheduleListViewModel(currentDate.Date) {
                                  new ScheduleModel()
                             });
                         }
-                        else if (model.Any(s => s.IsWorking))
+                        else if (daySchedules.Any(s => s.IsWorking))
                         {
                             var list = new ScheduleListViewModel(currentDate.Date);
 
-                            foreach (var item in model.FindAll(s => s.IsWorking))
+                            foreach (var item in daySchedules.FindAll(s => s.IsWorking))
                             {
                                 list.Add(item);
                             }

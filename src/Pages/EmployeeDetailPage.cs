@@ -318,11 +318,11 @@ namespace DalviTec.Pages
                 {
                     if (model.EmployeeFullName.Contains(" "))
                     {
-                        string[] fl = model.EmployeeFullName.Split(' ');
-                        if (fl.Length == 2)
+                        string[] nameParts = model.EmployeeFullName.Split(' ');
+                        if (nameParts.Length == 2)
                         {
-                            model.FirstName = fl[0];
-                            model.LastName = fl[1];
+                            model.FirstName = nameParts[0];
+                            model.LastName = nameParts[1];
                         }
                     }
                 }

@@ -670,19 +670,18 @@ namespace DalviTec.Pages
             }
 
             // update format
-            var str = e.NewTextValue;
             // The dashes are removed and then put back, so typing or deleting anywhere reflows the
             // groups. For example, "5551234567" becomes "555-1234567" after the first insert, and
             // then "555-123-4567".
-            var ss = str.Replace("-", "");
+            var phone = e.NewTextValue.Replace("-", "");
 
-            if (ss.Length >= 4)
-                ss = ss.Insert(3, "-");
-            if (ss.Length >= 8)
-                ss = ss.Insert(7, "-");
+            if (phone.Length >= 4)
+                phone = phone.Insert(3, "-");
+            if (phone.Length >= 8)
+                phone = phone.Insert(7, "-");
             // Setting Text raises TextChanged again. The reformatted string is already in its
             // final shape, so the second pass produces the same text.
-            entryPhone.Text = ss;
+            entryPhone.Text = phone;
         }
 
         protected async override void OnAppearing()

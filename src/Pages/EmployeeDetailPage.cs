@@ -32,7 +32,7 @@ namespace DalviTec.Pages
         /// either one closes whichever popup is on top.
         /// </summary>
         IPopupNavigation navSetting, navBreak;
-        PopupSettingPage pageInfo;
+        PopupSettingPage pageSetting;
         Label lblPhone = new Label
         {
             Text = string.Empty,
@@ -331,10 +331,10 @@ namespace DalviTec.Pages
                 #region Popup
                 // The settings popup is built once and reused. BtnSetting_Clicked only pushes it
                 // when it is not already on the stack.
-                pageInfo = new PopupSettingPage(model);
-                pageInfo.btnSave.Clicked += BtnSave_Clicked;
-                pageInfo.btnCancel.Clicked += BtnCancel_Clicked;
-                pageInfo.PopupSettingPageCancel += PageInfo_PopupSettingPageCancel;
+                pageSetting = new PopupSettingPage(model);
+                pageSetting.btnSave.Clicked += BtnSave_Clicked;
+                pageSetting.btnCancel.Clicked += BtnCancel_Clicked;
+                pageSetting.PopupSettingPageCancel += PageSetting_PopupSettingPageCancel;
                 #endregion
 
                 entryPhone.TextChanged += EntryPhone_TextChanged;
@@ -561,7 +561,7 @@ namespace DalviTec.Pages
             }
         }
 
-        async void PageInfo_PopupSettingPageCancel()
+        async void PageSetting_PopupSettingPageCancel()
         {
             if (navSetting.PopupStack.Any())
             {
@@ -589,13 +589,13 @@ namespace DalviTec.Pages
                 EmployeeID = model.EmployeeID,
                 FirstName = model.FirstName,
                 LastName = model.LastName,
-                AllowToRequestOff = pageInfo.switchRequestOff.IsToggled,
-                AllowToTradeShift = pageInfo.switchShiftTrade.IsToggled,
-                AllowToRequestToWork = pageInfo.switchRequestToWork.IsToggled,
-                AllowToViewOtherSchedules = pageInfo.switchViewOtherSchedules.IsToggled,
-                AllowToEditAvailability = pageInfo.gridSettingEditAvailability.IsVisible ? pageInfo.switchEditAvailability.IsToggled : false,
-                AllowToChat = pageInfo.gridSettingChat.IsVisible ? pageInfo.switchChat.IsToggled : false,
-                AllowToCreateNewChat = pageInfo.gridSettingChat.IsVisible ? pageInfo.switchCreateNewChat.IsToggled : false
+                AllowToRequestOff = pageSetting.switchRequestOff.IsToggled,
+                AllowToTradeShift = pageSetting.switchShiftTrade.IsToggled,
+                AllowToRequestToWork = pageSetting.switchRequestToWork.IsToggled,
+                AllowToViewOtherSchedules = pageSetting.switchViewOtherSchedules.IsToggled,
+                AllowToEditAvailability = pageSetting.gridSettingEditAvailability.IsVisible ? pageSetting.switchEditAvailability.IsToggled : false,
+                AllowToChat = pageSetting.gridSettingChat.IsVisible ? pageSetting.switchChat.IsToggled : false,
+                AllowToCreateNewChat = pageSetting.gridSettingChat.IsVisible ? pageSetting.switchCreateNewChat.IsToggled : false
             };
             ServiceResult<bool> result = await ServiceController.PostEmployeePrivilege<bool>(this, empmodel);
             // The popup stays open unless the call succeeds and the server returns true. It closes
@@ -618,9 +618,9 @@ namespace DalviTec.Pages
         }
         async void BtnSetting_Clicked(object sender, EventArgs e)
         {
-            if (!navSetting.PopupStack.Contains(pageInfo))
+            if (!navSetting.PopupStack.Contains(pageSetting))
             {
-                await navSetting.PushAsync(pageInfo, true);
+                await navSetting.PushAsync(pageSetting, true);
             }
         }
 

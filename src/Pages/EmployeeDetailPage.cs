@@ -583,7 +583,7 @@ namespace DalviTec.Pages
         /// </summary>
         async void BtnSave_Clicked(object sender, EventArgs e)
         {
-            EmployeePrivilegeModel empmodel = new EmployeePrivilegeModel
+            EmployeePrivilegeModel privilegeModel = new EmployeePrivilegeModel
             {
                 UnitID = model.UnitID,
                 EmployeeID = model.EmployeeID,
@@ -597,7 +597,7 @@ namespace DalviTec.Pages
                 AllowToChat = pageSetting.gridSettingChat.IsVisible ? pageSetting.switchChat.IsToggled : false,
                 AllowToCreateNewChat = pageSetting.gridSettingChat.IsVisible ? pageSetting.switchCreateNewChat.IsToggled : false
             };
-            ServiceResult<bool> result = await ServiceController.PostEmployeePrivilege<bool>(this, empmodel);
+            ServiceResult<bool> result = await ServiceController.PostEmployeePrivilege<bool>(this, privilegeModel);
             // The popup stays open unless the call succeeds and the server returns true. It closes
             // when the user acknowledges the success alert.
             if (result.IsOK && result.Result)

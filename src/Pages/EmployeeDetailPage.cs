@@ -783,7 +783,7 @@ namespace DalviTec.Pages
                                                                                     ServiceResult<bool> result = await ServiceController.PostTerminateEmployee<bool>(this, model);
                                                                                     if (result.Result)
                                                                                     {
-                                                                                        CustomDisplayAlert customDisplayAlert1 = new CustomDisplayAlert(this
+                                                                                        CustomDisplayAlert terminatedAlert = new CustomDisplayAlert(this
                                                                                             , "Notice", "The employee has been terminated successfully!"
                                                                                             , "OK", async () =>
                                                                                             {
@@ -793,7 +793,7 @@ namespace DalviTec.Pages
                                                                                                 }
                                                                                             }
                                                                                             );
-                                                                                        customDisplayAlert1.Show();
+                                                                                        terminatedAlert.Show();
                                                                                     }
                                                                                 }
                                                                                 );

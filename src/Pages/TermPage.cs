@@ -20,7 +20,7 @@ namespace DalviTec.Pages
             fromPage = inputPage;
             this.Title = "ZENMEREXOnline Terms of Service";
             btnBack.Clicked += BtnBack_Clicked;
-            wvReport = new WebView();
+            wvTerms = new WebView();
             Content = layoutRelativeContent;
         }
 
@@ -42,7 +42,7 @@ namespace DalviTec.Pages
                     {
                         htmlSource = stream.ReadToEnd();
                     }
-                    wvReport.Source = new HtmlWebViewSource { Html = htmlSource };
+                    wvTerms.Source = new HtmlWebViewSource { Html = htmlSource };
 
                     Func<RelativeLayout, double> getBtnWidth = parent => btnBack.Measure(parent.Width, parent.Height).Request.Width;
                     Func<RelativeLayout, double> getBtnHeight = parent => btnBack.Measure(parent.Width, parent.Height).Request.Height;
@@ -50,7 +50,7 @@ namespace DalviTec.Pages
                     // The web view spans the full width and stops above the button, so the two
                     // never overlap.
                     layoutRelativeContent.Children.Add(
-                            wvReport,
+                            wvTerms,
                             Constraint.Constant(0),
                             Constraint.Constant(0),
                             Constraint.RelativeToParent((parent) =>
@@ -99,7 +99,7 @@ namespace DalviTec.Pages
                 await Navigation.PopAsync();
         }
 
-        WebView wvReport;
+        WebView wvTerms;
 
         string fromPage = "";
         string htmlSource = "";

@@ -329,7 +329,7 @@ namespace DalviTec.Pages
             {
 
                 // "Not now" has no action, so declining simply closes the dialog.
-                CustomDisplayAlert dlgdonee = new CustomDisplayAlert(this, "Review", "Could you spare a moment to rate the app?", "Not now", null, "Yes", async () =>
+                CustomDisplayAlert dlgRateApp = new CustomDisplayAlert(this, "Review", "Could you spare a moment to rate the app?", "Not now", null, "Yes", async () =>
                 {
                     switch (Device.RuntimePlatform)
                     {
@@ -346,7 +346,7 @@ namespace DalviTec.Pages
                     }
 
                 });
-                dlgdonee.Show();
+                dlgRateApp.Show();
             });
 
             customDisplay.Show();

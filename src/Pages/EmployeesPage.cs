@@ -195,7 +195,7 @@ namespace DalviTec.Pages
 
         private void EmployeeListView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            if (e.Item as ManagerEmployeeModel is ManagerEmployeeModel selectedEmployee)
+            if (e.Item is ManagerEmployeeModel selectedEmployee)
             {
                 Navigation.PushAsync(new EmployeeDetailPage(selectedEmployee));
             }

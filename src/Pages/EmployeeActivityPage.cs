@@ -49,8 +49,8 @@ namespace DalviTec.Pages
 
             // The tab container is measured against the parent's current size, so its height and
             // width follow the rendered content.
-            Func<RelativeLayout, double> getLabelWidth = (parent) => _tabs.Measure(parent.Width, parent.Height).Request.Width;
-            Func<RelativeLayout, double> getLabelHeight = (parent) => _tabs.Measure(parent.Width, parent.Height).Request.Height;
+            Func<RelativeLayout, double> getTabsWidth = (parent) => _tabs.Measure(parent.Width, parent.Height).Request.Width;
+            Func<RelativeLayout, double> getTabsHeight = (parent) => _tabs.Measure(parent.Width, parent.Height).Request.Height;
 
             // The carousel takes the full height minus the tab strip's measured height, so the two
             // never overlap.
@@ -63,9 +63,9 @@ namespace DalviTec.Pages
             // are left null so the tabs use their own requested size.
             relativeLayout.Children.Add(_tabs,
                 xConstraint: Constraint.RelativeToParent(parent => parent.Width / 2
-                                - getLabelWidth(parent) / 2),
+                                - getTabsWidth(parent) / 2),
                 yConstraint: Constraint.RelativeToParent(parent => parent.Height
-                                - getLabelHeight(parent)
+                                - getTabsHeight(parent)
                 ),
                 widthConstraint: null,
                 heightConstraint: null);

@@ -498,8 +498,7 @@ namespace DalviTec.Pages
             // order.
             if (scheduleModelList != null && scheduleModelList.Count > 0)
             {
-                var i = pickerSort.SelectedIndex;
-                switch (i)
+                switch (pickerSort.SelectedIndex)
                 {
                     case 0:
                         scheduleModelList = scheduleModelList.OrderBy(s => s.StartTime).ToList();

@@ -271,7 +271,7 @@ namespace DalviTec.Pages
                     dpDate,
                     btnNext
                 }
-            }); ;
+            });
 
             // The order of children in layoutMain matters. Row 0 is the day navigation, 1 the sort
             // picker, 2 the labour summary, 3 the calendar block and 4 the roster list. The "no

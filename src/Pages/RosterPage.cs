@@ -386,9 +386,9 @@ namespace DalviTec.Pages
         /// </summary>
         private async void CalendarListView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            var t = e.Item as CalendarModel;
+            var calendarEvent = e.Item as CalendarModel;
 
-            popupCalendar = new PopupCalendarDetailPage(t);
+            popupCalendar = new PopupCalendarDetailPage(calendarEvent);
             popupCalendar.btnOK.Clicked += BtnOK_Clicked;
 
             // The popup is a new instance, so this check only guards against the same instance

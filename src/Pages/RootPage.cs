@@ -62,14 +62,14 @@ namespace DalviTec.Pages
                 // Set so the first menu-driven NavigateTo call that repeats the current item does
                 // not replace the redirected detail page.
                 isRedirected = true;
-                var type = Settings.RedirectPage;
+                var pageTypeName = Settings.RedirectPage;
                 var paramValue = Settings.RedirectParams;
                 // The redirect settings are cleared before the page is built, so a failed redirect
                 // is never retried on the next launch.
                 Settings.RedirectPage = string.Empty;
                 Settings.RedirectParams = string.Empty;
 
-                var pageType = Type.GetType(type);
+                var pageType = Type.GetType(pageTypeName);
                 if (pageType != null)
                 {
                     ConstructorInfo[] infos = pageType.GetConstructors();

@@ -72,8 +72,8 @@ namespace DalviTec.Pages
                 var pageType = Type.GetType(pageTypeName);
                 if (pageType != null)
                 {
-                    ConstructorInfo[] infos = pageType.GetConstructors();
-                    if (infos != null && infos.Length > 0)
+                    ConstructorInfo[] constructors = pageType.GetConstructors();
+                    if (constructors != null && constructors.Length > 0)
                     {
                         List<object> listObject = new List<object>();
                         // Parameters are stored as a JSON object keyed by constructor parameter
@@ -86,10 +86,10 @@ namespace DalviTec.Pages
                             // The constructor is picked only by parameter count, so every stored
                             // key must match a parameter name of that constructor; a key that does
                             // not match is skipped and the argument list comes out shorter.
-                            ConstructorInfo c = infos.FirstOrDefault(ctor => ctor.GetParameters().Length == dictParams.Count);
-                            if (c != null)
+                            ConstructorInfo constructor = constructors.FirstOrDefault(ctor => ctor.GetParameters().Length == dictParams.Count);
+                            if (constructor != null)
                             {
-                                var paras = c.GetParameters();
+                                var paras = constructor.GetParameters();
                                 if (paras != null && paras.Length > 0)
                                 {
                                     foreach (var para in paras)

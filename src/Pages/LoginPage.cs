@@ -436,8 +436,8 @@ namespace DalviTec.Pages
                 }
                 else
                 {
-                    var alert1 = new CustomDisplayAlert(this, "Notice", "In order to use the Managing app, you need to have access to the Scheduler. Please contact your manager to solve this issue.", "OK");
-                    alert1.Show();
+                    var noticeAlert = new CustomDisplayAlert(this, "Notice", "In order to use the Managing app, you need to have access to the Scheduler. Please contact your manager to solve this issue.", "OK");
+                    noticeAlert.Show();
                     EnableLoginUI(true);
                 }
             }

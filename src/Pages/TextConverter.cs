@@ -6,7 +6,7 @@ using Xamarin.Forms;
 namespace DalviTec.Pages
 {
 	/// <summary>
-	/// Class to convert the switch value into the correct string for the employeeID availability list.
+	/// Class to convert the switch value into the correct string for the employee availability list.
 	/// </summary>
     public class TextConverter : IValueConverter 
     {

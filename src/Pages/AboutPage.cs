@@ -221,8 +221,8 @@ namespace DalviTec.Pages
                         IsClippedToBounds = true,
                         WidthRequest = App.DeviceWidth * ((Device.OS == TargetPlatform.iOS && Device.Idiom == TargetIdiom.Tablet) ? 0.7 :  (Device.OS == TargetPlatform.iOS) ? 0.9 : 0.75),
                         HeightRequest = App.DeviceHeight * (Device.OS == TargetPlatform.iOS && Device.Idiom == TargetIdiom.Tablet ? 0.5 : Device.OS == TargetPlatform.iOS ? 0.8 : 0.8),
-                        Padding = (double)(Device.OS == TargetPlatform.iOS && Device.Idiom == TargetIdiom.Tablet ? 40 : (Device.OS == TargetPlatform.iOS) ? 10 : 20),
-                        Spacing = (double) ((Device.OS == TargetPlatform.iOS && Device.Idiom == TargetIdiom.Tablet) ? 40 : 5),
+                        Padding = Device.OS == TargetPlatform.iOS && Device.Idiom == TargetIdiom.Tablet ? 40 : (Device.OS == TargetPlatform.iOS) ? 10 : 20,
+                        Spacing = (Device.OS == TargetPlatform.iOS && Device.Idiom == TargetIdiom.Tablet) ? 40 : 5,
                         BackgroundColor = Color.White,
                         HorizontalOptions = LayoutOptions.CenterAndExpand,
                         VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -329,7 +329,7 @@ namespace DalviTec.Pages
             {
 
                 // "Not now" has no action, so declining simply closes the dialog.
-                CustomDisplayAlert dlgdonee = new CustomDisplayAlert(this, "Review", "Could you spare a moment to rate the app?", "Not now", null, "Yes", async () =>
+                CustomDisplayAlert dlgRateApp = new CustomDisplayAlert(this, "Review", "Could you spare a moment to rate the app?", "Not now", null, "Yes", async () =>
                 {
                     switch (Device.RuntimePlatform)
                     {
@@ -346,7 +346,7 @@ namespace DalviTec.Pages
                     }
 
                 });
-                dlgdonee.Show();
+                dlgRateApp.Show();
             });
 
             customDisplay.Show();

@@ -32,7 +32,7 @@ namespace DalviTec.Pages
         /// either one closes whichever popup is on top.
         /// </summary>
         IPopupNavigation navSetting, navBreak;
-        PopupSettingPage pageInfo;
+        PopupSettingPage pageSetting;
         Label lblPhone = new Label
         {
             Text = string.Empty,
@@ -318,11 +318,11 @@ namespace DalviTec.Pages
                 {
                     if (model.EmployeeFullName.Contains(" "))
                     {
-                        string[] fl = model.EmployeeFullName.Split(' ');
-                        if (fl.Length == 2)
+                        string[] nameParts = model.EmployeeFullName.Split(' ');
+                        if (nameParts.Length == 2)
                         {
-                            model.FirstName = fl[0];
-                            model.LastName = fl[1];
+                            model.FirstName = nameParts[0];
+                            model.LastName = nameParts[1];
                         }
                     }
                 }
@@ -331,10 +331,10 @@ namespace DalviTec.Pages
                 #region Popup
                 // The settings popup is built once and reused. BtnSetting_Clicked only pushes it
                 // when it is not already on the stack.
-                pageInfo = new PopupSettingPage(model);
-                pageInfo.btnSave.Clicked += BtnSave_Clicked;
-                pageInfo.btnCancel.Clicked += BtnCancel_Clicked;
-                pageInfo.PopupSettingPageCancel += PageInfo_PopupSettingPageCancel;
+                pageSetting = new PopupSettingPage(model);
+                pageSetting.btnSave.Clicked += BtnSave_Clicked;
+                pageSetting.btnCancel.Clicked += BtnCancel_Clicked;
+                pageSetting.PopupSettingPageCancel += PageSetting_PopupSettingPageCancel;
                 #endregion
 
                 entryPhone.TextChanged += EntryPhone_TextChanged;
@@ -355,23 +355,23 @@ namespace DalviTec.Pages
                 btnNoteCancel.Clicked += BtnNoteCancel_Clicked;
                 btnNoteSave.Clicked += BtnNoteSave_Clicked;
 
-                var tapsw = new TapGestureRecognizer();
-                tapsw.Tapped += (s, e) => {
+                var tapCall = new TapGestureRecognizer();
+                tapCall.Tapped += (s, e) => {
                     Device.OpenUri(new Uri("tel:" + model.CellPhone));
                 };
 
-                var tel = new TapGestureRecognizer();
-                tel.Tapped += (s, e) => {
+                var tapSms = new TapGestureRecognizer();
+                tapSms.Tapped += (s, e) => {
                     Device.OpenUri(new Uri("smsto:" + model.CellPhone));
                 };
 
-                var tapsms = new TapGestureRecognizer();
-                tapsms.Tapped += TapGestureEditPhone_Tapped;
+                var tapEditPhone = new TapGestureRecognizer();
+                tapEditPhone.Tapped += TapGestureEditPhone_Tapped;
 
 
 
-                var tapedit = new TapGestureRecognizer();
-                tapedit.Tapped += TapGestureEditNote_Tapped;
+                var tapEditNote = new TapGestureRecognizer();
+                tapEditNote.Tapped += TapGestureEditNote_Tapped;
 
                 var tapavailable = new TapGestureRecognizer();
                 tapavailable.Tapped += TapGestureAvailable_Tapped;
@@ -380,10 +380,10 @@ namespace DalviTec.Pages
                 tapterminate.Tapped += TapGestureTerminate_Tapped;
 
                 imgAvailable.GestureRecognizers.Add(tapavailable);
-                imgPhone.GestureRecognizers.Add(tapsw);
-                imgSMS.GestureRecognizers.Add(tel);
-                imgEditPhone.GestureRecognizers.Add(tapsms);
-                imgEditNote.GestureRecognizers.Add(tapedit);
+                imgPhone.GestureRecognizers.Add(tapCall);
+                imgSMS.GestureRecognizers.Add(tapSms);
+                imgEditPhone.GestureRecognizers.Add(tapEditPhone);
+                imgEditNote.GestureRecognizers.Add(tapEditNote);
                 imgTerminate.GestureRecognizers.Add(tapterminate);
 
                 // A stored number with no dashes is parsed as Int64 and grouped 3-3-4, so
@@ -561,7 +561,7 @@ namespace DalviTec.Pages
             }
         }
 
-        async void PageInfo_PopupSettingPageCancel()
+        async void PageSetting_PopupSettingPageCancel()
         {
             if (navSetting.PopupStack.Any())
             {
@@ -583,21 +583,21 @@ namespace DalviTec.Pages
         /// </summary>
         async void BtnSave_Clicked(object sender, EventArgs e)
         {
-            EmployeePrivilegeModel empmodel = new EmployeePrivilegeModel
+            EmployeePrivilegeModel privilegeModel = new EmployeePrivilegeModel
             {
                 UnitID = model.UnitID,
                 EmployeeID = model.EmployeeID,
                 FirstName = model.FirstName,
                 LastName = model.LastName,
-                AllowToRequestOff = pageInfo.switchRequestOff.IsToggled,
-                AllowToTradeShift = pageInfo.switchShiftTrade.IsToggled,
-                AllowToRequestToWork = pageInfo.switchRequestToWork.IsToggled,
-                AllowToViewOtherSchedules = pageInfo.switchViewOtherSchedules.IsToggled,
-                AllowToEditAvailability = pageInfo.gridSettingEditAvailability.IsVisible ? pageInfo.switchEditAvailability.IsToggled : false,
-                AllowToChat = pageInfo.gridSettingChat.IsVisible ? pageInfo.switchChat.IsToggled : false,
-                AllowToCreateNewChat = pageInfo.gridSettingChat.IsVisible ? pageInfo.switchCreateNewChat.IsToggled : false
+                AllowToRequestOff = pageSetting.switchRequestOff.IsToggled,
+                AllowToTradeShift = pageSetting.switchShiftTrade.IsToggled,
+                AllowToRequestToWork = pageSetting.switchRequestToWork.IsToggled,
+                AllowToViewOtherSchedules = pageSetting.switchViewOtherSchedules.IsToggled,
+                AllowToEditAvailability = pageSetting.gridSettingEditAvailability.IsVisible ? pageSetting.switchEditAvailability.IsToggled : false,
+                AllowToChat = pageSetting.gridSettingChat.IsVisible ? pageSetting.switchChat.IsToggled : false,
+                AllowToCreateNewChat = pageSetting.gridSettingChat.IsVisible ? pageSetting.switchCreateNewChat.IsToggled : false
             };
-            ServiceResult<bool> result = await ServiceController.PostEmployeePrivilege<bool>(this, empmodel);
+            ServiceResult<bool> result = await ServiceController.PostEmployeePrivilege<bool>(this, privilegeModel);
             // The popup stays open unless the call succeeds and the server returns true. It closes
             // when the user acknowledges the success alert.
             if (result.IsOK && result.Result)
@@ -618,9 +618,9 @@ namespace DalviTec.Pages
         }
         async void BtnSetting_Clicked(object sender, EventArgs e)
         {
-            if (!navSetting.PopupStack.Contains(pageInfo))
+            if (!navSetting.PopupStack.Contains(pageSetting))
             {
-                await navSetting.PushAsync(pageInfo, true);
+                await navSetting.PushAsync(pageSetting, true);
             }
         }
 
@@ -670,19 +670,18 @@ namespace DalviTec.Pages
             }
 
             // update format
-            var str = e.NewTextValue;
             // The dashes are removed and then put back, so typing or deleting anywhere reflows the
             // groups. For example, "5551234567" becomes "555-1234567" after the first insert, and
             // then "555-123-4567".
-            var ss = str.Replace("-", "");
+            var phone = e.NewTextValue.Replace("-", "");
 
-            if (ss.Length >= 4)
-                ss = ss.Insert(3, "-");
-            if (ss.Length >= 8)
-                ss = ss.Insert(7, "-");
+            if (phone.Length >= 4)
+                phone = phone.Insert(3, "-");
+            if (phone.Length >= 8)
+                phone = phone.Insert(7, "-");
             // Setting Text raises TextChanged again. The reformatted string is already in its
             // final shape, so the second pass produces the same text.
-            entryPhone.Text = ss;
+            entryPhone.Text = phone;
         }
 
         protected async override void OnAppearing()
@@ -699,10 +698,10 @@ namespace DalviTec.Pages
             if (this.model != null && isFirstTimeLoading)
             {
                 isFirstTimeLoading = false;
-                ServiceResult<List<ScheduleModel>> result1 = await ServiceController.GetEmployeeSchedule<List<ScheduleModel>>(this, model.UnitID, model.EmployeeID, firstDateOfCurrentWeek.ToString("MM-dd-yyyy"), lastDateOfNextWeek.ToString("MM-dd-yyyy"), model.FirstName, model.LastName);
-                if (result1.IsOK)
+                ServiceResult<List<ScheduleModel>> result = await ServiceController.GetEmployeeSchedule<List<ScheduleModel>>(this, model.UnitID, model.EmployeeID, firstDateOfCurrentWeek.ToString("MM-dd-yyyy"), lastDateOfNextWeek.ToString("MM-dd-yyyy"), model.FirstName, model.LastName);
+                if (result.IsOK)
                 {
-                    this.scheduleModelList = result1.Result;
+                    this.scheduleModelList = result.Result;
                     if (scheduleModelList == null)
                     {
                         scheduleModelList = new List<ScheduleModel>();
@@ -717,20 +716,20 @@ namespace DalviTec.Pages
                     {
                         // Shifts are matched by the calendar date of StartTime. A shift that runs
                         // past midnight is listed under the day it starts.
-                        var model = scheduleModelList.FindAll(s => s.StartTime.Date == currentDate.Date);
+                        var daySchedules = scheduleModelList.FindAll(s => s.StartTime.Date == currentDate.Date);
                         // A day with no records gets one empty ScheduleModel, so its date header
                         // still shows.
-                        if (model.Count == 0)
+                        if (daySchedules.Count == 0)
                         {
                             groupedSchedules.Add(new ScheduleListViewModel(currentDate.Date) {
                                  new ScheduleModel()
                             });
                         }
-                        else if (model.Any(s => s.IsWorking))
+                        else if (daySchedules.Any(s => s.IsWorking))
                         {
                             var list = new ScheduleListViewModel(currentDate.Date);
 
-                            foreach (var item in model.FindAll(s => s.IsWorking))
+                            foreach (var item in daySchedules.FindAll(s => s.IsWorking))
                             {
                                 list.Add(item);
                             }
@@ -784,7 +783,7 @@ namespace DalviTec.Pages
                                                                                     ServiceResult<bool> result = await ServiceController.PostTerminateEmployee<bool>(this, model);
                                                                                     if (result.Result)
                                                                                     {
-                                                                                        CustomDisplayAlert customDisplayAlert1 = new CustomDisplayAlert(this
+                                                                                        CustomDisplayAlert terminatedAlert = new CustomDisplayAlert(this
                                                                                             , "Notice", "The employee has been terminated successfully!"
                                                                                             , "OK", async () =>
                                                                                             {
@@ -794,7 +793,7 @@ namespace DalviTec.Pages
                                                                                                 }
                                                                                             }
                                                                                             );
-                                                                                        customDisplayAlert1.Show();
+                                                                                        terminatedAlert.Show();
                                                                                     }
                                                                                 }
                                                                                 );
@@ -841,8 +840,8 @@ namespace DalviTec.Pages
                 model.MgrApps_Notes = entryNote.Text.Trim();
                 ai.IsVisible = true;
 
-                var result1 = await ServiceController.PostNotes<bool>(this, model);
-                if (result1.Result)
+                var result = await ServiceController.PostNotes<bool>(this, model);
+                if (result.Result)
                 {
                     lblNote.Text = model.MgrApps_Notes;
                 }
@@ -867,8 +866,8 @@ namespace DalviTec.Pages
                 model.CellPhone = entryPhone.Text.Trim();
                 ai.IsVisible = true;
 
-                var result1 = await ServiceController.PostPhoneNumber<bool>(this, model);
-                if (result1.Result)
+                var result = await ServiceController.PostPhoneNumber<bool>(this, model);
+                if (result.Result)
                 {
                     lblPhone.Text = model.CellPhone;
                 }

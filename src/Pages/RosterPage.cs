@@ -271,7 +271,7 @@ namespace DalviTec.Pages
                     dpDate,
                     btnNext
                 }
-            }); ;
+            });
 
             // The order of children in layoutMain matters. Row 0 is the day navigation, 1 the sort
             // picker, 2 the labour summary, 3 the calendar block and 4 the roster list. The "no
@@ -386,9 +386,9 @@ namespace DalviTec.Pages
         /// </summary>
         private async void CalendarListView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            var t = e.Item as CalendarModel;
+            var calendarEvent = e.Item as CalendarModel;
 
-            popupCalendar = new PopupCalendarDetailPage(t);
+            popupCalendar = new PopupCalendarDetailPage(calendarEvent);
             popupCalendar.btnOK.Clicked += BtnOK_Clicked;
 
             // The popup is a new instance, so this check only guards against the same instance
@@ -498,8 +498,7 @@ namespace DalviTec.Pages
             // order.
             if (scheduleModelList != null && scheduleModelList.Count > 0)
             {
-                var i = pickerSort.SelectedIndex;
-                switch (i)
+                switch (pickerSort.SelectedIndex)
                 {
                     case 0:
                         scheduleModelList = scheduleModelList.OrderBy(s => s.StartTime).ToList();

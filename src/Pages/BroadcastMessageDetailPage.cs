@@ -367,11 +367,18 @@ namespace DalviTec.Pages
 			button.BackgroundColor = CustomColor.blue_400.ToFormsColor();
 		}
 
+		/// <summary>
+		/// The send time converted back from the device's zone to the server's (America/Chicago), each
+		/// at the message's own date, and formatted for the service.
+		/// </summary>
+		string ServerSentDate()
+		{
+			return TimeZoneInfo.ConvertTime(model.SentDate, TimeZoneInfo.Local, TimeZoneInfo.FindSystemTimeZoneById("America/Chicago")).ToString("MM-dd-yyyy hh:mm tt");
+		}
+
 		async Task LoadEmployeeList()
 		{
-            // The send time is converted back from the device's zone to the server's (America/Chicago),
-            // each at the message's own date, before it is formatted for the service.
-            ServiceResult<List<MessageModel>> result = await ServiceController.GetEmployeeListMessageRead<List<MessageModel>>(this, (short)App.CurrentUnit.MemberID, model.MessageID, TimeZoneInfo.ConvertTime(model.SentDate, TimeZoneInfo.Local, TimeZoneInfo.FindSystemTimeZoneById("America/Chicago")).ToString("MM-dd-yyyy hh:mm tt"));
+            ServiceResult<List<MessageModel>> result = await ServiceController.GetEmployeeListMessageRead<List<MessageModel>>(this, (short)App.CurrentUnit.MemberID, model.MessageID, ServerSentDate());
 
             if ((result.IsOK) && (result.Result != null))
 			{
@@ -416,8 +423,7 @@ namespace DalviTec.Pages
 		{
 			currentIndex = pickerRead.SelectedIndex;
 
-			// The send time is converted back to the server's zone, as in LoadEmployeeList.
-			ServiceResult<List<MessageModel>> result = await ServiceController.GetEmployeeListMessageRead<List<MessageModel>>(this, (short)App.CurrentUnit.MemberID, model.MessageID, TimeZoneInfo.ConvertTime(model.SentDate, TimeZoneInfo.Local, TimeZoneInfo.FindSystemTimeZoneById("America/Chicago")).ToString("MM-dd-yyyy hh:mm tt"));
+			ServiceResult<List<MessageModel>> result = await ServiceController.GetEmployeeListMessageRead<List<MessageModel>>(this, (short)App.CurrentUnit.MemberID, model.MessageID, ServerSentDate());
 
 			if ((result.IsOK) && (result.Result != null))
 			{

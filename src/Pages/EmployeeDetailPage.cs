@@ -689,12 +689,12 @@ namespace DalviTec.Pages
             base.OnAppearing();
             ai.IsVisible = true;
             var Now = DateTime.Now;
-            int todayDayOfWeek = (Now.Date - getFirstDateOfWeek(Now).Date).Days;
             // The window starts on the culture's first day of the week, and AddDays(13) makes it
             // fourteen days long. The loop below includes the last day, so it builds exactly 14
             // groups.
             DateTime firstDateOfCurrentWeek = getFirstDateOfWeek(Now);
             DateTime lastDateOfNextWeek = firstDateOfCurrentWeek.AddDays(13);
+            int todayDayOfWeek = (Now.Date - firstDateOfCurrentWeek.Date).Days;
             if (this.model != null && isFirstTimeLoading)
             {
                 isFirstTimeLoading = false;
